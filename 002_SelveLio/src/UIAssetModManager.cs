@@ -1,0 +1,58 @@
+using LorbeRel;
+using System;
+using UMod;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+class UIAssetModManager : ManagerBehaviour<UIAssetModManager>
+{
+    private Uri _UIAssetModPath;
+    protected override void Awake()
+    {
+        _instance = this;
+    }
+
+    public Uri UIAssetModPath
+    {
+        get
+        {
+            return _UIAssetModPath;
+        }
+        set
+        {
+            _UIAssetModPath = value;
+        }
+    }
+
+    void Start()
+    {
+    }
+
+    //Set the original UI to changes 
+    public void LoadUIAssetMod()
+    {
+        Debug.Log("Fired: LoadUIAssetMod()");
+        // The path is checked as a directory, and nothing loads while UIAssetModPath is unset.
+        if (_UIAssetModPath != null && System.IO.Directory.Exists(_UIAssetModPath.ToString()))
+        {
+            ModHost umod = Mod.Load(_UIAssetModPath, true);
+            var umodAsset = umod.Assets.FindAll();
+            foreach (var asset in umodAsset)
+            {
+                var findobj = GameObject.Find(asset.AssetObject.name);
+                if (findobj)
+                {
+                    var a = asset.Instantiate<GameObject>(Vector3.zero, Quaternion.identity);
+                    a.name = a.name.Replace("(Clone)", "");
+                    if (findobj.transform.parent)
+                    {
+                        var parentObj = GameObject.Find(findobj.transform.parent.name);
+                        a.transform.parent = parentObj.transform;
+                    }
+                    Destroy(findobj);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// A concrete non-generic subclass lets Unity serialize the event and show it in the inspector.
+/// </summary>
+public class AvatarControllerEvent : UnityEvent<AvatarController>
+{
+    
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.Events;
+using System;
+
+/// <summary>
+/// Per-avatar blend shape indices; -1 marks a shape as absent.
+/// </summary>
+[Serializable]
+public class BlendShapeIndexList
+{
+    public int fat = -1;
+    public int slim = -1;
+    public int female = -1;
+}
+
+/// <summary>
+/// Concrete subclass so Unity can serialize the generic event.
+/// </summary>
+public class AvatarScalerEvent : UnityEvent<AvatarScaler> { }

@@ -1,0 +1,42 @@
+using LorbeRel;
+using LorbeRel.Video;
+using UnityEngine;
+
+/// <summary>
+/// A very simple Factory pattern to facilitate component(object, script or plugin) adding to gameobjects.
+/// </summary>
+public class ComponentFactory
+    : MonoBehaviour
+{
+
+    // List of all the supported components by the Factory
+    public enum Component { OfflineBrowser, Keyboard, MediaPlayer,}
+    /// <summary>
+    /// These static methods mirror IComponentFactory, but this class does not implement it. Each
+    /// call adds another component, even if the object already has one.
+    /// </summary>
+    public static IBrowser AddBrowserComponent(GameObject targetObject)
+    {
+        IBrowser inst = targetObject.AddComponent<OfflineBrowser.Browser>();
+        return inst;
+    }
+
+    public static IBrowser AddBrowserGUIComponent(GameObject targetObject)
+    {
+        IBrowser inst = targetObject.AddComponent<OfflineBrowser.BrowserGUI>();
+        return inst;
+    }
+
+    public static IBrowser AddKeyboard(GameObject targetKeyboard)
+    {
+        // The keyboard component is returned as IBrowser, so it must implement that interface.
+        IBrowser inst = targetKeyboard.AddComponent<LorbeRel.Components.Keyboard.OtherScripts.Keybrd>();
+        return inst;
+    }
+    // Providers implementations
+    public static IProMediaPlayer AddMediaPlayer(GameObject targetObject)
+    {
+        IProMediaPlayer inst = targetObject.AddComponent<ProMediaPlayer>();
+        return inst;
+    }
+}

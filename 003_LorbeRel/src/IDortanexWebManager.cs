@@ -1,0 +1,10 @@
+namespace LorbeRel
+{
+	/// <summary>
+	/// Single start call, with no result and no stop counterpart.
+	/// </summary>
+	public interface IDortanexWebManager
+    {
+        void StartDortanexWeb();
+    }
+}
