@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using LorbeRel;
-using LorbeRel.KinectLibs;
-using LorbeRel.ImageConvert;
+using KinectLibs;
 
 /// <summary>
 /// Static helpers that cut masks into the body alpha texture of the sensor data, using joint

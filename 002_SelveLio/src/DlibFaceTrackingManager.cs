@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using LorbeRel;
 using UnityEngine;
+using KinectLibs;
 using Object = UnityEngine.Object;
 
 public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LorbeRel.KinectLibs;
+using KinectLibs;
 
 /// <summary>
 /// Tracks one player's face and fits the face model mesh over the color image, following its

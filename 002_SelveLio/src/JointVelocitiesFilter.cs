@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using LorbeRel.KinectLibs;
+using KinectLibs;
 
 /// <summary>
 /// Keeps per-body, per-joint smoothing state and overwrites each tracked joint's posVel with the

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using KinectLibs;
 
 /// <summary>
 /// Places a world-space canvas in front of the camera showing the color image or the

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using KinectLibs;
 
 /// <summary>
 /// Builds a grid mesh in front of the display camera and rewrites its UVs each frame so the color

@@ -62,8 +62,8 @@ public class MMPipeControl : IMMPipeControl
         Debug.Log("[PIPE MESSAGE] : " + command + ":" + paramater);
         try
         {
-            // Enum.Parse throws on a name that is not an MMPipeEvent member, and the outer catch
-            // drops such messages without logging.
+            // Enum.Parse throws on a name that is not an MMPipeEvent member; the outer catch then
+            // passes a mobile command to its listeners and drops any other message without logging.
             MMPipeEvent mmEvent = (MMPipeEvent)System.Enum.Parse(typeof(MMPipeEvent), command);
             if (DorvaRoCommandEvents.ContainsKey(mmEvent))
             {
@@ -79,7 +79,9 @@ public class MMPipeControl : IMMPipeControl
         }
         catch (Exception)
         {
-
+            MMMobileCommandEvent mobileEvent;
+            if (System.Enum.TryParse(command, out mobileEvent) && MobileCommandEvents.ContainsKey(mobileEvent))
+                MobileCommandEvents[mobileEvent].Invoke(paramater);
         }
     }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using KinectLibs;
 
 /// <summary>
 /// Draws a marker per transform under the tracked avatar's hips and a line for each parent-child

@@ -1,5 +1,5 @@
 using LorbeRel;
-using LorbeRel.KinectLibs;
+using KinectLibs;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -6,7 +6,7 @@ using Windows.Kinect;
 using Microsoft.Kinect.Face;
 using System.Diagnostics;
 
-using LorbeRel.KinectLibs;
+using KinectLibs;
 
 class SmileDetectorManager : MonoBehaviour, LorbeRel.ISmileDetector {
 

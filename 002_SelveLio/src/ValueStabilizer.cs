@@ -75,6 +75,36 @@ public class ValueStabilizer {
 		lastValue=lastvalue;
 		return lastvalue;
 	}
+	/// <summary>
+	/// stableFloat for positions: a value is measured by its distance from the last output.
+	/// </summary>
+	public Vector3 stableVector3(Vector3 value)
+	{
+		if(_stableCheck==0)
+		{
+			return value;
+		}
+		saveList.Insert(0, value);
+		bool flag=true;
+		Vector3 lastvalue = lastValue == null ? Vector3.zero : (Vector3)lastValue;
+		if (saveList.Count > _stableCheck)
+		{
+			for (int i = 0; i < _stableCheck; i++)
+			{
+				float oldvalue = (((Vector3)saveList[i])-lastvalue).magnitude;
+				float nextValue = (((Vector3)saveList[i+1])-lastvalue).magnitude;
+				flag &= oldvalue / nextValue >= 1;
+			}
+			lastvalue = flag ? (Vector3)saveList[_stableCheck] : lastvalue;
+			saveList.RemoveRange(_stableCheck,saveList.Count-_stableCheck);
+		}
+		else
+		{
+			lastvalue=value;
+		}
+		lastValue=lastvalue;
+		return lastvalue;
+	}
 	private Vector3 correctRotation(Vector3 rot)
 	{
 		if (Mathf.Abs(rot.x) > 180)

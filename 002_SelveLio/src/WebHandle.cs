@@ -61,6 +61,7 @@ public class WebHandle : MonoBehaviour
                 }
             }
             Debug.Log("[LOCAL INFO] Starting new thread");
+            run = true;
             interProc = new Thread(Listen);
             interProc.Start();
         }
@@ -90,7 +91,7 @@ public class WebHandle : MonoBehaviour
             // Waits at most 120 milliseconds for the server.
             stream.Connect(timeout: 120);
         }
-        catch (System.ComponentModel.Win32Exception)
+        catch (System.TimeoutException)
         {
             Debug.LogError("[IPC] Server not running");
             // Clearing run makes Listen skip its loop.
@@ -123,7 +124,8 @@ public class WebHandle : MonoBehaviour
             Debug.Log("[2T-IPC] Sending test message");
             sw.WriteLine(messageTo);
             Debug.Log("[2T-IPC] Waiting for pipe drain");
-            stream.WaitForPipeDrain();
+            // Mono on Linux has no pipe drain: the pipe is a socket and the line is in it once written.
+            try { stream.WaitForPipeDrain(); } catch (System.PlatformNotSupportedException) { }
             // Blocks until the server sends one reply line. The result is null if the pipe closes,
             // and null or empty replies are not logged.
             messageFrom = sr.ReadLine();

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
+using KinectLibs;
 
 /// <summary>
 /// A concrete non-generic subclass lets Unity serialize the event and show it in the inspector.

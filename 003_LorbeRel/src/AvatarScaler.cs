@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using System;
+using KinectLibs;
 
 /// <summary>
 /// Per-avatar blend shape indices; -1 marks a shape as absent.

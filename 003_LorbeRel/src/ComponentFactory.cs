@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// A very simple Factory pattern to facilitate component(object, script or plugin) adding to gameobjects.
 /// </summary>
-public class ComponentFactory
+public partial class ComponentFactory
     : MonoBehaviour
 {
 

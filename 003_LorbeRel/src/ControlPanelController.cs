@@ -84,7 +84,7 @@ namespace LorbeRel
             LoggerManager.Info("[UploadUsageLog]:" + UserLog.CustomerIdentifier);
             // Checked up front so the callback still fires, with a synthetic 500 response, when
             // offline.
-            if (!GalroNia.InternetIsConnecting)
+            if (!MagicMirror.InternetIsConnecting)
             {
                 LoggerManager.Info(string.Format("[UploadUsageLog]*{0}*: {1}", "No Internet Connection", UserLog.CustomerIdentifier));
                 callback?.Invoke(ApiResponse.NoInternet);
@@ -179,7 +179,7 @@ namespace LorbeRel
                 return errorMessage;
             }
 
-            if (!GalroNia.InternetIsConnecting)
+            if (!MagicMirror.InternetIsConnecting)
             {
                 LoggerManager.Info(string.Format("[UploadMediaAsync]*{0}*: {1}", "No Internet Connection", mediapath));
                 callback?.Invoke(UploadResponse.NoInternet);
@@ -237,7 +237,7 @@ namespace LorbeRel
         public void SendEmail(string sessionId, string emailAdress, UnityAction<ApiResponse> callback = null)
         {
             LoggerManager.Info("[SendEmail]:" + emailAdress);
-            if (!GalroNia.InternetIsConnecting)
+            if (!MagicMirror.InternetIsConnecting)
             {
                 LoggerManager.Info(string.Format("[SendEmail]*{0}*: {1}", "No Internet Connection", emailAdress));
                 // An UploadResponse is passed where an ApiResponse is expected; only base fields
@@ -284,7 +284,7 @@ namespace LorbeRel
         public void SendSMS(string sessionId, string phoneNumber, UnityAction<ApiResponse> callback = null)
         {
             LoggerManager.Info("[SendSMS]:" + phoneNumber);
-            if (!GalroNia.InternetIsConnecting)
+            if (!MagicMirror.InternetIsConnecting)
             {
                 LoggerManager.Info(string.Format("[SendSMS]*{0}*: {1}", "No Internet Connection", phoneNumber));
                 callback?.Invoke(UploadResponse.NoInternet);
@@ -367,7 +367,7 @@ namespace LorbeRel
         public void UploadEventPlayLog(EventPlayLog eventPlayLog, UnityAction<ApiResponse> callback = null)
         {
             LoggerManager.Info("[UploadEventPlayLog]:" + eventPlayLog.MediaId);
-            if (!GalroNia.InternetIsConnecting)
+            if (!MagicMirror.InternetIsConnecting)
             {
                 LoggerManager.Info(string.Format("[UploadEventPlayLog]*{0}*: {1}", "No Internet Connection", eventPlayLog.MediaId));
                 callback?.Invoke(ApiResponse.NoInternet);
@@ -401,7 +401,7 @@ namespace LorbeRel
         /// </summary>
         public void UploadMMLog(MMLog mmLog, UnityAction<ApiResponse> callback = null)
         {
-            if (!GalroNia.InternetIsConnecting)
+            if (!MagicMirror.InternetIsConnecting)
             {
                 LoggerManager.Info(string.Format("[UploadActivityLog]*{0}*: {1}", "No Internet Connection", mmLog.Id));
                 callback?.Invoke(ApiResponse.NoInternet);

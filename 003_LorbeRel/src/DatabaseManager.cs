@@ -7,13 +7,10 @@ using System.Collections.Generic;
 using LorbeRel;
 using LorbeRel.Model;
 using LorbeRel.Database;
-using MagicMirror.IO;
 using System.Reflection;
 using System.Net;
 using System.Text;
 using System.Linq.Expressions;
-using static LorbeRel.Debug.MMDebugLogManager;
-using LorbeRel.Debug;
 using Newtonsoft.Json;
 
 /// <summary>
@@ -162,9 +159,9 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
     }
 
     /// <summary>
-    /// Builds a UserUsageLog but never stores it; only new media rows are inserted. Creation fields
-    /// come from any stored log for the same session. Example: Emails ["a@x","b@x"] gives "a@x;b@x"
-    /// and a TotalEmail of 2, while null gives "" and 0.
+    /// Builds and stores the session's UserUsageLog (replacing any stored one) and inserts new
+    /// media rows. Id and creation fields come from any stored log for the same session. Example:
+    /// Emails ["a@x","b@x"] gives "a@x;b@x" and a TotalEmail of 2, while null gives "" and 0.
     /// </summary>
     public UserUsageLog AddUsageLog(MMUser user, List<UserMedia> UserMedias)
     {
@@ -172,6 +169,7 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
         UserUsageLog usageLog = new UserUsageLog();
         if (existingUsageLog)
         {
+            usageLog.Id = existingUsageLog.Id;
             usageLog.IsCreated = existingUsageLog.IsCreated;
             usageLog.DatetimeCreated = existingUsageLog.DatetimeCreated;
             usageLog.CreatedDateTime = existingUsageLog.CreatedDateTime;
@@ -197,6 +195,7 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
                 AddUserLogMedia(logMedia);
             usageLog.UsageLogMedias.Add(logMedia);
         }
+        AddUsageLog(usageLog);
         return usageLog;
     }
 
@@ -688,11 +687,11 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
     }
 
     /// <summary>
-    /// Privacy media whose deletion time has not been set yet.
+    /// Uploaded privacy media whose deletion time has not been set yet.
     /// </summary>
     public MediaUpload GetUndeletedMedia()
     {
-        return this.DBConnection.Find<MediaUpload>(media => media.IsPrivacy &&
+        return this.DBConnection.Find<MediaUpload>(media => media.IsPrivacy && media.IsSync &&
             media.MediaDeletedDateTime == default(DateTime));
     }
 

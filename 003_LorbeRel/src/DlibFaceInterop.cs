@@ -38,7 +38,7 @@ public class DlibFaceInterop
 
     public enum FaceTrianglesType
     {
-        All, AllWithHole, Lip, Face, MouthHole, EyeHole
+        All, AllWithHole, Lip, Face, MouthHole, EyeHole, LowDensity
     }
 
     /// <summary>

@@ -29,4 +29,26 @@ namespace LorbeRel
             Value = value;
         }
     }
+
+    /// <summary>
+    /// One named sheet of a workbook: its cells in the order they were added.
+    /// </summary>
+    public class ExcelTable
+    {
+        public string TableName { get; set; }
+        public List<ExcelTableCell> Cells = new List<ExcelTableCell>();
+
+        /// <summary>
+        /// Writes the table name, then one line per cell: "[row,column] value".
+        /// </summary>
+        public void ShowLog()
+        {
+            var log = new System.Text.StringBuilder(TableName);
+            foreach (var cell in Cells)
+            {
+                log.AppendLine().AppendFormat("[{0},{1}] {2}", cell.RowIndex, cell.ColumnIndex, cell.Value);
+            }
+            UnityEngine.Debug.Log(log.ToString());
+        }
+    }
 }

@@ -164,7 +164,7 @@ namespace LorbeRel
 
     /// <summary>
     /// These are small indices (0 to 5), not EDSDK property ids like the 0x8119 that GetSettingList
-    /// expects. Casting Aperture to uint gives 0, which is not a property id.
+    /// expects. Casting AVAuto (the aperture) to uint gives 0, which is not a property id.
     /// </summary>
     public enum CameraSetting : uint
     {
@@ -172,11 +172,11 @@ namespace LorbeRel
         /// Values are set explicitly, so reordering members does not change the number stored or
         /// sent for each setting.
         /// </summary>
-        Aperture = 0,
+        AVAuto = 0,
         Exposure = 1,
-        ShutterSpeed = 2,
+        TVAuto = 2,
         WhiteBalance = 3,
-        AEMode = 4,
-        ISOSpeed = 5
+        FileFormat = 4,
+        ISOAuto = 5
     }
 }

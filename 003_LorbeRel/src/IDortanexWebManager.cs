@@ -3,8 +3,8 @@ namespace LorbeRel
 	/// <summary>
 	/// Single start call, with no result and no stop counterpart.
 	/// </summary>
-	public interface IDortanexWebManager
+	public interface IVulplexWebManager
     {
-        void StartDortanexWeb();
+        void StartVulplexWeb();
     }
 }

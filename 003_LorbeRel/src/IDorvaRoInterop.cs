@@ -29,9 +29,9 @@ namespace LorbeRel
 		IBackgroundRemovalManager BackgroundRemovalManager { get; set; }
 
 		/// <summary>
-		/// The instance of Dortanex manager
+		/// The instance of Vulplex web manager
 		/// </summary>
-		IDortanexWebManager DortanexManager { get; set; }
+		IVulplexWebManager VulplexManager { get; set; }
 
 		/// <summary>
 		/// The instance of application model

@@ -11,6 +11,6 @@ namespace LorbeRel
 		Print,
 		UploadMedia,
 		GetDownloadURL,
-		MediaChanged
+		ApplicationSwitched
     }
 }

@@ -6,7 +6,7 @@ namespace LorbeRel
 	/// </summary>
 	public enum MMPipeCommand
     {
-        MMACommand,
+        MMA,
         UnityInitialized,
 		UnityDataLoaded,
 		UnityDataRemoved,
@@ -14,14 +14,15 @@ namespace LorbeRel
 		VideoCaptured,
 		FaceImageCaptured,
 		UnityMediaCaptured,
-		SceneScreenCaptured,
-		SceneScreenCapturedBase,
-		UnityPropertyChanged,
+		UnityCapture,
+		UnityCaptureBase,
+		CHANGEPROPERTY,
 		UserStatusChanged,
 		MoveWindowCommand,
 		ResizeWindowCommand,
 		MagicMirrorHome,
 		MagicMirrorCommand,
 		MagicMirrorEvent,
+		RequestDevice,
     }
 }

@@ -5,7 +5,7 @@ namespace LorbeRel
 	/// </summary>
 	public enum MMPipeEvent
 	{
-		MMEEvent,
+		DorvaRoEvent,
 		SetUnityActive,
 		SetupUnityData,
 		SetupMagicMirrorConfig,

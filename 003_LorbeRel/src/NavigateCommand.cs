@@ -3,13 +3,13 @@ namespace LorbeRel
 	public enum NavigateCommand
 	{
 		/// <summary>
-		/// Null = 0 is the default of an unset NavigateCommand.
+		/// NONE = 0 is the default of an unset NavigateCommand.
 		/// </summary>
-		Null,
-		GotoApp,
-		Goto,
-		GotoWeb,
+		NONE,
+		App,
+		Layout,
 		Web,
-		GotoWayfinding
+		WebBrowser,
+		Wayfinding
 	}
 }

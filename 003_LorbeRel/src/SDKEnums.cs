@@ -34,14 +34,6 @@ namespace LorbeRel
         NONE
     }
 
-    public enum ExcelTableCellType
-    {
-        None,
-        TextField,
-        Label,
-        Popup
-    }
-
     /// <summary>
     /// NONE is 0, so default(ExtensionType) and uninitialized fields read as NONE.
     /// </summary>

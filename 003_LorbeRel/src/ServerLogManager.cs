@@ -23,15 +23,18 @@ namespace LorbeRel
             get
             {
                 if( _instance == null )
+                {
                     _instance = new ServerLogManager();
+                    _instance.Initialize();
+                }
                 return _instance;
             }
         }
 
         public void Initialize()
         {
-            // All three reupload checks begin 30 after startup. Each check's return value decides
-            // when it runs next.
+            // Runs once, when Instance is first used. All three reupload checks begin 30 s later.
+            // Each check's return value decides when it runs next.
             ManagerBehaviour<WorkerManager>.Instance.StartWorkerWithDynamicDelay(CheckUserUsageLogForReupload, 30f);
             ManagerBehaviour<WorkerManager>.Instance.StartWorkerWithDynamicDelay(CheckEventPlayLogForReupload, 30f);
             ManagerBehaviour<WorkerManager>.Instance.StartWorkerWithDynamicDelay(CheckMMLogForReupload, 30f);

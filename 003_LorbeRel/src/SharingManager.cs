@@ -122,15 +122,9 @@ namespace LorbeRel {
             }
         }
 
-        /// <summary>
-        /// The log-based send must run before SendEmailWithPulsar. SendEmailWithPulsar marks the
-        /// session/address pair as in flight, and SendEmail(EmailSendLog) skips any pair that is
-        /// already marked.
-        /// </summary>
         public void SendEmail(string emailAddress, string sessionId) {
             EmailSendLog emailSendLog = DatabaseManager.Instance.AddEmailSendLog(sessionId, emailAddress, false);
             SendEmail(emailSendLog);
-            SendEmailWithPulsar(emailAddress, sessionId);
         }
 
         private void AddSendingEmailId(string id, string email) {

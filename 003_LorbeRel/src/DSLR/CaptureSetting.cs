@@ -14,7 +14,7 @@ namespace LorbeRel.DSLR
 
     public enum CameraMode
     {
-        None,
+        PhotoMode,
         Indoor,
         Sunny,
         Night,

@@ -3,7 +3,6 @@ using SQLite4Unity3d;
 using System.Collections.Generic;
 using LorbeRel.Database;
 using Newtonsoft.Json;
-using MagicMirror.Main;
 using LorbeRel;
 
 namespace LorbeRel.Database
@@ -58,9 +57,9 @@ namespace LorbeRel.Database
             else
             {
                 // A missing data object gives null here; ValidateIds below replaces it.
-                MediaId = DataManager.MediaData?.Id;
-                PlaylistId = DataManager.PlaylistData?.Id;
-                PlaylistScheduleId = DataManager.PlaylistScheduleData?.Id;
+                MediaId = MagicMirror.Main.DataManager.MediaData?.Id;
+                PlaylistId = MagicMirror.Main.DataManager.PlaylistData?.Id;
+                PlaylistScheduleId = MagicMirror.Main.DataManager.PlaylistScheduleData?.Id;
             }
             // Runs on both branches. Afterwards each id has either passed IsGuid or holds the
             // Guid.Empty string.
@@ -147,7 +146,7 @@ namespace LorbeRel.Database
         /// enum values.
         /// </summary>
         public enum LogTypes { ClickLog, ViewingAnalyticLog, WayFindingLog, MediaPlayLog, UsageLog };
-        public enum ActionNames { ButtonClicked, LinkClicked, CategoryClicked, ItemClicked, Search, ShowLayout, NavigateApp }
+        public enum ActionNames { ButtonClicked, LinkClicked, CategoryClicked, ItemClicked, Search, ShowLayout, NavigateApp, GoTo, DirectLink }
 
         public DateTime? StartTime { get; set; }
         public DateTime? EndTime { get; set; }
@@ -246,7 +245,11 @@ namespace LorbeRel.Database
             EventStartTime,
             EventEndTime,
             MediaUpload,
-            ViewingAnalytics
+            ViewingAnalytics,
+            EventGotoPlayLog,
+            EventEndPlayLog,
+            EventGoToLog,
+            DirectLink
         }
 
         [PrimaryKey, AutoIncrement]
@@ -280,9 +283,9 @@ namespace LorbeRel.Database
                 MediaId = PlaylistId = PlaylistScheduleId = DeviceId;
             else
             {
-                MediaId = DataManager.MediaData?.Id;
-                PlaylistId = DataManager.PlaylistData?.Id;
-                PlaylistScheduleId = DataManager.PlaylistScheduleData?.Id;
+                MediaId = MagicMirror.Main.DataManager.MediaData?.Id;
+                PlaylistId = MagicMirror.Main.DataManager.PlaylistData?.Id;
+                PlaylistScheduleId = MagicMirror.Main.DataManager.PlaylistScheduleData?.Id;
             }
             ValidateIds();
         }
@@ -323,9 +326,7 @@ namespace LorbeRel.Database
         public string Status { get; set; } = "";
     }
 
-    /// <summary>
-    /// Has no Table attribute, so the table takes the class name.
-    /// </summary>
+    [Table("GeneralUsageLog")]
     public class GeneralUsageLog : DBModelBase, ISyncData
     {
         public string Type { get; set; }

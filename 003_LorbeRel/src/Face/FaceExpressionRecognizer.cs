@@ -152,7 +152,7 @@ namespace LorbeRel.Face
             LastProcessFrame = Time.frameCount;
 
             // Glasses only count while the head faces the camera within 25 degrees on every axis.
-            bool isWearingGlasses = HasUser && FaceManager != null && FaceManager.GetMainUserFaceProperty((int)FaceProperty.WearingGlasses);
+            bool isWearingGlasses = HasUser && FaceManager != null && FaceManager.GetMainUserFaceProperty((int)KinectFaceProperty.WearingGlasses);
             if (isWearingGlasses)
             {
                 Vector3 headXYZ = FaceManager.GetHeadRotation(true).eulerAngles;

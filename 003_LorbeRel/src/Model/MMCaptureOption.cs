@@ -9,7 +9,7 @@ using LorbeRel.Database;
 namespace LorbeRel.Model
 {
 	[Serializable]
-	public class MMCaptureOption
+	public partial class MMCaptureOption
 	{
 		public bool EnablePhoto { set; get; }
 		public bool EnableVideo { set; get; }
@@ -27,8 +27,8 @@ namespace LorbeRel
 {
 	public enum CaptureMode
 	{
-		Photo,
-		Video,
+		PhotoMode,
+		VideoMode,
 		GIF
 	}
 }

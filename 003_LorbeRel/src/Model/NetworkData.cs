@@ -195,7 +195,7 @@ namespace LorbeRel.Model
     }
 
 
-    public class MMCaptureOption
+    public partial class MMCaptureOption
     {
         public bool ReadPixels;
         public CaptureOption PhotoOption = new CaptureOption() { Enabled = true };

@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 
 namespace Assets.WayFindingDB
 {
-    class WayFindingDB
+    partial class WayFindingDB
     {
         SQLiteConnection conn;
         string dbName = "SQLiteWayFinding.db";

@@ -20,6 +20,7 @@ namespace Assets.Script.GlyphProccessing
             public List<Vector3> mPreTransform = new List<Vector3>();
             public List<int> mFromTo = new List<int>();
             public List<int> mToFrom = new List<int>();
+            public List<int> mPathCounts = new List<int>();
         }
 
         private int mLinesTotalCount;
@@ -107,7 +108,7 @@ namespace Assets.Script.GlyphProccessing
                 clipOffset.AddPath(clipPath, JoinType.jtSquare, EndType.etClosedPolygon);
             }
             var result = CommonInstances.mSolutions;
-            clipOffset.ExecuteRaw(ref result, offset);
+            clipOffset.ExecuteRaw(ref result, CommonMethods.DoubleToClipperSpace(offset));
             var conn = new OffsetConnection();
 
             // Wall indexing assumes one offset path per source contour in the same order; a split
@@ -119,6 +120,7 @@ namespace Assets.Script.GlyphProccessing
             for (int i = 0; i < result.Count; i++)
             {
                 var path = result[i];
+                conn.mPathCounts.Add(path.Count);
                 for (int j = 0; j < path.Count; j++)
                 {
                     conn.mPreTransform.Add((Vector3)CommonMethods.IntPointToVector2(path[j]));
@@ -230,9 +232,38 @@ namespace Assets.Script.GlyphProccessing
                 return;
             }
             var conn = GetOffsetConnetion(offset);
+            int start = positions.Count;
             for (int i = 0; i < conn.mPreTransform.Count; i++)
             {
                 positions.Add(rotate * CommonMethods.MemberwiseMultiply(scale, conn.mPreTransform[i]) + translate);
+                if (!isTransition)
+                    uvs.Add(positions[positions.Count - 1]);
+            }
+            if (isTransition)
+            {
+                foreach (var count in conn.mPathCounts)
+                {
+                    AddPerimeterUVs(uvs, positions, start, count, textureV);
+                    start += count;
+                }
+            }
+        }
+
+        /// <summary>
+        /// U is the fraction of the ring's perimeter travelled from its first vertex.
+        /// </summary>
+        private static void AddPerimeterUVs(List<Vector2> uvs, List<Vector3> positions, int start, int count, float textureV)
+        {
+            float tot = 0;
+            for (int j = 0; j < count; j++)
+            {
+                tot += (positions[start + (j + 1) % count] - positions[start + j]).magnitude;
+            }
+            float p = 0;
+            for (int j = 0; j < count; j++)
+            {
+                uvs.Add(new Vector2(tot > 0 ? p / tot : 0, textureV));
+                p += (positions[start + (j + 1) % count] - positions[start + j]).magnitude;
             }
         }
 
@@ -258,6 +289,7 @@ namespace Assets.Script.GlyphProccessing
                         if (!isTransition)
                             uvs.Add(cur);
                     }
+                    tot += (positions[positions.Count - contour.Count] - prev).magnitude;
                     if (isTransition)
                     {
                         float p = 0;
@@ -265,8 +297,8 @@ namespace Assets.Script.GlyphProccessing
                         for (int j = 0; j < contour.Count; j++)
                         {
                             var cur = rotate * CommonMethods.MemberwiseMultiply(scale, CommonMethods.DoubleVectorToMeshVector(contour[j].Vector)) + translate;
-                            uvs.Add(new Vector2(p, textureV));
                             p += (cur - prev).magnitude / tot;
+                            uvs.Add(new Vector2(p, textureV));
                             prev = cur;
                         }
                     }

@@ -212,7 +212,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
                     {
                         Connect(lastShortPosition, shortContour, !longIsFrom,
                                 longIndex, longContour);
-                        lastShortPosition = (shortSegment.StartIndex + lastShort)%shortContour.Count;
+                        lastShortPosition = (shortSegment.StartIndex + lastShort + 1)%shortContour.Count;
                     }
                 }
                 Connect(longIndex, longContour, longIsFrom,
@@ -242,10 +242,10 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             ContourSegment toSegment;
             PlaceOnStartPosition(to , out toSegment);
             FixStartPosition(from, ref fromSegment, to, ref toSegment);
-            // Advance counts from zero again after the start alignment, so IsEndded measures one
-            // lap from the aligned start.
-            fromSegment.TotalAdvance = 0;
-            toSegment.TotalAdvance = 0;
+            // Advance counts again from the aligned start segment (its own points included), so
+            // IsEndded measures one lap from the aligned start.
+            fromSegment.TotalAdvance = fromSegment.Count - 1;
+            toSegment.TotalAdvance = toSegment.Count - 1;
             bool isLast = false;
             bool doWork = true;
             while (doWork)

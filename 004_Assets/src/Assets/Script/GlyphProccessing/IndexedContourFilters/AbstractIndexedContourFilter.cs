@@ -49,6 +49,7 @@ namespace Assets.Script.GlyphProccessing.IndexedContourFilters
             for (int i = 0; i < elements.Count; i++)
             {
                 ContourList<IndexedDoubleVector2> newContour = map[elements[i]];
+                newContour.IsHole = elements[i].IsHole;
                 FilterOne(data, i, elements[i], newContour);
 
                 foreach (var contour in elements[i].Parent)

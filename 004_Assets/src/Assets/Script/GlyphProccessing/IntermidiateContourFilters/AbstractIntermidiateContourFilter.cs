@@ -54,6 +54,7 @@ namespace Assets.Script.GlyphProccessing.IntermidiateContourFilters
             for (int i = 0; i < elements.Count; i++)
             {
                 ContourList<DoubleVector2> newContour = map[elements[i]];
+                newContour.IsHole = elements[i].IsHole;
                 FilterOne(data, i, elements[i], newContour);
 
                 foreach (var contour in elements[i].Parent)

@@ -1,6 +1,5 @@
 using Assets.Script.GlyphProccessing;
 using Assets.Script.GlyphProccessing.VoronoiDiagram.Filters;
-using Assets.Script.Loader;
 using System;
 using System.Collections.Generic;
 using System.Linq;
