@@ -8,9 +8,6 @@ using UnityEngine.Events;
 using UMod;
 
 using LorbeRel;
-using LorbeRel.Const;
-using LorbeRel.Infra;
-using LorbeRel.Service;
 using LorbeRel.Model;
 
 /// <summary>

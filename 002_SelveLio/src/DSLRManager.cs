@@ -905,7 +905,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
 
         var saveFileType = Path.GetExtension(dirInfo.szFileName).ToLower();
 
-        if (saveFileType == ".jpg" || saveFileType == ".jpeg")
+        if (isVideo || saveFileType == ".jpg" || saveFileType == ".jpeg")
         {
             IntPtr stream;
             filePath = Path.Combine(DorvaRoInterop.Instance.Application.MMTempMediaDir,
@@ -955,11 +955,9 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
                     if (OnTestShotLoaded != null)
                     {
                         OnTestShotLoaded(filePath);
-                        tempCaptureSetting = DSLRSetting.CaptureSetting;
-                        // The test shot flag and the capture setting reset only when a test shot
-                        // listener is attached.
-                        testShot = false;
                     }
+                    tempCaptureSetting = DSLRSetting.CaptureSetting;
+                    testShot = false;
                 }
                 else
                 {
@@ -1114,9 +1112,9 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
     private IEnumerator SetFocus(uint Speed)
     {
         var err = EDSDK.EdsSendCommand(MainCamera.Ref, EDSDK.CameraCommand_DriveLensEvf, (int) Speed);
-        // This retries once per frame for as long as the camera rejects the command. It has no
-        // retry limit.
-        while (err != 0)
+        // This retries once per frame while the camera rejects the command in live view; the lens
+        // is not driven with live view off.
+        while (err != 0 && IsLiveViewOn)
         {
             err = EDSDK.EdsSendCommand(MainCamera.Ref, EDSDK.CameraCommand_DriveLensEvf, (int) Speed);
             yield return null;

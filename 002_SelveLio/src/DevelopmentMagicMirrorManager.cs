@@ -1,7 +1,5 @@
 using LorbeRel;
 using LorbeRel.Model;
-using LorbeRel.SimpleServiceModel;
-using LorbeRel.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using UMod;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Logger = LorbeRel.Utils.Logger;
 
 public class DevelopmentMagicMirrorManager : MonoBehaviour
 {

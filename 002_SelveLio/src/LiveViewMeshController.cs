@@ -400,11 +400,12 @@ public class LiveViewMeshController : MonoBehaviour
                 }
                 else
                 {
-                    Vector3 headPos = KinectManager.GetJointPosition(primaryUserID, (int)KinectInterop.JointType.Head);
-                    Vector3 nectPos = KinectManager.GetJointPosition(primaryUserID, (int)KinectInterop.JointType.SpineShoulder);
+                    Vector3 headPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.Head);
+                    Vector3 nectPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.SpineShoulder);
 
-                    Vector2 headPol = KinectManager.MapSpacePointToDepthCoords(headPos);
-                    Vector2 nectPol = KinectManager.MapSpacePointToDepthCoords(nectPos);
+                    // Sensor-space joints go through the depth image to colour pixels, the face rect's space.
+                    Vector2 headPol = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(headPos), (ushort)(headPos.z * 1000));
+                    Vector2 nectPol = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(nectPos), (ushort)(nectPos.z * 1000));
 
                     // Without a face rect, a square of 0.9 times the head-to-neck distance,
                     // centred on the head, stands in for the face.

@@ -5,11 +5,11 @@ using System;
 using UnityEngine.UI;
 using LorbeRel;
 using RenderHeads.Media.AVProMovieCapture;
+using KinectLibs;
 using System.Collections.Generic;
 using UMod;
 using System.IO;
 using System.Linq;
-using MagicLauncher.Model;
 using Assets.Scripts.Models;
 using UnityEngine.Events;
 using Newtonsoft.Json;
@@ -18,7 +18,6 @@ using RabbitMQ.Client;
 using RabbitMQ.Client.Events;
 using System.Text;
 using UnityEngine.SceneManagement;
-using Vulplex.NET;
 using System.Timers;
 using LorbeRel.Database;
 using Assets.WayFindingDB;
@@ -1017,7 +1016,7 @@ public class MagicMirrorManager: MonoBehaviour
             //當接收到訊息時
             consumer.Received += (model, ea) =>
             {
-                var body = ea.Body;
+                var body = ea.Body.ToArray();
                 var message = Encoding.UTF8.GetString(body);
                 Debug.Log("Listener" + message);
                 PulsarListener.Instance.MessageTrigger.Invoke(message);
@@ -1118,8 +1117,10 @@ public class MagicMirrorManager: MonoBehaviour
                 WayFindingManager.Instance.Media_ID = MMScheduleDataManager.Instance.MediaData.Id;
                 WayFindingManager.Instance.Device_ID = MMDeviceManager.Instance.Id;
 
-                WebBrowserController.Instance.LoadUrl(CurrentMedia.FilePath);
+                // The browser is shown first: LoadUrl looks it up with GetComponentInChildren, which
+                // skips an inactive object.
                 WebBrowserController.Instance.browser.gameObject.SetActive(true); //打開網頁
+                WebBrowserController.Instance.LoadUrl(CurrentMedia.FilePath);
             }
 
             else //此部份為MOD網頁，走這邊

@@ -1,5 +1,4 @@
 using LorbeRel;
-using RabbitMQ.Client;
 using UMod;
 using UnityEngine;
 

@@ -204,9 +204,8 @@ public class ModManager : MonoBehaviour
     }
 
     public void ClearMediaMod() {
-        // Disposes every host but leaves the dictionary entries, so the cache keeps pointing at
-        // unloaded hosts.
         CachedAppModHosts.Values.ToList().ForEach(host => host.Dispose());
+        CachedAppModHosts.Clear();
         StartCoroutine( DelayUnloadResources() );
     }
 
@@ -357,7 +356,9 @@ public class ModManager : MonoBehaviour
     }
 
     public void UnloadAsync(UnityAction callback = null) {
-        
+        CachedAppModHosts.Keys.ToList().ForEach(DeleteAppModHost);
+        OnModUnload.Invoke();
+        callback?.Invoke();
     }
 
     #endregion

@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class PipeClient
 {
-    private const int ConnectTimeout = 100;
+    private const int ConnectTimeout = 20;
 
     private NamedPipeClientStream _stream;
 

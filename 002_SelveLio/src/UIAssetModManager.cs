@@ -34,7 +34,7 @@ class UIAssetModManager : ManagerBehaviour<UIAssetModManager>
     {
         Debug.Log("Fired: LoadUIAssetMod()");
         // The path is checked as a directory, and nothing loads while UIAssetModPath is unset.
-        if (_UIAssetModPath != null && System.IO.Directory.Exists(_UIAssetModPath.ToString()))
+        if (_UIAssetModPath != null && System.IO.Directory.Exists(_UIAssetModPath.LocalPath))
         {
             ModHost umod = Mod.Load(_UIAssetModPath, true);
             var umodAsset = umod.Assets.FindAll();

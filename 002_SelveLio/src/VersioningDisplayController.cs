@@ -1,5 +1,4 @@
 using LorbeRel;
-using LorbeRel.Utils;
 using System.Collections;
 using System.Linq;
 using UMod;

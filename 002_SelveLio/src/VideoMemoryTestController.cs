@@ -57,7 +57,8 @@ public class VideoMemoryTestController: UIAssetModelController
         {
             // This takes the first custom attribute and expects it to be the mapping attribute.
             var attribute = field.GetCustomAttributes(true).FirstOrDefault() as ComponentMappingAttribute;
-            var child = GetChildByName(attribute.GameObjectName);
+            // The compiler leaves CallerMemberName unset on a field's attribute: the field's name is the default.
+            var child = GetChildByName(attribute.GameObjectName ?? field.Name);
             if (child)
                 field.SetValue(this, child.GetComponent(field.FieldType));
         }

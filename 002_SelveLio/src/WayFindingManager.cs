@@ -173,7 +173,7 @@ public class WayFindingManager : MonoBehaviour, LorbeRel.IWayFindingManager
 
         if (!String.IsNullOrEmpty(ShopName))
         {
-            MagicMirrorManager.Instance.MediaSelector.Id = mediaId;
+            MagicMirrorManager.Instance.MediaSelector.Key = mediaId;
             WayFindingRoute = ShopName;
         }
     }

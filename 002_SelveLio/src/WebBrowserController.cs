@@ -78,9 +78,10 @@ public class WebBrowserController : MonoBehaviour
         bool IsServerStarted = false;
         System.Diagnostics.Process[] pProcess;
         pProcess = System.Diagnostics.Process.GetProcesses();
-        try
+        foreach (System.Diagnostics.Process p in pProcess)
         {
-            foreach (System.Diagnostics.Process p in pProcess)
+            // A process that exits during the scan throws here; the scan goes on with the next.
+            try
             {
                 if (p.ProcessName != "")
                 {
@@ -90,8 +91,8 @@ public class WebBrowserController : MonoBehaviour
                     }
                 }
             }
+            catch { }
         }
-        catch { }
         if (IsServerStarted == false)
         {
             try

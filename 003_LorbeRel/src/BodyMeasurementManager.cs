@@ -795,7 +795,7 @@ namespace LorbeRel
         {
             // A changed body index timestamp means a new frame, so every cached measurement is
             // dropped and the next request measures again.
-            long currentBodyIndexFrameTime = DorvaRoInterop.Instance.KinectManager.GetSensorData().lastBodyIndexFrameTime;
+            long currentBodyIndexFrameTime = DorvaRoInterop.Instance.KinectManager?.GetSensorData()?.lastBodyIndexFrameTime ?? 0;
             if (lastBodyIndexFrameTime != currentBodyIndexFrameTime)
             {
                 lastBodyIndexFrameTime = currentBodyIndexFrameTime;

@@ -28,7 +28,7 @@ public sealed class BundleManager : ManagerBehaviour<BundleManager>
         if(!path.IsNullOrEmpty() && LoadedAssetBundles.ContainsKey(path))
         {
             // Unload(false) releases the bundle but leaves objects already created from it alive.
-            LoadedAssetBundles[path].Unload(false);
+            LoadedAssetBundles[path].Unload(false); LoadedAssetBundles.Remove(path);
         }
     }
     public static void AddAssetBundle(string path, string name, AssetBundle bundle)

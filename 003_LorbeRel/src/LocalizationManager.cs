@@ -166,8 +166,8 @@ namespace LorbeRel
             List<LocalizationCSV> datas = CSVReader.ReadPath<LocalizationCSV>(link);
 
             // Language codes come from the keys of the first row, and only when a Key column
-            // exists. A file with a single row loads nothing.
-            if (datas.Count > 1)
+            // exists.
+            if (datas.Count > 0)
             {
                 // 先讀取語系代碼
                 LocalizationCSV mainData = datas[0];
@@ -217,7 +217,7 @@ namespace LorbeRel
             }
 
             // Rows are handled the same way as in the CSV loader.
-            if (datas.Count > 1)
+            if (datas.Count > 0)
             {
                 // 先讀取語系代碼
                 LocalizationDB mainData = datas[0];

@@ -41,8 +41,8 @@ namespace LorbeRel
             }
             protected set
             {
-                // The first assigned instance stays; a different later one destroys the existing
-                // instance's object while the field keeps pointing at it.
+                // A different later instance destroys the existing instance's object and takes
+                // its place.
                 if (_instance == null)
                 {
                     _instance = value;
@@ -50,6 +50,7 @@ namespace LorbeRel
                 else if (_instance != value)
                 { // Destroy old instance
                     Destroy(_instance.gameObject);
+                    _instance = value;
                 }
             }
         }

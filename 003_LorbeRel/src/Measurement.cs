@@ -364,12 +364,13 @@ namespace LorbeRel {
 				bool incrementX = Mathf.Abs(entry2DPoint.x) > Mathf.Abs(entry2DPoint.y) ? true : false;
 				bool incrementY = !incrementX;
 				bool isLine = true;
+				Vector2 widthCenterPoint = start2DPoint;
 
 				// Walks pixel by pixel from the start joint toward the end joint along the joint
 				// line. At each step it measures the perpendicular cross-section, keeping the
 				// shortest or longest one depending on isShortest. The walk also stops when it
 				// leaves the texture.
-				while (IsWithinRange(Mathf.RoundToInt(extendedEndPoint.x), 0, bodyTexture.width-1) && IsWithinRange(Mathf.RoundToInt(extendedEndPoint.y), 0, bodyTexture.height-1) && (Mathf.RoundToInt(extendedEndPoint.x) != Mathf.RoundToInt(end2DPoint.x) && Mathf.RoundToInt(extendedEndPoint.y) != Mathf.RoundToInt(end2DPoint.y))) {
+				while (IsWithinRange(Mathf.RoundToInt(extendedEndPoint.x), 0, bodyTexture.width-1) && IsWithinRange(Mathf.RoundToInt(extendedEndPoint.y), 0, bodyTexture.height-1) && (incrementX ? Mathf.RoundToInt(extendedEndPoint.x) != Mathf.RoundToInt(end2DPoint.x) : Mathf.RoundToInt(extendedEndPoint.y) != Mathf.RoundToInt(end2DPoint.y))) {
 					float extendedCenterNinetyDegreeYIntercept = GetYIntercept(extendedEndPoint, ninetyDegreeGradient);
 					float extendedCrossSectionDistance = 0f;
 					Vector2 extendedWidthStartPoint, extendedWidthEndPoint;
@@ -394,11 +395,13 @@ namespace LorbeRel {
 						widthStartPoint.y = Mathf.Clamp(extendedWidthStartPoint.y, 0, bodyTexture.height-1);
 						widthEndPoint.x = Mathf.Clamp(extendedWidthEndPoint.x, 0, bodyTexture.width-1);
 						widthEndPoint.y = Mathf.Clamp(extendedWidthEndPoint.y, 0, bodyTexture.height-1);
+						widthCenterPoint = extendedEndPoint;
 						isLine = false;
 					}
 
 					if ((isShortest && extendedCrossSectionDistance<width) || (!isShortest && extendedCrossSectionDistance>width)) {
 						width = extendedCrossSectionDistance;
+						widthCenterPoint = extendedEndPoint;
 						widthStartPoint.x = Mathf.Clamp(extendedWidthStartPoint.x, 0, bodyTexture.width-1);
 						widthStartPoint.y = Mathf.Clamp(extendedWidthStartPoint.y, 0, bodyTexture.height-1);
 						widthEndPoint.x = Mathf.Clamp(extendedWidthEndPoint.x, 0, bodyTexture.width-1);
@@ -418,10 +421,10 @@ namespace LorbeRel {
 					}
 				}
 				
-				// Maps where the 2D walk stopped back onto the 3D segment by the same proportion.
-				// For example, stopping 150 px into a 200 px segment whose 3D length is 0.4 places
-				// the centre 0.3 along the 3D segment from start3DPoint.
-				float newStart2DLength = Vector2.Distance(start2DPoint, extendedEndPoint);
+				// Maps where the kept cross-section lies back onto the 3D segment by the same
+				// proportion. For example, a cross-section 150 px into a 200 px segment whose 3D
+				// length is 0.4 places the centre 0.3 along the 3D segment from start3DPoint.
+				float newStart2DLength = Vector2.Distance(start2DPoint, widthCenterPoint);
 				float newStart3DLength = start3DLength*newStart2DLength/start2DLength;
 				center = GetPointWithinLineOffsetFromStartPoint(start3DPoint, end3DPoint, newStart3DLength);
 			}

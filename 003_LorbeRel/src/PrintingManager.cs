@@ -120,5 +120,13 @@ namespace LorbeRel
 
             }
         }
+
+        /// <summary>
+        /// There is no scanner behind the printer here: scanning is not supported.
+        /// </summary>
+        public void StartScanning(string ScanPath)
+        {
+            throw new NotSupportedException("PrintingManager: no scanner is attached, nothing can be scanned into " + ScanPath);
+        }
     }
 }

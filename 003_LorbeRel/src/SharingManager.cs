@@ -701,7 +701,7 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnsendEmail(10, 0);
+            var nf = DatabaseManager.Instance.GetUnsendEmail(EMAIL_MAX_ERROR, 0);
             if (nf != null) {
                 SendEmailWithoutTrigger(nf);
                 return 10;
@@ -716,7 +716,7 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnsendSMS(10, 0);
+            var nf = DatabaseManager.Instance.GetUnsendSMS(SMS_MAX_ERROR, 0);
             if (nf != null) {
                 SendSMSWithoutTrigger(nf);
                 return 10;

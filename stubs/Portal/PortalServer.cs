@@ -41,9 +41,12 @@ namespace Portal
         readonly Dictionary<string, List<JToken>> received = new Dictionary<string, List<JToken>>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, JObject> usageLogs = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
         readonly List<OutboxMessage> outbox = new List<OutboxMessage>();
+        readonly List<string> refused = new List<string>();
         readonly string amqpUri;
 
         public Action<string> Log = message => { };
+        /// <summary>While set, the server is down for maintenance: every request is answered 503 (and counted in Refused).</summary>
+        public bool Unavailable;
         public int Port { get; }
         public int BridgePort { get; }
         public string DataDirectory { get; }
@@ -96,6 +99,12 @@ namespace Portal
         public IReadOnlyList<OutboxMessage> Outbox
         {
             get { lock (gate) return outbox.ToList(); }
+        }
+
+        /// <summary>The requests (method and URL) answered 503 while Unavailable.</summary>
+        public IReadOnlyList<string> Refused
+        {
+            get { lock (gate) return refused.ToList(); }
         }
 
         void Restore()
@@ -158,9 +167,16 @@ namespace Portal
             Reply reply;
             try
             {
-                reply = IPAddress.IsLoopback(request.RemoteEndPoint.Address)
-                    ? Route(request)
-                    : Reply.Message(403, "Only this machine is served");
+                if (!IPAddress.IsLoopback(request.RemoteEndPoint.Address))
+                    reply = Reply.Message(403, "Only this machine is served");
+                else if (Unavailable)
+                {
+                    reply = Reply.Message(503, "Down for maintenance");
+                    lock (gate)
+                        refused.Add(request.HttpMethod + " " + request.RawUrl);
+                }
+                else
+                    reply = Route(request);
             }
             catch (Exception e)
             {

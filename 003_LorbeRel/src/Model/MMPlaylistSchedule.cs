@@ -82,8 +82,8 @@ namespace LorbeRel.Model
         {
             if (!IsNow && IsOnce)
             {
-                // Once but in wrong date
-                return LastestNextStartTime = StartDateTime;
+                // Once but in wrong date: it starts later, or it is over
+                return LastestNextStartTime = Now < StartDateTime ? StartDateTime : default(DateTime);
             }
             else if (Now < EndDateTime)
             {

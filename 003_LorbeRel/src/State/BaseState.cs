@@ -55,8 +55,9 @@ namespace LorbeRel.State
             if (states != null)
             {
                 // Every order is reset to -1 first, so states left out drop out of any rebuilt
-                // flow.
+                // flow. The cached default is dropped too, so the new flow's first state is home.
                 _allStates.Values.ToList().ForEach(s => s.StateOrder = -1);
+                _defaultState = null;
                 StateFlow = states.ToList();
                 int count = 0;
                 // Orders become 0..n-1 in argument order.

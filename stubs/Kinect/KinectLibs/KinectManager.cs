@@ -4,7 +4,7 @@
 // the way the sensor would. Each Update is a new body frame (30 per second of frame time) carrying the
 // same recording until the file changes, when it is read again. With no file the sensor is not
 // initialized and there is no user. Depth and colour cameras are pinhole cameras sharing one centre,
-// with the Kinect v2 fields of view.
+// with the Kinect v2 focal lengths.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,7 +27,8 @@ namespace KinectLibs
         const int JointCount = (int)KinectInterop.JointType.Count;
         /// <summary>A pose gesture completes after it is held this long (seconds of frame time).</summary>
         const float PoseCompleteDuration = 1f;
-        const float DepthFovX = 70.6f, DepthFovY = 60f, ColorFovX = 84.1f, ColorFovY = 53.8f;
+        /// <summary>Focal lengths (pixels, square pixels) per pixel of image width: 365.5 for the 512-wide depth image, 1064 for the 1920-wide colour image.</summary>
+        const float DepthFocalPerWidth = 365.5f / 512f, ColorFocalPerWidth = 1064f / 1920f;
 
         static readonly JointType[] ParentJoint =
         {
@@ -318,41 +319,39 @@ namespace KinectLibs
 
         #region Cameras
 
-        static float Focal(int size, float fov)
-        {
-            return size * 0.5f / Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
-        }
+        float DepthFocal { get { return frame.depthWidth * DepthFocalPerWidth; } }
+        float ColorFocal { get { return frame.colorWidth * ColorFocalPerWidth; } }
 
         Vector2 SpaceToDepth(Vector3 p)
         {
             if (frame == null || p.z <= 0f) return Vector2.zero;
-            return new Vector2(frame.depthWidth * 0.5f + Focal(frame.depthWidth, DepthFovX) * p.x / p.z,
-                               frame.depthHeight * 0.5f - Focal(frame.depthHeight, DepthFovY) * p.y / p.z);
+            return new Vector2(frame.depthWidth * 0.5f + DepthFocal * p.x / p.z,
+                               frame.depthHeight * 0.5f - DepthFocal * p.y / p.z);
         }
 
         internal Vector2 SpaceToColor(Vector3 p)
         {
             if (frame == null || p.z <= 0f) return Vector2.zero;
-            return new Vector2(frame.colorWidth * 0.5f + Focal(frame.colorWidth, ColorFovX) * p.x / p.z,
-                               frame.colorHeight * 0.5f - Focal(frame.colorHeight, ColorFovY) * p.y / p.z);
+            return new Vector2(frame.colorWidth * 0.5f + ColorFocal * p.x / p.z,
+                               frame.colorHeight * 0.5f - ColorFocal * p.y / p.z);
         }
 
         Vector3 DepthToSpace(Vector2 d, ushort depth)
         {
             if (frame == null || depth == 0) return Vector3.zero;
             float z = depth / 1000f;
-            return new Vector3((d.x - frame.depthWidth * 0.5f) * z / Focal(frame.depthWidth, DepthFovX),
-                               (frame.depthHeight * 0.5f - d.y) * z / Focal(frame.depthHeight, DepthFovY), z);
+            return new Vector3((d.x - frame.depthWidth * 0.5f) * z / DepthFocal,
+                               (frame.depthHeight * 0.5f - d.y) * z / DepthFocal, z);
         }
 
         /// <summary>Depth pixel of a colour pixel; the cameras share their centre, so no depth is needed.</summary>
         internal Vector2 ColorToDepth(Vector2 c)
         {
             if (frame == null) return Vector2.zero;
-            float nx = (c.x - frame.colorWidth * 0.5f) / Focal(frame.colorWidth, ColorFovX);
-            float ny = (frame.colorHeight * 0.5f - c.y) / Focal(frame.colorHeight, ColorFovY);
-            return new Vector2(frame.depthWidth * 0.5f + Focal(frame.depthWidth, DepthFovX) * nx,
-                               frame.depthHeight * 0.5f - Focal(frame.depthHeight, DepthFovY) * ny);
+            float nx = (c.x - frame.colorWidth * 0.5f) / ColorFocal;
+            float ny = (frame.colorHeight * 0.5f - c.y) / ColorFocal;
+            return new Vector2(frame.depthWidth * 0.5f + DepthFocal * nx,
+                               frame.depthHeight * 0.5f - DepthFocal * ny);
         }
 
         Vector3 ScreenOverlay(Vector2 imagePos, int imageWidth, int imageHeight, Vector3 worldPos, Camera camera, Rect imageRect)

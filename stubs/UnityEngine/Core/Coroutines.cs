@@ -123,8 +123,7 @@ namespace UnityEngine
                 var nested = y as IEnumerator;
                 if (nested != null)
                 {
-                    co.m_Stack.Push(nested);
-                    if (nested is CustomYieldInstruction) { co.m_Wait = null; return; }
+                    co.m_Stack.Push(nested);   // runs at once, as Unity runs a nested enumerator (and a CustomYieldInstruction's keepWaiting)
                     continue;
                 }
                 co.m_Wait = y;

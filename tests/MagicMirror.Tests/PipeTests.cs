@@ -3,17 +3,20 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using LorbeRel;
 using LorbeRel.Model;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace MagicMirror.Tests
 {
-    // The launcher's end of the kiosk's two named pipes, under names of this test run. Dispose puts the
-    // kiosk's pipe names and the interop registry back.
+    // The launcher's end of the kiosk's two named pipes, under names of this test run, and the kiosk's
+    // MMPipeControl in the interop registry. Dispose puts the pipe names, the registry and the engine back.
     internal sealed class LauncherPipes : IDisposable
     {
         private readonly string _readerName = MMPipeUtils.PipeReaderName;
@@ -31,7 +34,7 @@ namespace MagicMirror.Tests
             if (listen)
                 Start();
             Control = new MMPipeControl();
-            new DorvaRoInterop { MMPipeControl = Control };
+            new DorvaRoInterop { Device = new NoDevice(), MMPipeControl = Control };
         }
 
         public void Start()
@@ -90,7 +93,14 @@ namespace MagicMirror.Tests
             MMPipeUtils.PipeReaderName = _readerName;
             MMPipeUtils.PipeWriterName = _writerName;
             new DorvaRoInterop();
+            PlayerLoop.Reset();
         }
+    }
+
+    // A kiosk whose device is not set up yet: CommandData then sends empty ids.
+    internal sealed class NoDevice : IDeviceManager
+    {
+        public string Id => Guid.Empty.ToString();
     }
 
     // Job 7: the kiosk and the launcher talk over two named pipes, one "command:parameter" line per message.
@@ -101,7 +111,6 @@ namespace MagicMirror.Tests
         {
             using (var launcher = new LauncherPipes())
             {
-                DorvaRoInterop.Instance.Device = new MMDeviceManager { Id = Guid.Empty.ToString() };
                 IMMPipeControl pipe = DorvaRoInterop.Instance.MMPipeControl;
                 pipe.SendCommand(MMPipeCommand.RequestDevice, "");
                 pipe.SendCommand(MMCommand.ApplicationSwitched, CommandData.Default);
@@ -111,7 +120,7 @@ namespace MagicMirror.Tests
                 Assert.Equal("RequestDevice:", launcher.Received());
                 string empty = Guid.Empty.ToString();
                 Assert.Equal("ApplicationSwitched:{\"DeviceId\":\"" + empty + "\",\"MediaId\":\"" + empty + "\",\"PlaylistId\":\"" + empty
-                    + "\",\"PlaylistScheduleId\":\"" + empty + "\",\"SessionId\":\"" + empty + "\"}", launcher.Received());
+                    + "\",\"PlaylistScheduleId\":\"" + empty + "\",\"SessionId\":\"" + LorbeRel.MagicMirror.Main.MainUser.SessionId + "\"}", launcher.Received());
                 Assert.Equal("MMA:ShareToEmail:{\"Email\":\"a@b.example\"}", launcher.Received());
                 Assert.Equal("CHANGEPROPERTY:Key:Volume,Value:5", launcher.Received());
             }
@@ -134,6 +143,8 @@ namespace MagicMirror.Tests
             }
         }
 
+        // An unknown name is dropped without holding up the lines after it; MME arguments that are not JSON
+        // reach the listener as empty arguments.
         [Fact]
         public void LinesTheKioskCannotParseAreDroppedOrGiveEmptyArgs()
         {
@@ -149,6 +160,8 @@ namespace MagicMirror.Tests
             }
         }
 
+        // The kiosk starts without the launcher (its sends are dropped), finds it once it runs, and finds it
+        // again after the launcher closed and opened its pipe.
         [Fact]
         public void WithoutALauncherNothingFailsAndALauncherStartedOrRestartedLaterIsFound()
         {
@@ -166,6 +179,76 @@ namespace MagicMirror.Tests
                 launcher.Restart();
                 launcher.Send(() => got.Count >= 2, "SetUnityActive:2");
                 Assert.Equal(new[] { "1", "2" }, got);
+            }
+        }
+
+        // Job 8, Facebook: the launcher logs in and posts; its answers come back as MME events.
+        [Fact]
+        public void FacebookSharingGoesToTheLauncherAndItsAnswersRaiseTheSharingEvents()
+        {
+            using (var launcher = new LauncherPipes())
+            {
+                var sharing = new SharingManager();
+                var got = new List<string>();
+                sharing.SharingSucceed.AddListener(m => got.Add("succeed " + m));
+                sharing.SharingFailed.AddListener(m => got.Add("failed " + m));
+                sharing.SharingTimeOut.AddListener(m => got.Add("timeout " + m));
+
+                sharing.SendFacebook("visitor", "secret", new MMSharingOption { Message = "Hi", AlbumName = "Mirror", AlbumLocation = "Lobby" });
+                string line = launcher.Received();
+                Assert.StartsWith("SendFacebook:", line);
+                var sent = JObject.Parse(line.Substring("SendFacebook:".Length));
+                Assert.Equal(new[] { "visitor", "secret", "Hi", "Mirror", "Lobby" },
+                    new[] { "Username", "Password", "Message", "AlbumName", "AlbumLocation" }.Select(k => (string)sent[k]));
+
+                launcher.Send(() => got.Count >= 3, "DorvaRoEvent:OnLoginSucceeded:", "DorvaRoEvent:OnLoginFailed:{\"ErrorMessage\":\"Wrong password\"}",
+                    "DorvaRoEvent:OnLoginTimeout:{\"ErrorMessage\":\"No answer\"}");
+                Assert.Equal(new[] { "succeed ", "failed Wrong password", "timeout No answer" }, got);
+            }
+        }
+
+        // WebHandle, the development pipe client: P connects to the SelveLio pipe, Space sends "message" and
+        // the server's reply line is logged. P again after "Server not running" tries again.
+        [Fact]
+        public void WebHandleExchangesALineWithItsPipeServerAndTriesAgainAfterItWasMissing()
+        {
+            TextWriter console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(log));
+            Func<Func<bool>, bool> within = done => SpinWait.SpinUntil(done, 5000);
+            Func<string, int> logged = text => log.ToString().Split('\n').Count(l => l.Contains(text));
+            try
+            {
+                PlayerLoop.Reset();
+                new GameObject("WebHandle").AddComponent<WebHandle>();
+                PlayerLoop.Frame(0);
+                Input.SimulateKeyDown(KeyCode.P);
+                PlayerLoop.Frame(0);
+                Assert.True(within(() => logged("Finished") == 1));
+                Assert.Equal(1, logged("[IPC] Server not running"));
+
+                using (var server = LauncherPipes.Listen("SelveLio", PipeDirection.InOut))
+                {
+                    Assert.True(within(() =>
+                    {
+                        Input.SimulateKeyDown(KeyCode.P);
+                        PlayerLoop.Frame(0);
+                        return logged("Starting new thread") == 2;
+                    }));
+                    Assert.True(server.WaitForConnectionAsync().Wait(5000));
+                    Input.SimulateKeyDown(KeyCode.Space);
+                    PlayerLoop.Frame(0);
+                    Task<string> line = new StreamReader(server).ReadLineAsync();
+                    Assert.True(line.Wait(5000));
+                    Assert.Equal("message", line.Result);
+                    new StreamWriter(server) { AutoFlush = true }.WriteLine("hello from the pipe");
+                    Assert.True(within(() => logged("hello from the pipe") == 1));
+                }
+            }
+            finally
+            {
+                PlayerLoop.Reset();
+                Console.SetOut(console);
             }
         }
     }

@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using LorbeRel;
+using LorbeRel.Database;
+using LorbeRel.Model;
+using Newtonsoft.Json.Linq;
+using Portal;
+using UnityEngine;
+using Xunit;
+
+namespace MagicMirror.Tests
+{
+    // A kiosk with its data folder (so MainDatabase.db) in a new temporary folder, the outside hosts
+    // routed to a stubs/Portal on a free loopback port by http_proxy (as a kiosk run is), a device, a schedule
+    // media and no launcher. Dispose quits the frame loop (DatabaseManager closes the file), puts the
+    // proxy back and drops the singletons it used.
+    internal sealed class KioskStore : IDisposable
+    {
+        public readonly string DataPath = Path.Combine(Path.GetTempPath(), "mm-store-" + Guid.NewGuid().ToString("N"));
+        public readonly string DeviceId = Guid.NewGuid().ToString();
+        public readonly MMMedia Media = new MMMedia { Id = Guid.NewGuid().ToString(), Name = "Photobooth" };
+        public PortalServer Portal;
+        // One port for the test run: Mono's HttpClient (UnityWebRequest) may keep the proxy it read.
+        private static readonly int _port = PortalServer.FreePort();
+        private readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
+        private readonly string _httpProxy = Environment.GetEnvironmentVariable("http_proxy");
+        private readonly string _noProxy = Environment.GetEnvironmentVariable("no_proxy");
+
+        public KioskStore(int bridgePort = 0)
+        {
+            PlayerLoop.Reset();
+            Application.dataPath = DataPath;
+            Directory.CreateDirectory(DataPath);
+            Portal = new PortalServer(_port, bridgePort, Path.Combine(DataPath, "portal"));
+            Portal.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + _port);
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + _port);
+            Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+            MMPipeUtils.PipeReaderName = "mm-store-to-kiosk-" + Guid.NewGuid().ToString("N");
+            MMPipeUtils.PipeWriterName = "mm-store-from-kiosk-" + Guid.NewGuid().ToString("N");
+            new DorvaRoInterop { Device = new Device { Id = DeviceId }, MMPipeControl = new MMPipeControl() };
+            LorbeRel.MagicMirror.Main.DataManager = new Schedule { MediaData = Media };
+            LorbeRel.MagicMirror.Main.RenewUserSession();
+        }
+
+        public string WriteMedia(string name)
+        {
+            string path = Path.Combine(DataPath, name);
+            File.WriteAllBytes(path, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
+            return path;
+        }
+
+        // Runs frames of dt simulated seconds (network answers arrive on their own threads) until
+        // done() or 15 s of real time.
+        public static bool Until(Func<bool> done, float dt = 0.05f)
+        {
+            var clock = Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < 15)
+            {
+                if (done())
+                    return true;
+                PlayerLoop.Frame(dt);
+                Thread.Sleep(5);
+            }
+            return done();
+        }
+
+        // Half a second of frames, for answers that may still be on their way.
+        public static void Settle()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                PlayerLoop.Frame(0.05f);
+                Thread.Sleep(25);
+            }
+        }
+
+        // Stored times keep whole seconds (the plug-in's text format), so a row tried in this second
+        // is due again for a worker only from the next one.
+        public static void NextSecond()
+        {
+            Thread.Sleep(1100);
+        }
+
+        // Lets the frame loop pass the given simulated seconds (the workers' delays).
+        public static void Pass(float seconds)
+        {
+            PlayerLoop.Frames((int)Math.Ceiling(seconds / 0.25f), 0.25f);
+        }
+
+        public void Dispose()
+        {
+            Application.Quit();
+            PlayerLoop.Frame(0);
+            PlayerLoop.Reset();
+            WebRequest.DefaultWebProxy = _proxy;
+            Environment.SetEnvironmentVariable("http_proxy", _httpProxy);
+            Environment.SetEnvironmentVariable("no_proxy", _noProxy);
+            Portal.Dispose();
+            Singletons.Clear();
+            try { Directory.Delete(DataPath, true); } catch (IOException) { }
+        }
+
+        private sealed class Device : IDeviceManager
+        {
+            public string Id { get; set; }
+        }
+
+        private sealed class Schedule : IScheduleDataManager
+        {
+            public MMMedia MediaData { get; set; }
+            public MMPlaylist PlaylistData { get; set; }
+            public MMPlaylistSchedule PlaylistScheduleData { get; set; }
+            public bool AppInUse { get; set; }
+            public string AppDataString => "";
+            public string GetEventTotalRunTime() => "";
+            public bool IsInteractable => true;
+            public void RemoveInteractableBlocker() { }
+        }
+
+        // ServerLogManager and SharingManager keep their instance in a protected static field.
+        private sealed class Singletons : ServerLogManager
+        {
+            public static void Clear()
+            {
+                _instance = null;
+                SharingSingleton.Clear();
+            }
+        }
+
+        private sealed class SharingSingleton : SharingManager
+        {
+            private SharingSingleton() { }
+            public static void Clear() => _instance = null;
+        }
+    }
+
+    public class DatabaseTests
+    {
+        // The five-minute push: general usage rows go to usage-sync and are marked synced on its
+        // "received"; way-finding rows go to the way-finding portal and are marked on "UsageLog received".
+        [Fact]
+        public void PushSendsUnsyncedUsageRowsOnceAndMarksThemSynced()
+        {
+            using (var kiosk = new KioskStore())
+            {
+                DatabaseManager.Instance.CreateGeneralUsageLog(new GeneralUsageLog { Type = "Touch", Content = "Start" });
+                DatabaseManager.Instance.CreateGeneralUsageLog(new GeneralUsageLog { Type = "Touch", Content = "Share" });
+                Assert.True(DatabaseManager.Instance.PushGeneralUsageLogToServer());
+                var pushed = (JArray)kiosk.Portal.Received("pushgeneralusagelog").Single();
+                Assert.Equal(new[] { "Start", "Share" }, pushed.Select(row => (string)row["Content"]));
+                Assert.Equal(kiosk.DeviceId, (string)pushed[0]["DeviceId"]);
+                Assert.Equal(kiosk.Media.Id, (string)pushed[0]["MediaId"]);
+                Assert.False(DatabaseManager.Instance.PushGeneralUsageLogToServer());
+                Assert.Single(kiosk.Portal.Received("pushgeneralusagelog"));
+
+                var type = typeof(MMPipeControl).Assembly.GetType("Assets.WayFindingDB.WayFindingDB");
+                object wayFinding = Activator.CreateInstance(type, true);
+                object usage = Activator.CreateInstance(type.GetNestedType("wayFindingUsage"));
+                usage.GetType().GetProperty("type").SetValue(usage, "shop");
+                usage.GetType().GetProperty("name").SetValue(usage, "Cafe");
+                usage.GetType().GetProperty("createdDateTime").SetValue(usage, DateTime.Now);
+                type.GetMethod("InsertDB").Invoke(wayFinding, new[] { usage });
+                type.GetMethod("PushLocalDB2Server").Invoke(wayFinding, null);
+                type.GetMethod("PushLocalDB2Server").Invoke(wayFinding, null);
+                var wayFindingPushes = kiosk.Portal.Received("pushwf_usagelog");
+                Assert.Equal("Cafe", (string)((JArray)wayFindingPushes.Single())[0]["name"]);
+            }
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using LorbeRel;
+using Xunit;
+
+namespace MagicMirror.Tests
+{
+    // Job 20: PrintingManager prints through Mono's System.Drawing.Printing, which prints through CUPS.
+    // .ci/run makes Debian's cups-pdf the default printer; it writes each job as a PDF (named with its
+    // job id) into the PDF folder of the printing user's home.
+    public class PrintTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "mm-print-" + Guid.NewGuid().ToString("N"));
+
+        // A kiosk not registered yet: the print command carries empty ids.
+        sealed class UnregisteredDevice : IDeviceManager
+        {
+            public string Id => Guid.Empty.ToString();
+        }
+
+        public PrintTests()
+        {
+            Directory.CreateDirectory(_dir);
+            new DorvaRoInterop { Device = new UnregisteredDevice() };
+        }
+
+        public void Dispose()
+        {
+            new DorvaRoInterop();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        string Photo(string name, int width, int height, Color color)
+        {
+            var path = Path.Combine(_dir, name);
+            using (var bitmap = new Bitmap(width, height))
+            {
+                using (var g = Graphics.FromImage(bitmap)) g.Clear(color);
+                bitmap.Save(path, ImageFormat.Png);
+            }
+            return path;
+        }
+
+        static string PdfFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF"); }
+        }
+
+        static string[] Pdfs()
+        {
+            return Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, "*.pdf") : new string[0];
+        }
+
+        static bool Complete(string pdf)
+        {
+            try
+            {
+                var text = File.ReadAllText(pdf, Encoding.ASCII);
+                return text.TrimEnd().EndsWith("%%EOF");
+            }
+            catch (IOException) { return false; }
+        }
+
+        [Fact]
+        public void EachPhotoIsPrintedOnItsOwnPage()
+        {
+            var before = new HashSet<string>(Pdfs());
+            var photos = new[] { Photo("landscape.png", 300, 200, Color.Red), Photo("portrait.png", 200, 300, Color.Blue) };
+
+            new PrintingManager().PrintPhoto(1, photos);
+
+            // cups-pdf writes the jobs one after another, in the background.
+            var clock = Stopwatch.StartNew();
+            List<string> printed;
+            do
+            {
+                Thread.Sleep(200);
+                printed = Pdfs().Where(p => !before.Contains(p)).ToList();
+            }
+            while ((printed.Count < photos.Length || !printed.All(Complete)) && clock.Elapsed.TotalSeconds < 60);
+            Assert.True(printed.Count == photos.Length, "expected a PDF per photo in " + PdfFolder + " (CUPS with cups-pdf as the default printer)");
+
+            foreach (var pdf in printed)
+            {
+                var text = File.ReadAllText(pdf, Encoding.ASCII);
+                Assert.Single(Regex.Matches(text, @"/Type\s*/Page\b(?!s)"));
+                Assert.Matches(@"/Subtype\s*/Image", text);
+                File.Delete(pdf);
+            }
+        }
+    }
+}
