@@ -12,8 +12,8 @@ using UnityEngine.Networking;
 using LorbeRel;
 
 /// <summary>
-/// A LAN session between kiosks over TCP on networkPort: one kiosk hosts, others connect by IP.
-/// A prefab spawned on the host is instantiated there and, by name, on every connected client that
+/// A LAN session between kiosks over TCP on networkPort: one kiosk hosts, others connect by IP
+/// (connected once the host has welcomed them). A prefab spawned on the host is instantiated there and, by name, on every connected client that
 /// registered a prefab of that name. Socket work runs on worker threads; the callbacks and the
 /// instantiation run in Update on the main thread.
 /// </summary>
@@ -111,7 +111,12 @@ public class CustomNetworkManager : NetworkManager, INetworkManager
                 while (true)
                 {
                     var client = listener.AcceptTcpClient();
-                    lock (_clients) _clients.Add(client);
+                    lock (_clients)
+                    {
+                        // An empty line welcomes the client: from then on it gets the spawns.
+                        client.GetStream().Write(new[] { (byte)'\n' }, 0, 1);
+                        _clients.Add(client);
+                    }
                 }
             }
             catch (Exception) { }
@@ -141,11 +146,15 @@ public class CustomNetworkManager : NetworkManager, INetworkManager
             try
             {
                 connection.Connect(IPAddress.Parse(ip), networkPort);
-                OnMain(() => { if (OnClientIsConnected != null) OnClientIsConnected(); });
                 var reader = new StreamReader(connection.GetStream(), Encoding.UTF8);
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
+                    if (line.Length == 0)
+                    {
+                        OnMain(() => { if (OnClientIsConnected != null) OnClientIsConnected(); });
+                        continue;
+                    }
                     var name = line;
                     OnMain(() =>
                     {

@@ -119,7 +119,7 @@ public class LoggerTool : LoggerManager, ILoggerTool, IDllTool
         NLog.LayoutRenderers.LayoutRenderer.Register("appstate", (logEvent) =>
         {
             AppController controller;
-            State.AppState state;
+            LorbeRel.State.AppState state;
             return (controller = AppController.Main) && (state = controller.MainState) ? state.StateName : null;
         });
         NLog.LayoutRenderers.LayoutRenderer.Register("duration", (logEvent) =>

@@ -1037,10 +1037,14 @@ public class MagicMirrorManager: MonoBehaviour
         {
             Debug.Log("CloseConsumeRabbitmq");
             channel.Close();
+            // Forgotten once closed: after a failed reconnect the next media change would close
+            // them again, and a closed connection throws there.
+            channel = null;
 
             if (connection != null)
             {
                 connection.Close();
+                connection = null;
             }
         }
     }

@@ -155,7 +155,7 @@ namespace LorbeRel.Video
 
         public bool IsDisplaying()
         {
-            return isActiveAndEnabled && (_frames != null || (_player && _player.IsPlaying) || (texture != null && !(_player && _player.VideoPath != null)));
+            return isActiveAndEnabled && HasContent();
         }
 
         public bool HasContent()

@@ -65,6 +65,7 @@ namespace UnityPlayer
             liveViewController.liveViewImage = Child(liveView, "LiveViewImage").AddComponent<RawImage>();
 
             var magicMirror = BuildMagicMirror(roots, browser.gameObject);
+            Root(roots, "ModMain").AddComponent<ModMain>();
 
             var sidePanel = Canvas(roots, "SidePanel", 10);
             var sideController = sidePanel.AddComponent<SidePanelController>();

@@ -123,7 +123,7 @@ namespace UnityPlayer
             var text = new StringBuilder();
             foreach (var label in FindObjectsOfType<Text>())
             {
-                if (!label.isActiveAndEnabled || string.IsNullOrEmpty(label.text) || Alpha(label.transform) <= 0f) continue;
+                if (!label.isActiveAndEnabled || string.IsNullOrEmpty(label.text) || Alpha(label.transform) < VisibleAlpha) continue;
                 text.AppendLine(Path(label.transform) + ": " + label.text);
             }
             var controller = WebBrowserController.Instance;
@@ -134,14 +134,17 @@ namespace UnityPlayer
             return text.Length == 0 ? "(no text shown)" : text.ToString().TrimEnd();
         }
 
+        /// <summary>Below this opacity (of its CanvasGroups together) a text counts as not shown.</summary>
+        const float VisibleAlpha = 0.01f;
+
         /// <summary>
-        /// Objects of that name a touch can reach: active, and under no CanvasGroup that is
-        /// transparent or lets touches through.
+        /// Objects of that name a touch can reach: active, and under no CanvasGroup that lets
+        /// touches through.
         /// </summary>
         static IEnumerable<T> Reachable<T>(string name) where T : Component
         {
             return FindObjectsOfType<T>().Where(c => c.gameObject.name == name && c.gameObject.activeInHierarchy
-                && Alpha(c.transform) > 0f && BlocksRaycasts(c.transform));
+                && BlocksRaycasts(c.transform));
         }
 
         static float Alpha(Transform transform)

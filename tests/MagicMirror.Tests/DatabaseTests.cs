@@ -17,9 +17,9 @@ using Xunit;
 namespace MagicMirror.Tests
 {
     // A kiosk with its data folder (so MainDatabase.db) in a new temporary folder, the outside hosts
-    // routed to a stubs/Portal on a free loopback port by http_proxy (as a kiosk run is), a device, a schedule
-    // media and no launcher. Dispose quits the frame loop (DatabaseManager closes the file), puts the
-    // proxy back and drops the singletons it used.
+    // routed by http_proxy (as in a kiosk run) to a stubs/Portal on a free loopback port, a device, a
+    // schedule media and no launcher. Dispose quits the frame loop (DatabaseManager closes the file),
+    // puts the proxy and pipe names back and drops the singletons it used.
     internal sealed class KioskStore : IDisposable
     {
         public readonly string DataPath = Path.Combine(Path.GetTempPath(), "mm-store-" + Guid.NewGuid().ToString("N"));
@@ -31,6 +31,7 @@ namespace MagicMirror.Tests
         private readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
         private readonly string _httpProxy = Environment.GetEnvironmentVariable("http_proxy");
         private readonly string _noProxy = Environment.GetEnvironmentVariable("no_proxy");
+        private readonly string _pipeReader = MMPipeUtils.PipeReaderName, _pipeWriter = MMPipeUtils.PipeWriterName;
 
         public KioskStore(int bridgePort = 0)
         {
@@ -44,8 +45,9 @@ namespace MagicMirror.Tests
             Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
             MMPipeUtils.PipeReaderName = "mm-store-to-kiosk-" + Guid.NewGuid().ToString("N");
             MMPipeUtils.PipeWriterName = "mm-store-from-kiosk-" + Guid.NewGuid().ToString("N");
-            new DorvaRoInterop { Device = new Device { Id = DeviceId }, MMPipeControl = new MMPipeControl() };
-            LorbeRel.MagicMirror.Main.DataManager = new Schedule { MediaData = Media };
+            new DorvaRoInterop { Device = new MMDeviceManager { Id = DeviceId }, MMPipeControl = new MMPipeControl() };
+            MMScheduleDataManager.Instance.MediaData = Media;
+            LorbeRel.MagicMirror.Main.DataManager = MMScheduleDataManager.Instance;
             LorbeRel.MagicMirror.Main.RenewUserSession();
         }
 
@@ -103,28 +105,18 @@ namespace MagicMirror.Tests
             Environment.SetEnvironmentVariable("http_proxy", _httpProxy);
             Environment.SetEnvironmentVariable("no_proxy", _noProxy);
             Portal.Dispose();
-            Singletons.Clear();
+            MMPipeUtils.PipeReaderName = _pipeReader;
+            MMPipeUtils.PipeWriterName = _pipeWriter;
+            new DorvaRoInterop();
+            MMScheduleDataManager.Instance.MediaData = null;
+            LorbeRel.MagicMirror.Main.DataManager = null;
+            ClearSingletons();
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }
 
-        private sealed class Device : IDeviceManager
-        {
-            public string Id { get; set; }
-        }
-
-        private sealed class Schedule : IScheduleDataManager
-        {
-            public MMMedia MediaData { get; set; }
-            public MMPlaylist PlaylistData { get; set; }
-            public MMPlaylistSchedule PlaylistScheduleData { get; set; }
-            public bool AppInUse { get; set; }
-            public string AppDataString => "";
-            public string GetEventTotalRunTime() => "";
-            public bool IsInteractable => true;
-            public void RemoveInteractableBlocker() { }
-        }
-
         // ServerLogManager and SharingManager keep their instance in a protected static field.
+        public static void ClearSingletons() => Singletons.Clear();
+
         private sealed class Singletons : ServerLogManager
         {
             public static void Clear()

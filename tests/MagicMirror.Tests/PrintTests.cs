@@ -49,14 +49,19 @@ namespace MagicMirror.Tests
             return path;
         }
 
-        static string PdfFolder
+        // cups-pdf writes into ~/PDF of the job's user as the passwd file names it (/root/PDF for root).
+        static IEnumerable<string> PdfFolders()
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF"); }
+            var homes = new List<string> { Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) };
+            if (File.Exists("/etc/passwd"))
+                homes.AddRange(File.ReadAllLines("/etc/passwd").Select(l => l.Split(':'))
+                    .Where(f => f.Length > 5 && f[0] == Environment.UserName).Select(f => f[5]));
+            return homes.Select(h => Path.Combine(h, "PDF")).Distinct();
         }
 
         static string[] Pdfs()
         {
-            return Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, "*.pdf") : new string[0];
+            return PdfFolders().Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "*.pdf")).ToArray();
         }
 
         static bool Complete(string pdf)
@@ -86,7 +91,7 @@ namespace MagicMirror.Tests
                 printed = Pdfs().Where(p => !before.Contains(p)).ToList();
             }
             while ((printed.Count < photos.Length || !printed.All(Complete)) && clock.Elapsed.TotalSeconds < 60);
-            Assert.True(printed.Count == photos.Length, "expected a PDF per photo in " + PdfFolder + " (CUPS with cups-pdf as the default printer)");
+            Assert.True(printed.Count == photos.Length, "expected a PDF per photo in " + string.Join(" or ", PdfFolders()) + " (CUPS with cups-pdf as the default printer)");
 
             foreach (var pdf in printed)
             {
