@@ -169,7 +169,7 @@ public class LanguagePanelController : MonoBehaviour
     private Toggle CreateButton (string iconPath, string selectPath, UnityEngine.Events.UnityAction<bool> onValuChanged)
     {
         var lang = Instantiate(TemplateButton, MainGroup);
-        var toggle = lang.GetComponentInChildren<Toggle>();
+        var toggle = lang.GetComponentInChildren<Toggle>(true);
         (toggle.targetGraphic as MediaPlayerGUI).Display(iconPath);
         ((MediaPlayerGUI)toggle.graphic).Display(selectPath);
 

@@ -223,11 +223,12 @@ public class LoggerTool : LoggerManager, ILoggerTool, IDllTool
                            CurrentDateTime.Year + "_" + CurrentDateTime.Month.ToString("00") + "_" +
                            CurrentDateTime.Day.ToString("00"));
 
-        // When the data path has no /Assets segment, the data folder's own name is put in front of
-        // the path.
+        // When the data path has no /Assets segment, the log folder is inside the data folder, so the
+        // data folder's full path is put in front (NLog reads a relative name from the program's
+        // folder, not from the data folder's parent).
         if (!Application.dataPath.Contains("/Assets"))
         {
-            fileName = Path.Combine(Path.GetFileName(Application.dataPath.TrimEnd(Path.DirectorySeparatorChar)), fileName);
+            fileName = Path.Combine(Application.dataPath.TrimEnd(Path.DirectorySeparatorChar), fileName);
         }
 
 

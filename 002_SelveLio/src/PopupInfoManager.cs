@@ -136,7 +136,7 @@ public class PopupInfoManager : MonoBehaviour, IPopupInfoManager
 
     public void LoadPopupInfoObject(string popupObjCategory, string popupAssetName = "")
     {
-        var popup = DorvaRoInterop.Instance.ModAssetManager.GetAsset(popupObjCategory,
+        var popup = ModAssetManager.Instance.GetAsset(popupObjCategory,
             popupAssetName.IsNullOrEmpty() ? popupObjCategory : popupAssetName);
         AddPopup(popup);
     }

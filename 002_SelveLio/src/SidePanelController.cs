@@ -1,3 +1,4 @@
+using KinectLibs;
 using LorbeRel;
 using LorbeRel.Model;
 using LorbeRel.Video;
@@ -107,8 +108,8 @@ public class SidePanelController : MonoBehaviour
                 toggleGroup.allowSwitchOff = true;
             }
 
-            LayoutButtons.Values.All(button => button.isOn = false);
-            MediaButtons.Values.All(button => button.isOn = false);
+            LayoutButtons.Values.ToList().ForEach(button => button.isOn = false);
+            MediaButtons.Values.ToList().ForEach(button => button.isOn = false);
 
             if (toggleGroup)
             {
@@ -258,7 +259,7 @@ public class SidePanelController : MonoBehaviour
     {
         var button = Instantiate(TemplateButton, MainGroup);
 
-        var toggle = button.GetComponentInChildren<Toggle>();
+        var toggle = button.GetComponentInChildren<Toggle>(true);
 
         var targetImage = (MediaPlayerGUI)(object)toggle.targetGraphic;
         if (targetImage)

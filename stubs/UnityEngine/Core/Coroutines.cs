@@ -126,6 +126,8 @@ namespace UnityEngine
                     co.m_Stack.Push(nested);   // runs at once, as Unity runs a nested enumerator (and a CustomYieldInstruction's keepWaiting)
                     continue;
                 }
+                var other = y as Coroutine;
+                if (other != null && other.m_RanToEnd) continue;   // a coroutine that already ran to its end: go on at once
                 co.m_Wait = y;
                 var wfs = y as WaitForSeconds;
                 if (wfs != null) co.m_ResumeAt = Time.time + wfs.m_Seconds;
