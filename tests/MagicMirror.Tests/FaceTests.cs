@@ -100,7 +100,8 @@ namespace MagicMirror.Tests
                 dlib.SetCamera(camera);
                 dlib.RegisteredFaceLandmarkId(KinectFrames.UserId, 10f);
 
-                Assert.True(PlayerLoop.Until(() => dlib.GetFaceLandmark(KinectFrames.UserId).Count > 0, 100, 1f / 30f));
+                // The model file loads on a background thread (Loom): frames run until then, in real time.
+                Assert.True(KioskStore.Until(() => dlib.GetFaceLandmark(KinectFrames.UserId).Count > 0, 1f / 30f));
                 var points = dlib.GetFaceLandmark(KinectFrames.UserId);
                 Assert.Equal(76, points.Count);
                 Assert.True(points[0].x < points[16].x);

@@ -110,5 +110,39 @@ namespace MagicMirror.Tests
             Assert.Equal("Welcome", value.Value);
             value.Dispose();
         }
+
+        [Fact]
+        public void LanguageJsonAndTheFallbacksOfTextAndImage()
+        {
+            var app = MMApplication.Instance;
+            app.MediaId = "m1";
+            app.MediaIsApp = true;
+            var folder = app.MediaAssetPath;
+            Image(folder + "banner_fr.png", 6);
+            File.WriteAllText(folder + "Language.json", "{\"Languages\":[" +
+                "{\"Code\":\"fr\",\"Items\":{\"title\":\"Bonjour\",\"banner\":\"banner_fr.png\"}}," +
+                "{\"Code\":\"de\",\"Items\":{\"banner\":\" null \"}}," +
+                "{\"Code\":\"ja\",\"Items\":{\"banner\":\"missing.png\"}}]}");
+            var title = Child(null, "Title").AddComponent<Text>();
+            title.text = "Title";
+            title.gameObject.AddComponent<LocalizedText>().Key = "title";
+            var banner = Child(null, "Banner").AddComponent<RawImage>();
+            var designed = banner.texture = new Texture2D(3, 2);
+            banner.gameObject.AddComponent<LocalizedImage>().Key = "banner";
+            PlayerLoop.Frame(0.02f);
+
+            // Without English the first language is chosen.
+            LocalizationManager.Instance.LoadLocalizedData(folder + "Language.json");
+            Assert.Equal("fr", LocalizationManager.Instance.LanguageCode);
+            Assert.Equal("Bonjour", title.text);
+            Assert.Equal(6, banner.texture.width);
+            // A missing key gives the scene's text; "Null" clears the image, a missing file restores it.
+            LocalizationManager.Instance.ChangeLanguage("de");
+            Assert.Equal("Title", title.text);
+            Assert.Null(banner.texture);
+            LocalizationManager.Instance.ChangeLanguage("ja");
+            Assert.Same(designed, banner.texture);
+            Assert.Equal("Hi", LocalizedValue.CreateLocalizedValue("{title:Hi}").Value);
+        }
     }
 }

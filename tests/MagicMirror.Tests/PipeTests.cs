@@ -212,11 +212,13 @@ namespace MagicMirror.Tests
         [Fact]
         public void WebHandleExchangesALineWithItsPipeServerAndTriesAgainAfterItWasMissing()
         {
-            TextWriter console = Console.Out;
+            TextWriter console = System.Console.Out;
             var log = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(log));
+            // The pipe thread writes while the test reads: both under the synchronized writer's lock.
+            TextWriter synced = TextWriter.Synchronized(log);
+            System.Console.SetOut(synced);
             Func<Func<bool>, bool> within = done => SpinWait.SpinUntil(done, 5000);
-            Func<string, int> logged = text => log.ToString().Split('\n').Count(l => l.Contains(text));
+            Func<string, int> logged = text => { lock (synced) return log.ToString().Split('\n').Count(l => l.Contains(text)); };
             try
             {
                 PlayerLoop.Reset();
@@ -248,7 +250,7 @@ namespace MagicMirror.Tests
             finally
             {
                 PlayerLoop.Reset();
-                Console.SetOut(console);
+                System.Console.SetOut(console);
             }
         }
     }

@@ -83,12 +83,24 @@ namespace MagicMirror.Tests
             using (var channel = connection.CreateModel())
             {
                 channel.QueueDeclare("mm-log", true, false, false, null);
-                channel.QueuePurge("mm-log");
                 ServerLogManager.Instance.CreatePulsarClickLog(DBModelBase.Categories.DirectLink, "Url: app:Quiz");
 
-                BasicGetResult message = null;
-                Assert.True(KioskStore.Until(() => (message = channel.BasicGet("mm-log", true)) != null));
-                var body = JObject.Parse(Encoding.UTF8.GetString(message.Body.ToArray()));
+                // The queue is shared (kiosk runs on this machine, earlier runs): this kiosk's message is the
+                // one with its media id. Others stay unacknowledged and go back when the channel closes.
+                JObject body = null;
+                Assert.True(KioskStore.Until(() =>
+                {
+                    BasicGetResult message;
+                    while (body == null && (message = channel.BasicGet("mm-log", false)) != null)
+                    {
+                        var queued = JObject.Parse(Encoding.UTF8.GetString(message.Body.ToArray()));
+                        if ((string)queued["data"]?["MediaId"] != kiosk.Media.Id)
+                            continue;
+                        channel.BasicAck(message.DeliveryTag, false);
+                        body = queued;
+                    }
+                    return body != null;
+                }));
                 Assert.Equal("DirectLink", (string)body["data"]["Category"]);
                 Assert.Equal(kiosk.Media.Id, (string)body["data"]["MediaId"]);
                 Assert.Equal("Url: app:Quiz", (string)body["data"]["Data"]["Content"]);

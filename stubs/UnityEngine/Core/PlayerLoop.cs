@@ -15,7 +15,8 @@
  *                                 creates its root objects (they land in the new scene).
  *
  * A frame: pending scene loads/unloads; Input; Start for scripts not started yet; FixedUpdate; Update;
- * coroutines (yield null, WaitForSeconds, WaitUntil ... resume here); LateUpdate;
+ * coroutines (yield null, WaitForSeconds, WaitUntil ... resume here); work posted to the main thread's
+ * SynchronizationContext (WebClient's completion events; Frame and Reset make it the thread's); LateUpdate;
  * WaitForEndOfFrame coroutines; Destroy()ed objects go. After the frame in which Application.Quit was
  * called: OnApplicationQuit, then every object is destroyed (OnDisable, OnDestroy).
  *
@@ -50,6 +51,7 @@ namespace UnityEngine
         {
             if (s_Quitted) return;
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            UnitySynchronizationContext.Install();
             double now = s_Clock.Elapsed.TotalSeconds;
             if (deltaTime < 0f) deltaTime = s_LastFrame < 0 ? 0.02f : (float)(now - s_LastFrame);
             s_LastFrame = now;
@@ -61,6 +63,7 @@ namespace UnityEngine
             Engine.UpdatePass("FixedUpdate");
             Engine.UpdatePass("Update");
             Coroutines.Pass("update");
+            UnitySynchronizationContext.ExecuteTasks();
             Engine.UpdatePass("LateUpdate");
             Coroutines.Pass("end");
             Engine.DestroyPass();
@@ -130,6 +133,8 @@ namespace UnityEngine
             s_Quitted = false;
             s_LastFrame = -1;
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            UnitySynchronizationContext.Retire();
+            UnitySynchronizationContext.Install();
         }
     }
 }
