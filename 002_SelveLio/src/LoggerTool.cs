@@ -13,9 +13,10 @@ using ULogger = NLog.Logger;
 public class LoggerTool : LoggerManager, ILoggerTool, IDllTool
 {
     /// <summary>
-    /// Logs go to a Logs folder beside the Assets folder, or beside the data folder in a build.
+    /// Logs go to a Logs folder beside the Assets folder, or inside the data folder in a build; read
+    /// when the logger starts, so it follows the data folder in force then.
     /// </summary>
-    protected static string LogPath = Application.dataPath.Replace("/Assets", "") + "/Logs/";
+    protected static string LogPath { get { return Application.dataPath.Replace("/Assets", "") + "/Logs/"; } }
     protected static string LogFile = "Log_[d].log";
 
     private bool Initialized;

@@ -1241,6 +1241,8 @@ public class MagicMirrorManager: MonoBehaviour
         else
         {
             ModManager.Instance.UnloadAsync();
+            // With no media (unloaded, or no schedule in force) the last web page is hidden too.
+            WebBrowserController.Instance.browser.gameObject.SetActive(false);
         }
     }
 

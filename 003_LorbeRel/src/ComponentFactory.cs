@@ -17,26 +17,26 @@ public partial class ComponentFactory
     /// </summary>
     public static IBrowser AddBrowserComponent(GameObject targetObject)
     {
-        IBrowser inst = targetObject.AddComponent<OfflineBrowser.Browser>();
+        IBrowser inst = targetObject.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
         return inst;
     }
 
     public static IBrowser AddBrowserGUIComponent(GameObject targetObject)
     {
-        IBrowser inst = targetObject.AddComponent<OfflineBrowser.BrowserGUI>();
+        IBrowser inst = targetObject.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
         return inst;
     }
 
     public static IBrowser AddKeyboard(GameObject targetKeyboard)
     {
         // The keyboard component is returned as IBrowser, so it must implement that interface.
-        IBrowser inst = targetKeyboard.AddComponent<LorbeRel.Components.Keyboard.OtherScripts.Keybrd>();
+        IBrowser inst = targetKeyboard.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
         return inst;
     }
     // Providers implementations
     public static IProMediaPlayer AddMediaPlayer(GameObject targetObject)
     {
-        IProMediaPlayer inst = targetObject.AddComponent<ProMediaPlayer>();
+        IProMediaPlayer inst = targetObject.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
         return inst;
     }
 }

@@ -70,7 +70,6 @@ namespace UnityPlayer
             var sidePanel = Canvas(roots, "SidePanel", 10);
             var sideController = sidePanel.AddComponent<SidePanelController>();
             sideController.MainGroup = Child(sidePanel, "MainGroup").transform;
-            sideController.MainGroup.gameObject.AddComponent<ToggleGroup>();
             sideController.TemplateButton = IconToggle(sideController.MainGroup.gameObject, "SideButton");
 
             var languagePanel = Canvas(roots, "LanguagePanel", 10);
@@ -194,13 +193,14 @@ namespace UnityPlayer
         }
 
         /// <summary>
-        /// A menu toggle whose normal and selected icons are MediaPlayerGUIs (the side and language
-        /// panels clone it).
+        /// A menu toggle, one of its parent's toggle group, whose normal and selected icons are
+        /// MediaPlayerGUIs (the side and language panels clone it).
         /// </summary>
         static GameObject IconToggle(GameObject parent, string name)
         {
             var go = Child(parent, name);
             var toggle = go.AddComponent<Toggle>();
+            toggle.group = parent.GetComponent<ToggleGroup>() ?? parent.AddComponent<ToggleGroup>();
             toggle.targetGraphic = Child(go, "Icon").AddComponent<MediaPlayerGUI>();
             toggle.graphic = Child(go, "SelectedIcon").AddComponent<MediaPlayerGUI>();
             Label(go, "Label", "");

@@ -3,7 +3,8 @@
 // next frame's Update, and the input they simulate is seen from the frame after. Commands:
 //   key F5                          presses a key for one frame
 //   key LeftShift+LeftAlt+RightArrow holds the first keys while the last one is pressed and let go
-//   click LoadButton[#n]            clicks the n-th (default first) reachable button or toggle of that name
+//   click LoadButton[#n]            clicks the n-th (default first, in hierarchy order) reachable button or
+//                                   toggle of that name
 //   choose JsonDropdown Device2.json chooses a dropdown option by its text or its index
 //   texts                           prints the visible UI texts (and the page the browser shows)
 //   quit                            Application.Quit
@@ -144,7 +145,20 @@ namespace UnityPlayer
         static IEnumerable<T> Reachable<T>(string name) where T : Component
         {
             return FindObjectsOfType<T>().Where(c => c.gameObject.name == name && c.gameObject.activeInHierarchy
-                && BlocksRaycasts(c.transform));
+                && BlocksRaycasts(c.transform)).OrderBy(c => Order(c.transform), StringComparer.Ordinal);
+        }
+
+        /// <summary>Sorts objects in hierarchy order: the root's name, then the sibling positions.</summary>
+        static string Order(Transform transform)
+        {
+            if (transform.parent == null) return transform.name;
+            int index = 0;
+            foreach (Transform sibling in transform.parent)
+            {
+                if (sibling == transform) break;
+                index++;
+            }
+            return Order(transform.parent) + "/" + index.ToString("D6");
         }
 
         static float Alpha(Transform transform)

@@ -11,6 +11,8 @@ using Xunit;
 
 namespace MagicMirror.Tests
 {
+    // Waits for an answer run frames of no simulated time (Until(..., 0)): the re-upload workers (due
+    // 30 s after ServerLogManager starts, then every 10 s) run only where a test lets the time pass.
     public class ServerLogTests
     {
         private static bool IsFree(int port)
@@ -40,7 +42,7 @@ namespace MagicMirror.Tests
                 ServerLogManager.Instance.UpdateEventStartPlayLog(kiosk.Media.Id, session, start);
                 ServerLogManager.Instance.UpdateEventEndPlayLog(kiosk.Media.Id, session, end);
 
-                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetEventPlayLog(kiosk.Media.Id, session).IsSync));
+                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetEventPlayLog(kiosk.Media.Id, session).IsSync, 0));
                 var sent = kiosk.Portal.Received("CreateMediaPlayLog").Single();
                 Assert.Equal(kiosk.Media.Id, (string)sent["MediaId"]);
                 Assert.Equal(session, (string)sent["Id"]);
@@ -60,13 +62,13 @@ namespace MagicMirror.Tests
             {
                 kiosk.Portal.Unavailable = true;
                 ServerLogManager.Instance.CreateClickLog(MMLog.ActionNames.ShowLayout, "Template: Menu");
-                Assert.True(KioskStore.Until(() => kiosk.Portal.Refused.Count == 1));
+                Assert.True(KioskStore.Until(() => kiosk.Portal.Refused.Count == 1, 0));
                 KioskStore.Settle();
                 Assert.Equal("ClickLog", DatabaseManager.Instance.GetUnuploadMMLogForReupload().LogType);
 
                 kiosk.Portal.Unavailable = false;
                 KioskStore.Pass(31);
-                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetUnuploadMMLogForReupload() == null));
+                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetUnuploadMMLogForReupload() == null, 0));
                 var sent = kiosk.Portal.Received("CreateMMLog").Single();
                 Assert.Equal("Template: Menu", (string)sent["Content"]);
                 Assert.Equal("ShowLayout", (string)sent["ActionName"]);

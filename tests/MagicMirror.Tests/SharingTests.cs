@@ -11,6 +11,9 @@ using Xunit;
 
 namespace MagicMirror.Tests
 {
+    // Waits for an answer run frames of no simulated time (Until(..., 0)): the resend and re-upload
+    // workers (due 30 s after SharingManager starts, then every 10 s) run only where a test lets the
+    // time pass, so none sends a row a second time while its first answer is on the way.
     public class SharingTests
     {
         // The visitor's photo is uploaded and the session's usage log stored and sent; then e-mail and
@@ -23,7 +26,7 @@ namespace MagicMirror.Tests
             SharingManager.Instance.UploadMedia(photo);
             LorbeRel.MagicMirror.Main.LogUsage();
             string session = LorbeRel.MagicMirror.Main.MainUser.SessionId;
-            Assert.True(KioskStore.Until(() => SharingManager.Instance.IsMediaUploaded(session) && ServerLogManager.Instance.UserUsageLogIsCreated(session)));
+            Assert.True(KioskStore.Until(() => SharingManager.Instance.IsMediaUploaded(session) && ServerLogManager.Instance.UserUsageLogIsCreated(session), 0));
             return photo;
         }
 
@@ -42,7 +45,7 @@ namespace MagicMirror.Tests
                 SharingManager.Instance.SendEmails(new List<string> { "visitor@example.com" }, session);
                 SharingManager.Instance.SendSMS("+15550100", session);
                 SharingManager.Instance.GetImageUrl();
-                Assert.True(KioskStore.Until(() => succeeded.Count >= 2 && url != null));
+                Assert.True(KioskStore.Until(() => succeeded.Count >= 2 && url != null, 0));
                 KioskStore.Settle();
 
                 Assert.Equal(2, succeeded.Count);
@@ -99,7 +102,7 @@ namespace MagicMirror.Tests
                 kiosk.Portal.Unavailable = true;
 
                 SharingManager.Instance.SendEmail("visitor@example.com", session);
-                Assert.True(KioskStore.Until(() => timeOut != null));
+                Assert.True(KioskStore.Until(() => timeOut != null, 0));
                 Assert.Equal("Email will be sent later", timeOut);
                 Assert.False(DatabaseManager.Instance.GetEmailSendLog(session, "visitor@example.com").IsSync);
 
@@ -126,10 +129,10 @@ namespace MagicMirror.Tests
                 DatabaseManager.Instance.UpdateEmailSendLog(row);
 
                 KioskStore.Pass(31);
-                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetEmailSendLog(session, "visitor@example.com").ErrorCount == SharingManager.EMAIL_MAX_ERROR - 1));
+                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetEmailSendLog(session, "visitor@example.com").ErrorCount == SharingManager.EMAIL_MAX_ERROR - 1, 0));
                 KioskStore.NextSecond();
                 KioskStore.Pass(11);
-                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetEmailSendLog(session, "visitor@example.com").ErrorCount == SharingManager.EMAIL_MAX_ERROR));
+                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetEmailSendLog(session, "visitor@example.com").ErrorCount == SharingManager.EMAIL_MAX_ERROR, 0));
                 KioskStore.Pass(130);
                 KioskStore.Settle();
 
@@ -152,7 +155,7 @@ namespace MagicMirror.Tests
                 string photo = kiosk.WriteMedia("IMG_private.png");
                 string session = LorbeRel.MagicMirror.Main.MainUser.SessionId;
                 SharingManager.Instance.UploadMedia(session, photo, true);
-                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetMediaUpload(photo).LastSyncDateTime != default(DateTime)));
+                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetMediaUpload(photo).LastSyncDateTime != default(DateTime), 0));
                 var row = DatabaseManager.Instance.GetMediaUpload(photo);
                 row.LastSyncDateTime = DateTime.Now.AddMinutes(-10);
                 DatabaseManager.Instance.UpdateMediaUpload(row);
@@ -163,7 +166,7 @@ namespace MagicMirror.Tests
 
                 kiosk.Portal.Unavailable = false;
                 KioskStore.Pass(11);
-                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetMediaUpload(photo).IsSync));
+                Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetMediaUpload(photo).IsSync, 0));
                 Assert.False(File.Exists(photo));
                 Assert.Equal("IMG_private.png", (string)kiosk.Portal.Received("UploadImageVideo").Single()["Name"]);
             }

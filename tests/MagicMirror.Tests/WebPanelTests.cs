@@ -13,7 +13,7 @@ namespace MagicMirror.Tests
     // Job 24: the browser panel (StandardWebBrowser with its WebBrowserGUI, WebKeyboard and QR code).
     public class WebPanelTests : IDisposable
     {
-        public WebPanelTests() { PlayerLoop.Reset(); }
+        public WebPanelTests() { PlayerLoop.Reset(); ComponentFactory.Instance = null; }
         public void Dispose() { PlayerLoop.Reset(); ComponentFactory.Instance = null; }
 
         private static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -40,6 +40,7 @@ namespace MagicMirror.Tests
         public void BrowserPanelLoadsGoesBackAndForwardAndShowsTheQrCodeOfThePage()
         {
             using (var site = new LoopbackWebSite("a.html", "<p>first</p>", "b.html", "<p>second</p>"))
+            using (var kiosk = new StartedKiosk())
             {
                 // The panel as its prefab holds it.
                 var panel = new GameObject("WebBrowserObject");
@@ -59,10 +60,11 @@ namespace MagicMirror.Tests
                 web.QREncoder = panel.AddComponent<QRCodeEncodeController>();
                 web.Load(site.Host + "a.html");
 
-                // The GUI and the keyboard wait for the program's component factory.
+                // The GUI and the keyboard wait for the program's component factory, which the kiosk's
+                // start makes.
                 PlayerLoop.Frames(3, 0.02f);
                 Assert.Null(gui.GetComponent<Browser>());
-                new MainComponentFactory();
+                kiosk.Start();
                 Assert.True(LoopbackWebSite.RunUntil(() => gui.GetComponent<Browser>() != null && gui.GetComponent<Browser>().IsLoaded));
                 var browser = gui.GetComponent<Browser>();
                 Assert.True(keyboard.GetComponent<ExternalKeyboard>().automaticFocus);

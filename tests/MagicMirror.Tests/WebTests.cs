@@ -68,23 +68,20 @@ namespace MagicMirror.Tests
         }
     }
 
-    // Job 24: the browser panel and the Vuplex web view.
-    public class WebTests : IDisposable
+    // Job 24: the Vuplex web view (the browser panel: WebPanelTests).
+    public class WebTests
     {
-        public WebTests() { PlayerLoop.Reset(); }
-        public void Dispose() { PlayerLoop.Reset(); }
-
         [Fact]
         public void VulplexManagerOpensTheVuplexView()
         {
-            new GameObject("VulplexManager").AddComponent<VulplexManager>();
-            new DorvaRoInterop { VulplexManager = VulplexManager.Instance };
+            using (var kiosk = new StartedKiosk().Start())
+            {
+                DorvaRoInterop.Instance.VulplexManager.StartVulplexWeb();
+                PlayerLoop.Frame(0.02f);
 
-            DorvaRoInterop.Instance.VulplexManager.StartVulplexWeb();
-            PlayerLoop.Frame(0.02f);
-
-            var view = GameObject.Find("WebView").GetComponent<MockWebView>();
-            Assert.Equal("", view.Url);
+                var view = GameObject.Find("WebView").GetComponent<MockWebView>();
+                Assert.Equal("", view.Url);
+            }
         }
     }
 }
