@@ -36,6 +36,7 @@ namespace MagicMirror.Tests
         public KioskStore(int bridgePort = 0)
         {
             PlayerLoop.Reset();
+            ClearApplication();
             Application.dataPath = DataPath;
             Directory.CreateDirectory(DataPath);
             Portal = new PortalServer(_port, bridgePort, Path.Combine(DataPath, "portal"));
@@ -110,8 +111,20 @@ namespace MagicMirror.Tests
             new DorvaRoInterop();
             MMScheduleDataManager.Instance.MediaData = null;
             LorbeRel.MagicMirror.Main.DataManager = null;
+            ClearApplication();
             ClearSingletons();
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
+        }
+
+        // MMApplication keeps the media paths that the program's media change sets (an app media's
+        // MediaId and MediaIsApp turn JsonPath into its own file): a kiosk starts with none.
+        public static void ClearApplication()
+        {
+            var app = MMApplication.Instance;
+            app.MediaId = null;
+            app.MediaIsApp = false;
+            app.NewPath = true;
+            app.IsCustomApp = false;
         }
 
         // ServerLogManager and SharingManager keep their instance in a protected static field.
