@@ -66,6 +66,7 @@ namespace MagicMirror.Tests
         public static string NewDataPath()
         {
             PlayerLoop.Reset();
+            KioskStore.ClearApplication();
             var dir = Path.Combine(Path.GetTempPath(), "mm-mods-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             s_DataPath = Application.dataPath;
@@ -77,6 +78,7 @@ namespace MagicMirror.Tests
         public static void Cleanup(string dir)
         {
             PlayerLoop.Reset();
+            KioskStore.ClearApplication();
             Application.dataPath = s_DataPath;
             Directory.Delete(dir, true);
         }
