@@ -286,6 +286,25 @@ namespace MagicMirror.Tests
         }
 
         [Fact]
+        public void ExcelHelperSavesAndLoadsWorkbooksOnceTheKioskHasStarted()
+        {
+            using (var kiosk = new StartedKiosk(("Device.json", StartedKiosk.Device(new[] { "m1" }, 10))).Start())
+            {
+                var path = Path.Combine(kiosk.Store.DataPath, "Sheets.xlsx");
+                var xls = ExcelHelper.CreateExcel(path);
+                xls.Tables[0].Cells.Add(new ExcelTableCell(0, 0, "Key"));
+                xls.Tables[0].Cells.Add(new ExcelTableCell(2, 1, "Bienvenue"));
+                xls.AddTable("Second");
+                ExcelHelper.SaveExcel(xls, path);
+
+                var loaded = ExcelHelper.LoadExcel(path);
+                Assert.Equal(new[] { "Sheets", "Second" }, loaded.Tables.Select(t => t.TableName));
+                Assert.Equal(new[] { "0,0 Key", "2,1 Bienvenue" }, loaded.Tables[0].Cells.Select(c => c.RowIndex + "," + c.ColumnIndex + " " + c.Value));
+                Assert.Empty(loaded.Tables[1].Cells);
+            }
+        }
+
+        [Fact]
         public void DistanceManagerComparesTheUsersDistanceWithItsLimits()
         {
             using (var rig = new KinectRig(KinectFrames.Frame(KinectFrames.Body())))
