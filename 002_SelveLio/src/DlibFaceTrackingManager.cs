@@ -120,7 +120,7 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 		get
 		{
 			// Adding the component runs Awake at once, which sets instance before it is returned.
-			if (instance == null) new GameObject("DlibFaceTrackingManager", typeof(DlibFaceTrackingManager));
+			if (instance == null) DontDestroyOnLoad(new GameObject("DlibFaceTrackingManager", typeof(DlibFaceTrackingManager)));
 
 			return instance;
 		}

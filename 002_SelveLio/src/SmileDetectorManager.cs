@@ -19,6 +19,7 @@ class SmileDetectorManager : MonoBehaviour, LorbeRel.ISmileDetector {
             {
                 var obj = new GameObject();
                 obj.AddComponent<SmileDetectorManager>();
+                DontDestroyOnLoad(obj);
             }
             return _instance;
         }

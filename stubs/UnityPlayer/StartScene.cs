@@ -48,15 +48,16 @@ namespace UnityPlayer
             kinect.AddComponent<BackgroundRemovalManager>();
 
             Root(roots, "ModManager").AddComponent<ModManager>();
-            Root(roots, "WayFindingManager").AddComponent<WayFindingManager>();
+            Object.DontDestroyOnLoad(Root(roots, "WayFindingManager").AddComponent<WayFindingManager>());
             Root(roots, "VulplexManager").AddComponent<VulplexManager>();
-            Root(roots, "UserSizeManager").AddComponent<UserSizeManager>();
+            Object.DontDestroyOnLoad(Root(roots, "UserSizeManager").AddComponent<UserSizeManager>());
 
             var webBrowser = Root(roots, "WebBrowser");
             var browser = Child(webBrowser, "Browser").AddComponent<Browser>();
             webBrowser.AddComponent<WebBrowserController>().browser = browser;
 
             var liveView = Root(roots, "LiveView");
+            Object.DontDestroyOnLoad(liveView);
             var liveViewCanvas = liveView.AddComponent<Canvas>();
             liveViewCanvas.renderMode = RenderMode.WorldSpace;
             liveViewCanvas.worldCamera = camera.GetComponent<Camera>();
@@ -78,6 +79,7 @@ namespace UnityPlayer
             languageController.TemplateButton = IconToggle(languageController.MainGroup.gameObject, "LanguageButton");
 
             var versions = Canvas(roots, "Versions", 20);
+            Object.DontDestroyOnLoad(versions);
             var versionReader = versions.AddComponent<VersionReader>();
             versionReader.VersionPanel = Child(versions, "VersionPanel");
             versionReader.VersionPanel.AddComponent<CanvasGroup>().alpha = 0f;

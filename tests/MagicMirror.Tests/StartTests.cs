@@ -286,6 +286,25 @@ namespace MagicMirror.Tests
         }
 
         [Fact]
+        public void AppsSceneLoadKeepsTheStartScenesManagers()
+        {
+            var device = StartedKiosk.Device(new[] { "m1" }, 600);
+            var json = JsonConvert.SerializeObject(device).Replace("\"Type\":\"Image\"", "\"Type\":\"App\",\"SubType\":\"Foo\",\"AppVersion\":\"1.2\"");
+            using (var kiosk = new StartedKiosk(("Device.json", JsonConvert.DeserializeObject(json))))
+            {
+                TestMods.WriteApp(kiosk.Store.DataPath);
+                kiosk.Start();
+                kiosk.Run(1);
+                Assert.Equal("FooScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                var interop = DorvaRoInterop.Instance;
+                foreach (var manager in new object[] { interop.KinectManager, interop.FaceTrackingManager, interop.BackgroundRemovalManager,
+                    interop.UserSizeManager, interop.WayFindingManager, interop.SmileDetector, interop.DlibFaceTrackingManager,
+                    LiveViewController.Instance, VersioningDisplayController.Instance })
+                    Assert.True((UnityEngine.Object)manager, manager.GetType().Name);
+            }
+        }
+
+        [Fact]
         public void ExcelHelperSavesAndLoadsWorkbooksOnceTheKioskHasStarted()
         {
             using (var kiosk = new StartedKiosk(("Device.json", StartedKiosk.Device(new[] { "m1" }, 10))).Start())

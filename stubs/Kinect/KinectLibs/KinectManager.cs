@@ -98,6 +98,7 @@ namespace KinectLibs
         void Awake()
         {
             instance = this;
+            DontDestroyOnLoad(gameObject);
             if (string.IsNullOrEmpty(frameFile))
                 frameFile = Environment.GetEnvironmentVariable(FrameFileVariable);
             LoadFrameIfChanged();
