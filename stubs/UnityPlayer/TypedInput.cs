@@ -118,7 +118,7 @@ namespace UnityPlayer
             return null;
         }
 
-        /// <summary>The visible texts, each with its object's path, then the browser's page if shown.</summary>
+        /// <summary>The visible texts, each with its object's path, what OnGUI drew, then the browser's page if shown.</summary>
         public static string Texts()
         {
             var text = new StringBuilder();
@@ -127,6 +127,7 @@ namespace UnityPlayer
                 if (!label.isActiveAndEnabled || string.IsNullOrEmpty(label.text) || Alpha(label.transform) < VisibleAlpha) continue;
                 text.AppendLine(Path(label.transform) + ": " + label.text);
             }
+            foreach (var drawn in PlayerLoop.DrawnGUI) text.AppendLine("GUI " + drawn);
             var controller = WebBrowserController.Instance;
             if (controller && controller.browser && controller.browser.gameObject.activeInHierarchy && !string.IsNullOrEmpty(controller.browser.Url))
             {

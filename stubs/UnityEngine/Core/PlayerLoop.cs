@@ -13,11 +13,13 @@
  *                                 time, screen size, PlayerPrefs and Resources caches, log handlers) between tests.
  *   PlayerLoop.RegisterScene(name, build)  makes a scene loadable by SceneManager.LoadScene(name): build()
  *                                 creates its root objects (they land in the new scene).
+ *   PlayerLoop.DrawnGUI           what the last frame's OnGUI drew (window titles, labels, boxes, buttons,
+ *                                 toggles), one line each.
  *
  * A frame: pending scene loads/unloads; Input; Start for scripts not started yet; FixedUpdate; Update;
  * coroutines (yield null, WaitForSeconds, WaitUntil ... resume here); work posted to the main thread's
  * SynchronizationContext (WebClient's completion events; Frame and Reset make it the thread's); LateUpdate;
- * WaitForEndOfFrame coroutines; Destroy()ed objects go. After the frame in which Application.Quit was
+ * OnGUI (once); WaitForEndOfFrame coroutines; Destroy()ed objects go. After the frame in which Application.Quit was
  * called: OnApplicationQuit, then every object is destroyed (OnDisable, OnDestroy).
  *
  * Objects: Awake and OnEnable run when a component is added to an active object (AddComponent,
@@ -65,6 +67,8 @@ namespace UnityEngine
             Coroutines.Pass("update");
             UnitySynchronizationContext.ExecuteTasks();
             Engine.UpdatePass("LateUpdate");
+            GUI.s_Drawn.Clear();
+            Engine.UpdatePass("OnGUI");
             Coroutines.Pass("end");
             Engine.DestroyPass();
 
@@ -101,6 +105,8 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) { SceneManagement.SceneManager.s_Builders[name] = build; }
 
+        public static string[] DrawnGUI { get { return GUI.s_Drawn.ToArray(); } }
+
         static void Quit()
         {
             s_Quitted = true;
@@ -130,6 +136,7 @@ namespace UnityEngine
             Application.Clear();
             PlayerPrefs.Clear();
             Resources.Clear();
+            GUI.s_Drawn.Clear();
             s_Quitted = false;
             s_LastFrame = -1;
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
