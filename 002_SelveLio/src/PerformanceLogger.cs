@@ -1,5 +1,8 @@
 using System.Text;
+using KinectLibs;
 using UnityEngine;
+using UnityEngine.Profiling;
+using UnityEngine.UI;
 
 public class PerformanceLogger : MonoBehaviour 
 {
@@ -64,6 +67,54 @@ public class PerformanceLogger : MonoBehaviour
 		if (KinectFpsWatcher) KinectFpsWatcher.SetActive(IsFPSLog);
 		if (fpsWatcher) fpsWatcher.SetActive(IsFPSLog);
 		if (memoryWatcher) memoryWatcher.SetActive(IsFPSLog);
+	}
+
+	/// <summary>
+	/// Counts frames and new Kinect body frames; each updateInterval it works out both rates and, while the
+	/// watchers are on, writes them and the memory in use into the watchers' texts.
+	/// </summary>
+	void Update()
+	{
+        ++frames;
+        var kinect = KinectManager.Instance;
+        if (kinect && kinect.IsInitialized() && kinect.GetBodyFrameTimestamp() != _bodyFrameTimestamp)
+        {
+            _bodyFrameTimestamp = kinect.GetBodyFrameTimestamp();
+            KinectFPS++;
+        }
+
+        float timeNow = Time.realtimeSinceStartup;
+        if (timeNow < lastInterval + updateInterval)
+            return;
+
+        float fps = frames / (timeNow - lastInterval);
+        FrameTime = 1000f / Mathf.Max(fps, 0.00001f);
+        framesav += fps;
+        framesavtick++;
+        float bodyFPS = KinectFPS / (timeNow - lastInterval);
+        if (KinectFPS > 0)
+        {
+            MaxKinectBodyFPS = KinectBodyFPSCount == 0 ? bodyFPS : Mathf.Max(MaxKinectBodyFPS, bodyFPS);
+            MinKinectBodyFPS = KinectBodyFPSCount == 0 ? bodyFPS : Mathf.Min(MinKinectBodyFPS, bodyFPS);
+            TotalKinectBodyFPS += bodyFPS;
+            KinectBodyFPSCount++;
+        }
+        frames = 0;
+        KinectFPS = 0;
+        lastInterval = timeNow;
+
+        if (!IsFPSLog)
+            return;
+        SetText(fpsWatcher, "FPS: " + fps.ToString("F1") + " (" + FrameTime.ToString("F1") + " ms), average " + (framesav / framesavtick).ToString("F1"));
+        SetText(memoryWatcher, "Memory: " + (Profiler.GetTotalAllocatedMemoryLong() / 1024).ToString("N0") + " KB");
+        SetText(KinectFpsWatcher, "Kinect FPS: " + bodyFPS.ToString("F1") + (KinectBodyFPSCount == 0 ? "" : " (min " + MinKinectBodyFPS.ToString("F1")
+            + ", max " + MaxKinectBodyFPS.ToString("F1") + ", average " + (TotalKinectBodyFPS / KinectBodyFPSCount).ToString("F1") + ")"));
+	}
+
+	void SetText(GameObject watcher, string text)
+	{
+        var label = watcher ? watcher.GetComponent<Text>() : null;
+        if (label) label.text = text;
 	}
 
 	long _bodyFrameTimestamp = 0;

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using KinectLibs;
 using LorbeRel;
 using UnityEngine;
 using Xunit;
@@ -25,17 +27,30 @@ namespace MagicMirror.Tests
                 var hidden = panel.localPosition.y;
                 kiosk.Type("key F11");
                 Assert.True(Console.Instance().show);
+                Debug.Log("Console line");
+                kiosk.Run(0.1f);
+                Assert.Matches(@"GUI Window: Console\n(GUI Label: .*\n)*GUI Label: Console line\n", kiosk.Type("texts"));
                 kiosk.Type("key F9");
                 Assert.True(UnityEngine.Object.FindObjectOfType<UiHierarchyControl>().IsShow);
+                Assert.Contains("GUI Box: currentSelectedGameObject: NULL", kiosk.Type("texts"));
 
                 // F12 slides the debug panel down; its keys toggle a tool and put the panel away.
                 kiosk.Type("key F12");
                 kiosk.Run(2);
                 Assert.Equal(0f, panel.localPosition.y, 1);
+                // With a recorded Kinect frame, a body frame comes each Update: in frames of 0.1 s, both rates are 10.
+                var frame = Path.GetTempFileName();
+                KinectFrames.Frame().Save(frame);
+                KinectManager.Instance.frameFile = frame;
                 kiosk.Type("key P");
                 Assert.True(PerformanceLogger.Instance().fpsWatcher.activeSelf);
-                kiosk.Run(2);
+                kiosk.Run(3);
                 Assert.Equal(hidden, panel.localPosition.y, 1);
+                var texts = kiosk.Type("texts");
+                File.Delete(frame);
+                Assert.Matches(@"Debug/FPS: FPS: (9|10)\.\d \(\d+\.\d ms\), average \d+\.\d\n", texts);
+                Assert.Matches(@"Debug/Memory: Memory: [1-9][\d,]* KB\n", texts);
+                Assert.Matches(@"Debug/KinectFPS: Kinect FPS: (9|10)\.\d \(min ", texts);
                 kiosk.Type("key F12");
                 kiosk.Type("key C");
                 Assert.False(Console.Instance().show);
