@@ -100,7 +100,18 @@ namespace LorbeRel
         public string MMCustomSkiningDir { get { return Path.Combine(MMBaseDir, "CustomSkinning"); } }
         public string MMCustomAudioDir { get { return Path.Combine(MMBaseDir, "CustomAudio"); } }
         public string MMTempDir { get { return Path.Combine(MMBaseDir, "Temp"); } }
-        public string MMTempMediaDir { get { return Path.Combine(MMTempDir, "Media"); } }
+        /// <summary>
+        /// Created when first asked for, since captured photos and videos are written in it.
+        /// </summary>
+        public string MMTempMediaDir
+        {
+            get
+            {
+                var dir = Path.Combine(MMTempDir, "Media");
+                Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
         public string ModAssetDir { get { return Path.Combine(MMBaseDir, "Mods"); } }
         public string CustomModDir { get { return Path.Combine(MMBaseDir, "CustomMods"); } }
 

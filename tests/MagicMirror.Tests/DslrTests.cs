@@ -25,10 +25,11 @@ namespace MagicMirror.Tests
             PlayerLoop.Reset();
             _camera = Path.Combine(_root, "camera");
             var data = Path.Combine(_root, "Data");
-            foreach (var dir in new[] { _camera, Path.Combine(data, "Logs"), Path.Combine(data, "Json"), Path.Combine(data, "Temp", "Media") })
+            // A fresh data folder: no Temp/Media yet.
+            foreach (var dir in new[] { _camera, Path.Combine(data, "Logs"), Path.Combine(data, "Json") })
                 Directory.CreateDirectory(dir);
             Application.dataPath = data;
-            _media = DorvaRoInterop.Instance.Application.MMTempMediaDir;
+            _media = Path.Combine(data, "Temp", "Media");
             File.WriteAllBytes(Path.Combine(_camera, "liveview1.jpg"), Jpeg(64, 48, Color.green));
             File.WriteAllBytes(Path.Combine(_camera, "shot1.jpg"), Jpeg(120, 80, Color.red));
             EDSDK.CameraFolder = _camera;
