@@ -42,6 +42,7 @@ public class VideoMemoryTestController: UIAssetModelController
             if (!string.IsNullOrEmpty(value) && FramePlayer2)
             {
                 var enable = FramePlayer2.isActiveAndEnabled;
+                FramePlayer2.OpenVideoFromFile(FileLocation.AbsolutePathOrURL, value, enable);
             }
         }
     }

@@ -109,12 +109,23 @@ namespace MagicMirror.Tests
 
             var players = Enumerable.Range(0, 3).Select(i => new GameObject("Slot" + i).AddComponent<MediaPlayerGUI>()).ToArray();
             var controller = new GameObject("VideoMemoryTest").AddComponent<VideoMemoryTestController>();
+            var framePlayer = new GameObject("FramePlayer2").AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+            framePlayer.transform.SetParent(controller.transform);
             controller.MediaPlayers = players;
             Until(() => players.Take(2).All(p => p.texture != null));
 
             Assert.Equal(Directory.GetFiles(folder, "*.mp4").OrderBy(f => f), players.Take(2).Select(p => p.MediaPath).OrderBy(f => f));
             Assert.True(players.Take(2).All(p => p.IsDisplaying() && p.texture.width == 48));
             Assert.False(players[2].HasContent());
+            Assert.Equal(controller.Frames[0], framePlayer.VideoPath);
+
+            // LeftControl+RightArrow opens the next frame in FramePlayer2.
+            Input.SimulateKeyHeld(KeyCode.LeftControl, true);
+            Input.SimulateKeyDown(KeyCode.RightArrow);
+            PlayerLoop.Frames(2, Dt);
+            Input.SimulateKeyHeld(KeyCode.LeftControl, false);
+            Assert.Equal(1, controller.CurrentFrameIndex);
+            Assert.Equal(controller.Frames[1], framePlayer.VideoPath);
         }
     }
 }
