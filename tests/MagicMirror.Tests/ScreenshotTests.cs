@@ -46,6 +46,12 @@ namespace MagicMirror.Tests
                     Assert.EndsWith(".jpg", baseShot);
                     AssertImage(baseShot, 48, 64);
                     Assert.Equal(2, shooter.taken);
+
+                    // UseShift is false: a held Shift (either one) keeps K from taking a shot.
+                    Input.SimulateKeyHeld(KeyCode.RightShift, true);
+                    Input.SimulateKeyDown(KeyCode.K);
+                    PlayerLoop.Frames(4, Dt);
+                    Assert.Equal(2, shooter.taken);
                 }
             }
             finally
