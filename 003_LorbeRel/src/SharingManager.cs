@@ -579,9 +579,11 @@ namespace LorbeRel {
                     data.LastSyncDateTime = System.DateTime.Now;
                     DatabaseManager.Instance.UpdateMediaUpload(data);
                     // Private media is deleted from disk as soon as its upload is recorded as
-                    // synced.
+                    // synced, and its record is marked deleted for CheckMediaForDelete.
                     if (data.IsPrivacy) {
                         DeleteMediaFile(data.MediaPath);
+                        data.MediaDeletedDateTime = System.DateTime.Now;
+                        DatabaseManager.Instance.UpdateMediaUpload(data);
                     }
                 } else {
                     data.LastSyncDateTime = System.DateTime.Now;

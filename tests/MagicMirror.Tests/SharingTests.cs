@@ -145,7 +145,8 @@ namespace MagicMirror.Tests
         }
 
         // A private photo whose upload failed is kept (not deleted by the clean-up worker) until the
-        // re-upload worker has uploaded it; then it is deleted.
+        // re-upload worker has uploaded it; then it is deleted, and a later private file closed as
+        // InvalidFile is deleted by the clean-up worker.
         [Fact]
         public void PrivateMediaIsDeletedOnlyAfterItWasUploaded()
         {
@@ -169,6 +170,16 @@ namespace MagicMirror.Tests
                 Assert.True(KioskStore.Until(() => DatabaseManager.Instance.GetMediaUpload(photo).IsSync, 0));
                 Assert.False(File.Exists(photo));
                 Assert.Equal("IMG_private.png", (string)kiosk.Portal.Received("UploadImageVideo").Single()["Name"]);
+
+                string empty = Path.Combine(kiosk.DataPath, "IMG_empty.png");
+                File.WriteAllBytes(empty, new byte[0]);
+                SharingManager.Instance.UploadMedia(session, empty, true);
+                Assert.Equal("InvalidFile", DatabaseManager.Instance.GetMediaUpload(empty).Status);
+                row = DatabaseManager.Instance.GetMediaUpload(empty);
+                row.LastSyncDateTime = DateTime.Now.AddMinutes(-10);
+                DatabaseManager.Instance.UpdateMediaUpload(row);
+                KioskStore.Pass(61);
+                Assert.False(File.Exists(empty));
             }
         }
     }
