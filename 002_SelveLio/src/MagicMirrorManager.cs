@@ -1099,6 +1099,7 @@ public class MagicMirrorManager: MonoBehaviour
             else if (CurrentMedia.Type == "Web")  //Web會直接跳過Lua, mod
             {
                 ModManager.Instance.UnloadAsync();
+                mmApplication.MediaIsApp = false;
                 // Web media read Media_{id}.json under the application JsonPath. A missing file
                 // leaves AppDataString empty rather than holding the previous media's data.
                 string jsonPath = Path.Combine(DorvaRoInterop.Instance.Application.JsonPath, string.Format("Media_{0}.json", MMScheduleDataManager.Instance.MediaData.Id));
