@@ -150,8 +150,8 @@ public class WayFindingManager : MonoBehaviour, LorbeRel.IWayFindingManager
         SwitchToWayFinding(MediaId);
     }
     /// <summary>
-    /// Shows the wayfinding media and queues the shop whose media id is current; nothing changes
-    /// when no wayfinding media or shop matches.
+    /// Shows the wayfinding media and queues the shop linked to MediaId; nothing changes when no
+    /// wayfinding media or shop matches.
     /// </summary>
     public void SwitchToWayFinding(string MediaId)
     {
@@ -165,7 +165,7 @@ public class WayFindingManager : MonoBehaviour, LorbeRel.IWayFindingManager
         var MediaList = MagicMirrorManager.Instance.CurrentWayFindingList;
         foreach (String key in MediaList.Keys)
         {
-            if (MediaList[key].MediaId == MagicMirrorManager.Instance.CurrentMediaId)
+            if (MediaList[key].MediaId == MediaId)
             {
                 ShopName = MediaList[key].ShopName;
             }
