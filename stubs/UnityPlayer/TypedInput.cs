@@ -7,6 +7,8 @@
 //                                   toggle of that name
 //   choose JsonDropdown Device2.json chooses a dropdown option by its text or its index
 //   texts                           prints the visible UI texts (and the page the browser shows)
+//   page ReadEvent RouteCount       the browser's page answers the next call of its function (a tap on
+//                                   the way-finding map: ReadEvent InsertIntoSQLite:shop|Cafe)
 //   quit                            Application.Quit
 using System;
 using System.Collections.Generic;
@@ -68,8 +70,9 @@ namespace UnityPlayer
                 case "click": return Click(argument);
                 case "choose": return Choose(argument);
                 case "texts": return Texts();
+                case "page": return Page(argument);
                 case "quit": Application.Quit(); return null;
-                default: return "commands: key K[+K...], click NAME[#n], choose DROPDOWN OPTION, texts, quit";
+                default: return "commands: key K[+K...], click NAME[#n], choose DROPDOWN OPTION, texts, page FUNCTION ANSWER, quit";
             }
         }
 
@@ -115,6 +118,14 @@ namespace UnityPlayer
             if (value < 0 && !int.TryParse(parts[1], out value)) return "no option " + parts[1];
             if (!dropdown.IsInteractable()) return null;
             dropdown.value = value;
+            return null;
+        }
+
+        string Page(string argument)
+        {
+            var parts = argument.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length < 2) return "page FUNCTION ANSWER";
+            WebBrowserController.Instance.browser.QueueAnswer(parts[0], parts[1].Trim());
             return null;
         }
 
