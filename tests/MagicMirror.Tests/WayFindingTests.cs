@@ -14,20 +14,21 @@ namespace MagicMirror.Tests
     // MagicMirrorManager and SQLiteWayFinding.db.
     public class WayFindingTests
     {
-        // A playlist of a poster, a promotion page and the way-finding map; the promotion is linked to
-        // the shop "Cafe" on the map.
+        // A playlist of a poster, a promotion page, the way-finding map and the app Foo (TestMods); the
+        // promotion is linked to the shop "Cafe" on the map, the app to "Cafe Aroma".
         private static object Device() => new
         {
             Id = "device-test",
             PlaylistSchedules = new[] { StartedKiosk.Schedule("Weekly", DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), DateTime.Today, DateTime.Today) },
-            Playlists = new[] { new { Id = "playlist-lobby", Name = "Lobby", ManualSwitch = true, MediaIds = new[] { "poster", "promo", "map" } } },
-            Medias = new[]
+            Playlists = new[] { new { Id = "playlist-lobby", Name = "Lobby", ManualSwitch = true, MediaIds = new[] { "poster", "promo", "map", "shopapp" } } },
+            Medias = new object[]
             {
                 new { Id = "poster", Name = "Poster", Type = "Image", FilePath = "poster.png", Duration = 600f },
                 new { Id = "promo", Name = "Promotion", Type = "Web", FilePath = "promo/index.html", Duration = 600f },
-                new { Id = "map", Name = "Map", Type = "Web", FilePath = "WayFinding/index.html", Duration = 600f }
+                new { Id = "map", Name = "Map", Type = "Web", FilePath = "WayFinding/index.html", Duration = 600f },
+                new { Id = "shopapp", Name = "Shop", Type = "App", SubType = "Foo", AppVersion = "1.2", Duration = 600f }
             },
-            WayFinding = new[] { new { MediaId = "promo", ShopName = "Cafe" } }
+            WayFinding = new[] { new { MediaId = "promo", ShopName = "Cafe" }, new { MediaId = "shopapp", ShopName = "Cafe Aroma" } }
         };
 
         // The kiosk started on the poster, its web server (a node process) on the test's own port.
@@ -65,12 +66,15 @@ namespace MagicMirror.Tests
             using (var kiosk = new StartedKiosk(("Device.json", Device())))
             {
                 File.WriteAllText(Path.Combine(kiosk.Store.DataPath, "Json", "Media_map.json"), "{\"Shops\":[\"Cafe\"]}");
+                TestMods.WriteApp(kiosk.Store.DataPath);
                 var browser = Start(kiosk, site);
-                kiosk.Manager.GotoMedia("promo");
+                // From the app, the map opens with its own Media_map.json at the promotion's shop.
+                kiosk.Manager.GotoMedia("shopapp");
+                kiosk.Run(0.5f);
                 var wayFinding = DorvaRoInterop.Instance.WayFindingManager;
                 Assert.True(wayFinding.IsSupportWayFinding);
 
-                wayFinding.ShowWayFinding();
+                wayFinding.ShowWayFinding("promo");
 
                 Assert.Equal("map", kiosk.MediaId);
                 Assert.True(LoopbackWebSite.RunUntil(() => browser.IsLoaded && browser.Url.EndsWith("WayFinding/index.html")));
@@ -89,8 +93,8 @@ namespace MagicMirror.Tests
                 }
 
                 // The map's close button goes back to the playlist's media.
-                browser.QueueAnswer("ReadEvent", "ChangeApp");
-                Assert.True(LoopbackWebSite.RunUntil(() => kiosk.MediaId == "promo"));
+                kiosk.Type("page ReadEvent ChangeApp:Close");
+                Assert.True(LoopbackWebSite.RunUntil(() => kiosk.MediaId == "shopapp"));
                 Assert.Equal(0, WayFindingManager.Instance.RouteCount);
             }
         }
