@@ -8,7 +8,8 @@
 //   choose JsonDropdown Device2.json chooses a dropdown option by its text or its index
 //   texts                           prints the visible UI texts (and the page the browser shows)
 //   page ReadEvent RouteCount       the browser's page answers the next call of its function (a tap on
-//                                   the way-finding map: ReadEvent InsertIntoSQLite:shop|Cafe)
+//                                   the way-finding map: ReadEvent InsertIntoSQLite:shop|Cafe); from then
+//                                   on the page's other calls are printed, e.g. initializeMap(...)
 //   quit                            Application.Quit
 using System;
 using System.Collections.Generic;
@@ -24,6 +25,8 @@ namespace UnityPlayer
     {
         static readonly Queue<string> s_Lines = new Queue<string>();
         readonly List<KeyValuePair<int, KeyCode>> _releases = new List<KeyValuePair<int, KeyCode>>();
+        string _pageFunction;
+        ZenFulcrum.EmbeddedBrowser.JSONNode[] _pageCallSeen;
 
         /// <summary>Where command output goes (stdout in the player).</summary>
         public static Action<string> Output = text => System.Console.WriteLine(text);
@@ -51,6 +54,7 @@ namespace UnityPlayer
                 var output = Execute(line);
                 if (!string.IsNullOrEmpty(output)) Output(output);
             }
+            if (_pageFunction != null) PrintPageCalls();
         }
 
         void OnDestroy()
@@ -125,8 +129,21 @@ namespace UnityPlayer
         {
             var parts = argument.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length < 2) return "page FUNCTION ANSWER";
-            WebBrowserController.Instance.browser.QueueAnswer(parts[0], parts[1].Trim());
+            var browser = WebBrowserController.Instance.browser;
+            browser.QueueAnswer(parts[0], parts[1].Trim());
+            _pageFunction = parts[0];
+            _pageCallSeen = browser.PageCalls.Select(c => c.Value).LastOrDefault();
             return null;
+        }
+
+        /// <summary>Prints the calls the page got since the last frame, but those of the answered function.</summary>
+        void PrintPageCalls()
+        {
+            var calls = WebBrowserController.Instance.browser.PageCalls;
+            var seen = calls.FindLastIndex(c => c.Value == _pageCallSeen);
+            foreach (var call in calls.Skip(seen + 1).Where(c => c.Key != _pageFunction))
+                Output("page got " + call.Key + "(" + string.Join(", ", call.Value.Select(a => "'" + a + "'")) + ")");
+            if (calls.Count > 0) _pageCallSeen = calls[calls.Count - 1].Value;
         }
 
         /// <summary>The visible texts, each with its object's path, then the browser's page if shown.</summary>
