@@ -89,6 +89,8 @@ namespace UnityPlayer
             versionReader.CoreBuildVersion = Label(versionReader.VersionPanel, "CoreBuildVersion", "");
             versionReader.CoreModVersion = Label(versionReader.VersionPanel, "CoreModVersion", "");
             versionReader.ReleaseNoteText = Label(versionReader.VersionPanel, "ReleaseNoteText", "");
+            VersionPanel<AppVersionProvider>(versions, "AppVersionDisplay", "App");
+            VersionPanel<CoreVersionProvider>(versions, "CoreVersionDisplay", "Core");
             versions.AddComponent<VersioningDisplayController>();
 
             var debug = Canvas(roots, "Debug", 30);
@@ -149,6 +151,23 @@ namespace UnityPlayer
             exit.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 120);
             manager.exitButton = exit.GetComponent<RectTransform>();
             return root;
+        }
+
+        /// <summary>
+        /// A version panel (F12 then V shows it): its provider of the texts, the version line, the selected
+        /// release's version and notes, and the buttons that step through the releases.
+        /// </summary>
+        static VersionDisplay VersionPanel<TProvider>(GameObject parent, string name, string title) where TProvider : AbstractVersionProvider
+        {
+            var go = Child(parent, name);
+            go.AddComponent<TProvider>().Title = title;
+            var panel = go.AddComponent<VersionDisplay>();
+            panel.MainText = Label(go, "MainText", "");
+            panel.CurVersionText = Label(go, "CurVersionText", "");
+            panel.CurVersionNote = Label(go, "CurVersionNote", "");
+            panel.NextButton = TextButton(go, "NextVersionButton", "Next");
+            panel.PrevButton = TextButton(go, "PrevVersionButton", "Prev");
+            return panel;
         }
 
         static GameObject Root(List<GameObject> roots, string name)
