@@ -320,8 +320,16 @@ public class FaceController : MonoBehaviour
             bGotAU = manager.GetUserAnimUnits(playerId, ref dictAU);
             bGotSU = manager.GetUserShapeUnits(playerId, ref dictSU);
 
-            // The mesh is updated only once it is flagged initialized; nothing shown here sets
-            // that flag.
+            // The mesh is initialized on the first frame that gives the face model: its vertex
+            // and UV buffers, the mesh's vertices and then its triangles.
+            if (faceModelMesh != null && !bFaceModelMeshInited && manager.GetUserFaceVertices(playerId, ref avModelVertices))
+            {
+                avModelUV = new Vector2[avModelVertices.Length];
+                faceModelMesh.GetComponent<MeshFilter>().mesh.vertices = avModelVertices;
+                SetFullMeshTriangles();
+                bFaceModelMeshInited = true;
+            }
+
             if (bFaceModelMeshInited)
             {
                 UpdateFaceModelMesh(playerId, faceModelMesh, headPos, headRot, faceRect, ref avModelVertices, ref avModelUV, ref bGotModelVertices);

@@ -240,9 +240,18 @@ namespace MagicMirror.Tests
                 var units = new float[17];
                 units[(int)FaceShapeAnimations.JawOpen] = 0.4f;
                 rig.Frame.bodies[0].face = KinectFrames.Face(rig.Kinect, KinectFrames.UserId, units);
+                // The HD-face model: 1347 points on the face, 0.1 m before the head, and its triangles.
+                Vector3 head = KinectFrames.Joint(JointType.Head);
+                rig.Frame.bodies[0].face.vertices = Enumerable.Range(0, 1347).Select(i => new[] { head.x + i % 37 * 0.004f - 0.07f, head.y + i / 37 * 0.004f - 0.07f, head.z - 0.1f }).ToArray();
+                rig.Frame.bodies[0].face.triangles = Enumerable.Range(0, 1344).ToArray();
                 rig.Save();
+                var mesh = new GameObject("FaceMesh", typeof(MeshFilter), typeof(MeshRenderer));
+                mesh.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+                mesh.SetActive(false);
                 var face = new GameObject("Face", typeof(FaceController)).GetComponent<FaceController>();
                 face.playerId = KinectFrames.UserId;
+                face.faceModelMesh = mesh;
+                face.faceTrackingTolerance = 0f;
 
                 face.UpdateFace();
 
@@ -253,6 +262,19 @@ namespace MagicMirror.Tests
                 Vector3 rotation = face.GetHeadRotation(true).eulerAngles;
                 Assert.Equal(5f, rotation.x, 3);
                 Assert.Equal(350f, rotation.y, 3);
+                Near(head + new Vector3(-0.07f, -0.07f, -0.1f), mesh.GetComponent<MeshFilter>().mesh.vertices[0]);
+                Assert.Equal(1344, mesh.GetComponent<MeshFilter>().mesh.triangles.Length);
+                Assert.True(mesh.activeSelf);
+
+                // The user steps 0.3 m aside: the mesh follows the head; the face is lost: the mesh hides.
+                foreach (var v in rig.Frame.bodies[0].face.vertices) v[0] += 0.3f;
+                rig.Save();
+                face.UpdateFace();
+                Near(head + new Vector3(0.23f, -0.07f, -0.1f), mesh.GetComponent<MeshFilter>().mesh.vertices[0]);
+                rig.Frame.bodies[0].face = null;
+                rig.Save();
+                face.UpdateFace();
+                Assert.False(mesh.activeSelf);
             }
         }
 
