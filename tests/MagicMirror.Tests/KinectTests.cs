@@ -227,8 +227,14 @@ namespace MagicMirror.Tests
 
                 var modelContainer = model.transform.GetChild(0);
                 var modelMarkers = Enumerable.Range(0, modelContainer.childCount).Select(i => modelContainer.GetChild(i)).ToList();
-                Near(spine.position, modelMarkers.Single(m => m.name.StartsWith("Spine")).position);
+                var spineMarker = modelMarkers.Single(m => m.name.StartsWith("Spine"));
+                Near(rig.Kinect.GetJointPosition(KinectFrames.UserId, (int)JointType.SpineMid), spineMarker.position);
                 Assert.Single(modelMarkers, m => m.GetComponent<LineRenderer>() != null);
+
+                // The user steps 0.3 m aside: the avatar's bones, and their markers, go with the user.
+                rig.Frame.bodies[0] = KinectFrames.Body(dx: 0.3f);
+                rig.Save();
+                Near(rig.Kinect.GetJointPosition(KinectFrames.UserId, (int)JointType.SpineMid), spineMarker.position);
             }
         }
 

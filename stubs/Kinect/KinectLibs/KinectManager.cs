@@ -127,6 +127,8 @@ namespace KinectLibs
 
             UpdateGestures();
             RefreshAvatarUserIds();
+            foreach (var avatar in avatarControllers)
+                if (avatar) avatar.UpdateAvatar(this);
         }
 
         #region Frame playback
