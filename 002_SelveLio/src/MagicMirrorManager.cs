@@ -949,8 +949,9 @@ public class MagicMirrorManager: MonoBehaviour
                     : "No Schedule";
             }
 
-            // With no playlist, the current media is removed, which logs its end and closes its
-            // consumer.
+            // With no playlist, the playlist's media are dropped and the current media is removed,
+            // which logs its end, closes its consumer and stops its timer.
+            PlaylistMediaSelector.UpdateListData(null);
             MediaSelector.RemoveCurrentData();
 
             return;
@@ -1243,6 +1244,7 @@ public class MagicMirrorManager: MonoBehaviour
             ModManager.Instance.UnloadAsync();
             // With no media (unloaded, or no schedule in force) the last web page is hidden too.
             WebBrowserController.Instance.browser.gameObject.SetActive(false);
+            StopAllCoroutines();
         }
     }
 
@@ -1272,8 +1274,8 @@ public class MagicMirrorManager: MonoBehaviour
     /// </summary>
     public void ResetDelayChangeMedia()
     {
-        // Only media of 30 seconds or less restart their timer on a key press. Longer media and
-        // the no-media case keep their running timer.
+        // Only media of 30 seconds or less restart their timer on a key press. Longer media keep
+        // their running timer; with no media there is none.
         if (!CurrentMedia || CurrentMedia.Duration > 30)
             return;
 

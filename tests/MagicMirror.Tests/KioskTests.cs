@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -10,10 +12,13 @@ namespace MagicMirror.Tests
         [Fact]
         public void DataLoadingPanelLoadsAndUnloadsTheChosenFileAndRemembersAutoLoad()
         {
-            // Two device files and no Device.json: nothing loads, the panel asks.
+            // Three device files and no Device.json: nothing loads, the panel asks. DeviceLater has only a
+            // schedule to come, of a media that DeviceNight plays too.
+            var tomorrow = DateTime.Today.AddDays(1);
             using (var kiosk = new StartedKiosk(
                 ("DeviceDay.json", StartedKiosk.Device(new[] { "day1", "day2" }, 10)),
-                ("DeviceNight.json", StartedKiosk.Device(new[] { "night1" }, 10))).Start())
+                ("DeviceNight.json", StartedKiosk.Device(new[] { "night1" }, 10)),
+                ("DeviceLater.json", StartedKiosk.Device(new[] { "night1" }, 10, StartedKiosk.Schedule("Once", tomorrow, tomorrow, tomorrow, tomorrow.AddHours(1))))).Start())
             {
                 kiosk.Run(1);
                 Assert.Null(kiosk.Manager.CurrentMedia);
@@ -31,6 +36,13 @@ namespace MagicMirror.Tests
                 kiosk.Type("click UnloadButton");
                 Assert.Null(kiosk.Manager.CurrentPlaylist);
                 Assert.Null(kiosk.Manager.CurrentMedia);
+                // Nothing is left to switch to: a key and the unloaded media's time pass quietly.
+                var exceptions = new List<string>();
+                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+                kiosk.Type("key LeftShift+LeftAlt+RightArrow");
+                kiosk.Run(15);
+                Assert.Empty(exceptions);
+                Assert.Null(kiosk.Manager.CurrentMedia);
 
                 kiosk.Type("click AutoLoadToggle");
                 Assert.Equal(1, PlayerPreference.AutoLoad);
@@ -41,6 +53,15 @@ namespace MagicMirror.Tests
                 PlayerLoop.Reset();
                 kiosk.Start();
                 Assert.Equal("night1", kiosk.MediaId);
+
+                // A file with only a schedule to come stops the playing media for good.
+                kiosk.Type("key F5");
+                kiosk.Run(1);
+                kiosk.Type("choose JsonDropdown DeviceLater.json");
+                kiosk.Type("click LoadButton");
+                kiosk.Run(60);
+                Assert.Null(kiosk.Manager.CurrentMedia);
+                Assert.Contains("MagicMirror/IdlePanel/MessageText: Next Schedule : Lobby", kiosk.Type("texts"));
             }
         }
 
