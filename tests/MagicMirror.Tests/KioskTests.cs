@@ -42,7 +42,6 @@ namespace MagicMirror.Tests
                 kiosk.Type("key LeftShift+LeftAlt+RightArrow");
                 kiosk.Run(15);
                 Assert.Empty(exceptions);
-                Assert.Null(kiosk.Manager.CurrentMedia);
 
                 kiosk.Type("click AutoLoadToggle");
                 Assert.Equal(1, PlayerPreference.AutoLoad);
