@@ -3,7 +3,7 @@
 # stubs/Portal (portal, usage-sync and way-finding APIs on 127.0.0.1:8080, queue bridge on 8081),
 # stubs/WebServer (localhost:8083, serving the data folder's html/) and stubs/Launcher (the pipe end),
 # then the kiosk itself (stubs/UnityPlayer) in this terminal: type lines for keys and touches
-# (key F5, click LoadButton, choose JsonDropdown DeviceNight.json, texts, quit).
+# (key F5, click LoadButton, choose JsonDropdown DeviceNight.json, texts, page FUNCTION ANSWER, quit).
 #   stubs/UnityPlayer/start-kiosk.sh [DATA_FOLDER]
 # Without a folder, a copy of stubs/UnityPlayer/SampleData in a new run folder is used. The stand-ins'
 # output goes to portal.log, webserver.log and launcher.log in the run folder (the data folder's parent);
