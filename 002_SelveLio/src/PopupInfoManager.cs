@@ -144,6 +144,11 @@ public class PopupInfoManager : MonoBehaviour, IPopupInfoManager
     public void DisplayProductInfo(MMLayoutInfo product, string popupAssetName, string popupName = "")
     {
         CurrentProduct = product;
+        // A layout already up keeps its one popup (the side panel's toggle shows it again).
+        if (product && Popups.Exists(popup => _layoutIds.ContainsKey(popup) && _layoutIds[popup] == product.Id))
+        {
+            return;
+        }
         LoadPopupInfoObject(popupAssetName);
         if (Popups.Count == 0)
         {

@@ -52,9 +52,9 @@ namespace MagicMirror.Tests
             Assert.Equal("PopupCanvas", popup.transform.parent.name);
             Assert.Equal("Opening hours", popup.GetComponentInChildren<Text>().text);
             Assert.Same(layouts.CurrentLayoutInfo, popups.CurrentProduct);
+            // Showing it again (an app's call, or the side panel's toggle) leaves its one popup.
             layouts.ShowLayoutAsPopUpNew("p1", "Hours");
-            Assert.Equal(2, popups.Popups.Count);
-            Assert.Equal("Hours", popups.Popups[1].GetComponentInChildren<Text>().text);
+            Assert.Same(popup, Assert.Single(popups.Popups));
 
             // Closing the popups tells the layout manager that no layout is shown any more.
             popups.RemoveAllPopups();

@@ -49,7 +49,7 @@ namespace MagicMirror.Tests
             {
                 var data = kiosk.Store.DataPath;
                 TestMods.WriteApp(data);
-                TestMods.Write(Path.Combine(data, "Mods", "Info", "Info.umod"), "Info.prefab", TestMods.Prefab("Info"));
+                TestMods.Write(Path.Combine(data, "Mods", "Info", "Info.umod"), "Info.prefab", TestMods.Prefab("Info", "", TestMods.Prefab("productField", TestMods.Component<Text>())));
                 foreach (var id in new[] { "m1", "m2", "m3" }) Icon(Path.Combine(data, "MediaAsset", "media_" + id, "AppIcon.png"));
                 Icon(Path.Combine(data, "MediaAsset", "media_m1", "hours.png"));
                 using (var db = new SQLiteConnection(Path.Combine(data, "MediaAsset", "media_m1", "LayoutInfo.db"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false))
@@ -65,6 +65,12 @@ namespace MagicMirror.Tests
                 Assert.Equal(new[] { "m1", "m2" }, panel.MediaButtons.Keys);
                 Assert.Equal(new[] { "p1" }, panel.LayoutButtons.Keys);
                 Assert.True(panel.MediaButtons["m1"].isOn);
+
+                // A link (here naming the layout "Hours") shows one popup; the side panel only marks it.
+                DorvaRoInterop.Instance.NavigationManager.Navigate("Layout:Hours", "p1");
+                kiosk.Run(0.2f);
+                Assert.Equal("Hours", Assert.Single(PopupInfoManager.Instance.Popups).GetComponentInChildren<Text>().text);
+                Assert.True(panel.LayoutButtons["p1"].isOn);
 
                 Click(panel.MediaButtons["m2"]);
                 kiosk.Run(0.5f);
