@@ -194,8 +194,8 @@ public class SidePanelController : MonoBehaviour
     }
 
     /// <summary>
-    /// Layout buttons depend on the current media, so they are rebuilt on every media change, but
-    /// only when layout data exists.
+    /// Layout buttons depend on the current media, so they are rebuilt on every media change, and
+    /// removed when it has no layout data.
     /// </summary>
     void MediaIsChanged(MMMedia media)
     {
@@ -203,6 +203,10 @@ public class SidePanelController : MonoBehaviour
         {
             var layoutdatas = DorvaRoInterop.Instance.LayoutManager.GetLayoutInfoWithIcon();
             ValidataLayoutButton(layoutdatas);
+        }
+        else
+        {
+            RemoveLayoutButtons();
         }
     }
 

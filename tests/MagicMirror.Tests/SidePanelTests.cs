@@ -25,8 +25,8 @@ namespace MagicMirror.Tests
             ExecuteEvents.Execute(toggle.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         }
 
-        // The app Foo (TestMods) with a layout table in its asset folder, and two posters; m3 is not
-        // in the menu.
+        // The app Foo (TestMods) with a layout table in its asset folder, and two posters; m3 and m4 (Foo
+        // again, with no layouts) are not in the menu.
         static object Device()
         {
             return new
@@ -34,11 +34,12 @@ namespace MagicMirror.Tests
                 Id = "device-test",
                 PlaylistSchedules = new[] { StartedKiosk.Schedule("Weekly", DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), DateTime.Today, DateTime.Today) },
                 Playlists = new[] { new { Id = "playlist-lobby", Name = "Lobby", MediaLists = new object[] {
-                    new { Id = "m1" }, new { Id = "m2" }, new { Id = "m3", ShowInMenu = false } } } },
+                    new { Id = "m1" }, new { Id = "m2" }, new { Id = "m3", ShowInMenu = false }, new { Id = "m4", ShowInMenu = false } } } },
                 Medias = new object[] {
                     new { Id = "m1", Name = "Foo", Type = "App", SubType = "Foo", AppVersion = "1.2", Duration = 600 },
                     new { Id = "m2", Name = "Poster", Type = "Image", FilePath = "m2.png", Duration = 600 },
-                    new { Id = "m3", Name = "Hidden", Type = "Image", FilePath = "m3.png", Duration = 600 } }
+                    new { Id = "m3", Name = "Hidden", Type = "Image", FilePath = "m3.png", Duration = 600 },
+                    new { Id = "m4", Name = "Bar", Type = "App", SubType = "Foo", AppVersion = "1.2", Duration = 600 } }
             };
         }
 
@@ -50,7 +51,7 @@ namespace MagicMirror.Tests
                 var data = kiosk.Store.DataPath;
                 TestMods.WriteApp(data);
                 TestMods.Write(Path.Combine(data, "Mods", "Info", "Info.umod"), "Info.prefab", TestMods.Prefab("Info", "", TestMods.Prefab("productField", TestMods.Component<Text>())));
-                foreach (var id in new[] { "m1", "m2", "m3" }) Icon(Path.Combine(data, "MediaAsset", "media_" + id, "AppIcon.png"));
+                foreach (var id in new[] { "m1", "m2", "m3", "m4" }) Icon(Path.Combine(data, "MediaAsset", "media_" + id, "AppIcon.png"));
                 Icon(Path.Combine(data, "MediaAsset", "media_m1", "hours.png"));
                 using (var db = new SQLiteConnection(Path.Combine(data, "MediaAsset", "media_m1", "LayoutInfo.db"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false))
                 {
@@ -97,6 +98,11 @@ namespace MagicMirror.Tests
                 kiosk.Run(0.5f);
                 Assert.Equal("m3", kiosk.MediaId);
                 Assert.DoesNotContain(panel.MediaButtons.Values.Concat(panel.LayoutButtons.Values), toggle => toggle.isOn);
+
+                // An app without layouts leaves no layout toggle.
+                kiosk.Manager.GotoMedia("m4");
+                kiosk.Run(0.5f);
+                Assert.Empty(panel.LayoutButtons);
             }
         }
     }
