@@ -31,7 +31,7 @@ done
 if ! rabbitmqctl -q status >/dev/null 2>&1; then
   rabbitmq-server -detached
   for i in $(seq 60); do rabbitmqctl -q await_startup >/dev/null 2>&1 && break; sleep 2; done
-fi
+fi </dev/null   # rabbitmqctl reads its input: lines typed ahead are left for the kiosk
 
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
