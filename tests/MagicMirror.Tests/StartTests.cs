@@ -76,6 +76,10 @@ namespace MagicMirror.Tests
             Medias = mediaIds.Select(id => new { Id = id, Name = "Poster " + id, Type = "Image", FilePath = id + ".png", Duration = duration }).ToArray()
         };
 
+        // The device whose one media m1 is the app of TestMods.WriteApp.
+        public static object AppDevice() => JsonConvert.DeserializeObject(JsonConvert.SerializeObject(Device(new[] { "m1" }, 600))
+            .Replace("\"Type\":\"Image\"", "\"Type\":\"App\",\"SubType\":\"Foo\",\"AppVersion\":\"1.2\""));
+
         public static object Schedule(string occurance, DateTime startDate, DateTime endDate, DateTime startTime, DateTime endTime) => new
         {
             Id = "schedule-" + occurance, OccuranceType = occurance, PlaylistId = "playlist-lobby",
@@ -288,9 +292,7 @@ namespace MagicMirror.Tests
         [Fact]
         public void AppsSceneLoadKeepsTheStartScenesManagers()
         {
-            var device = StartedKiosk.Device(new[] { "m1" }, 600);
-            var json = JsonConvert.SerializeObject(device).Replace("\"Type\":\"Image\"", "\"Type\":\"App\",\"SubType\":\"Foo\",\"AppVersion\":\"1.2\"");
-            using (var kiosk = new StartedKiosk(("Device.json", JsonConvert.DeserializeObject(json))))
+            using (var kiosk = new StartedKiosk(("Device.json", StartedKiosk.AppDevice())))
             {
                 TestMods.WriteApp(kiosk.Store.DataPath);
                 kiosk.Start();

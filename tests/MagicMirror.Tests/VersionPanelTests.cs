@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -13,9 +12,7 @@ namespace MagicMirror.Tests
         [Fact]
         public void PanelsShowTheAppAndCoreVersionsAndNotes()
         {
-            var device = StartedKiosk.Device(new[] { "m1" }, 600);
-            var json = JsonConvert.SerializeObject(device).Replace("\"Type\":\"Image\"", "\"Type\":\"App\",\"SubType\":\"Foo\",\"AppVersion\":\"1.2\"");
-            using (var kiosk = new StartedKiosk(("Device.json", JsonConvert.DeserializeObject(json))))
+            using (var kiosk = new StartedKiosk(("Device.json", StartedKiosk.AppDevice())))
             {
                 TestMods.WriteApp(kiosk.Store.DataPath);
                 Directory.CreateDirectory(Path.Combine(kiosk.Store.DataPath, "Resources"));
