@@ -254,6 +254,10 @@ public class LiveViewMeshController : MonoBehaviour
 
         #endregion
 
+        // The plane's own scale stands until it is fitted to the camera (never, without FitCameraSize
+        // or a camera showing this layer).
+        currentScale = transform.localScale;
+
         IsTransformed = TransformView;
     }
     

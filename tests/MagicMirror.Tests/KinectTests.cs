@@ -153,12 +153,17 @@ namespace MagicMirror.Tests
             {
                 var camera = ForegroundCamera();
                 var view = new GameObject("LiveView", typeof(MeshFilter), typeof(MeshRenderer), typeof(LiveViewMeshController)).GetComponent<LiveViewMeshController>();
+                // A plane not fitted to the camera keeps its own scale, here 16:9.
+                var placed = new GameObject("PlacedView", typeof(MeshFilter), typeof(MeshRenderer), typeof(LiveViewMeshController)).GetComponent<LiveViewMeshController>();
+                placed.FitCameraSize = false;
+                placed.transform.localScale = new Vector3(3.2f, 1.8f, 1f);
                 PlayerLoop.Frames(2, 1f / 30f);
 
                 // A 16:9 image on a 16:9 plane, level sensor: the UVs are the plain grid over the whole image.
                 var uv = view.GetMainMesh().uv;
                 Assert.Equal(121, uv.Length);
                 Near(new Vector2(0.3f, 0.7f), uv[7 * 11 + 3]);
+                Near(new Vector2(0.3f, 0.7f), placed.GetMainMesh().uv[7 * 11 + 3]);
                 Rect whole = view.GetMeshDisplayRatioRect();
                 Near(new Vector3(0, 0, 1), new Vector3(whole.x, whole.y, whole.width));
                 Assert.Equal(1f, whole.height, 4);
