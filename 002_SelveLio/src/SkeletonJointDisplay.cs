@@ -111,11 +111,12 @@ public class SkeletonJointDisplay : MonoBehaviour
         currentTrackedId = kinectManager.GetUserIdByIndex(0);
 
         // Joint objects are built once, on the first frame the manager exists; the joint count is
-        // read only then.
+        // read only then. They start shown or hidden as IsDisplay stands.
         if (!JointObjectCreated)
         {
             JointObjectCreated = true;
             GreateJointObjects(kinectManager);
+            UpdateJointObjectsVisibility();
         }
         if (kinectManager.IsUserDetected())
         {

@@ -208,7 +208,7 @@ namespace MagicMirror.Tests
         [Fact]
         public void JointDisplays_MarkTheUsersJointsAndTheAvatarsBones()
         {
-            using (var rig = new KinectRig(KinectFrames.Frame(KinectFrames.Body())))
+            using (var rig = new KinectRig(KinectFrames.Frame()))
             {
                 var camera = ForegroundCamera();
                 var skeleton = new GameObject("Skeleton", typeof(SkeletonJointDisplay));
@@ -221,8 +221,14 @@ namespace MagicMirror.Tests
                 var model = new GameObject("Model", typeof(ModelJointDisplay));
                 PlayerLoop.Frames(2, 1f / 30f);
 
+                // No user yet: the skeleton's joints and bones are made hidden; the user comes: they show.
                 var container = skeleton.transform.GetChild(0);
                 var markers = Enumerable.Range(0, container.childCount).Select(i => container.GetChild(i)).ToList();
+                Assert.Equal(49, markers.Count);
+                Assert.All(markers, m => Assert.False(m.gameObject.activeSelf));
+                rig.Frame.bodies.Add(KinectFrames.Body());
+                rig.Save();
+                Assert.All(markers, m => Assert.True(m.gameObject.activeSelf));
                 var head = markers.Single(m => m.name == "3 - Head");
                 Near(rig.Kinect.GetJointPosColorOverlay(KinectFrames.UserId, 3, camera, camera.pixelRect), head.position);
                 Assert.True(head.position.y > markers.Single(m => m.name == "0 - SpineBase").position.y);
