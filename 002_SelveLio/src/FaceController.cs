@@ -10,8 +10,8 @@ using KinectLibs;
 public class FaceController : MonoBehaviour
 {
     /// <summary>
-    /// Thrown when the front face point cannot be mapped to the screen; the mesh update catches it
-    /// and drops the rest of that frame's fit.
+    /// Thrown when the front face point cannot be mapped to the screen; the mesh update catches it,
+    /// drops the rest of that frame's fit and hides the mesh.
     /// </summary>
     public class FaceMisalignedException : Exception
     {
@@ -413,6 +413,8 @@ public class FaceController : MonoBehaviour
                     // Last frame's vertices are copied before being overwritten; they stand in for
                     // vertices that fail to map this frame.
                     var oldPoints = faceModelMesh.GetComponent<MeshFilter>().mesh.vertices.Clone() as Vector3[];
+                    // The sensor-space vertices are kept for the UVs, as the vertices are moved below.
+                    var sensorPoints = avModelVertices.Clone() as Vector3[];
 
                     var facePoint = avModelVertices[rotationFrontFaceIndex];
                     var newPoint = avModelVertices[rotationTopFaceIndex];
@@ -425,6 +427,7 @@ public class FaceController : MonoBehaviour
 
                     // Rotation change since the previous frame, used to turn the stale vertices.
                     var f = rot * Quaternion.Inverse(previousRotation);
+                    previousRotation = rot;
 
 
 
@@ -545,7 +548,7 @@ public class FaceController : MonoBehaviour
                         for (int i = 0; i < avModelVertices.Length; i++)
                         {
                             //join point position maps to the actual image W/H.
-                            var depthPoint = kinectManager.MapSpacePointToDepthCoords(avModelVertices[i]);
+                            var depthPoint = kinectManager.MapSpacePointToDepthCoords(sensorPoints[i]);
                             bool bUVChanged = false;
                             if (depthPoint != Vector2.zero)
                             {
@@ -580,6 +583,8 @@ public class FaceController : MonoBehaviour
                 }
                 catch (FaceMisalignedException ignored)
                 {
+                    // No fit this frame: the mesh is hidden until a front point maps again.
+                    faceModelMesh.GetComponent<MeshRenderer>().enabled = false;
                 }
             }
             else if (faceModelMesh.GetComponent<MeshRenderer>().material.mainTexture != null)

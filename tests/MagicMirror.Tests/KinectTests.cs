@@ -257,17 +257,20 @@ namespace MagicMirror.Tests
                 var units = new float[17];
                 units[(int)FaceShapeAnimations.JawOpen] = 0.4f;
                 rig.Frame.bodies[0].face = KinectFrames.Face(rig.Kinect, KinectFrames.UserId, units);
-                // The HD-face model: 1347 points on the face, 0.1 m before the head, and its triangles.
+                // The HD-face model: 1347 points on the face, 0.1 m before the head, and its triangles; the depth image sees them.
                 Vector3 head = KinectFrames.Joint(JointType.Head);
                 rig.Frame.bodies[0].face.vertices = Enumerable.Range(0, 1347).Select(i => new[] { head.x + i % 37 * 0.004f - 0.07f, head.y + i / 37 * 0.004f - 0.07f, head.z - 0.1f }).ToArray();
                 rig.Frame.bodies[0].face.triangles = Enumerable.Range(0, 1344).ToArray();
+                ushort[] depth = rig.Frame.depthMap = Enumerable.Repeat((ushort)2400, 512 * 424).ToArray();
                 rig.Save();
+                var camera = ForegroundCamera();
                 var mesh = new GameObject("FaceMesh", typeof(MeshFilter), typeof(MeshRenderer));
                 mesh.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
                 mesh.SetActive(false);
                 var face = new GameObject("Face", typeof(FaceController)).GetComponent<FaceController>();
                 face.playerId = KinectFrames.UserId;
                 face.faceModelMesh = mesh;
+                face.foregroundCamera = camera;
                 face.faceTrackingTolerance = 0f;
 
                 face.UpdateFace();
@@ -279,15 +282,46 @@ namespace MagicMirror.Tests
                 Vector3 rotation = face.GetHeadRotation(true).eulerAngles;
                 Assert.Equal(5f, rotation.x, 3);
                 Assert.Equal(350f, rotation.y, 3);
-                Near(head + new Vector3(-0.07f, -0.07f, -0.1f), mesh.GetComponent<MeshFilter>().mesh.vertices[0]);
-                Assert.Equal(1344, mesh.GetComponent<MeshFilter>().mesh.triangles.Length);
+                Mesh m = mesh.GetComponent<MeshFilter>().mesh;
+                Assert.Equal(1344, m.triangles.Length);
                 Assert.True(mesh.activeSelf);
+                // Each point is shown, and textured, where the colour image shows it.
+                var faces = rig.Controller.GetComponent<FacetrackingManager>();
+                void OnTheImage(int i)
+                {
+                    Vector2 uv = faces.GetFaceModelUV()[i];
+                    Near(uv, m.uv[i]);
+                    Near(camera.ScreenToWorldPoint(new Vector3(uv.x * camera.pixelWidth, (1 - uv.y) * camera.pixelHeight, 2.4f)), mesh.transform.position + m.vertices[i]);
+                }
+                OnTheImage(0);
 
-                // The user steps 0.3 m aside: the mesh follows the head; the face is lost: the mesh hides.
+                // The user steps 0.3 m aside: the mesh follows the face.
                 foreach (var v in rig.Frame.bodies[0].face.vertices) v[0] += 0.3f;
                 rig.Save();
+                faces.ResetFaceModelUV();
                 face.UpdateFace();
-                Near(head + new Vector3(0.23f, -0.07f, -0.1f), mesh.GetComponent<MeshFilter>().mesh.vertices[0]);
+                OnTheImage(1346);
+
+                // A point the depth image misses keeps its place while the face holds still; when it is the
+                // front point, the fit is dropped and the mesh hides until the point is seen again.
+                int Pixel(int i) { Vector2 d = rig.Kinect.MapSpacePointToDepthCoords(faces.GetFaceModelVertex(i)); return (int)d.x + (int)d.y * 512; }
+                Vector3 kept = m.vertices[1346];
+                depth[Pixel(1346)] = 0;
+                rig.Save();
+                face.UpdateFace();
+                Near(kept, m.vertices[1346]);
+                var renderer = mesh.GetComponent<MeshRenderer>();
+                Assert.True(renderer.enabled);
+                depth[Pixel(27)] = 0;
+                rig.Save();
+                face.UpdateFace();
+                Assert.False(renderer.enabled);
+                depth[Pixel(27)] = 2400;
+                rig.Save();
+                face.UpdateFace();
+                Assert.True(renderer.enabled);
+
+                // The face is lost: the mesh hides.
                 rig.Frame.bodies[0].face = null;
                 rig.Save();
                 face.UpdateFace();
