@@ -413,10 +413,14 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 			else
 			{
 				//when it is not tracking but within the tolerance value
-				//set the isTrakcing to true to make UI still working
+				//set the isTrakcing to true to make UI still working; past it the face is lost
 				if (RealtimeSinceStartup - UserFaceTrackingCons[id].LastTrackingTime <= FaceTrackingTolerance)
 				{
 					UserFaceTrackingCons[id].IsTracking = true;
+				}
+				else
+				{
+					UserFaceTrackingCons[id].IsTracking = false;
 				}
 			}
 		}
