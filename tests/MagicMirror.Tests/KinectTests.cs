@@ -321,9 +321,10 @@ namespace MagicMirror.Tests
                 face.UpdateFace();
                 Assert.True(renderer.enabled);
 
-                // The face is lost: the mesh hides.
+                // The face is lost for half a second: the mesh hides.
                 rig.Frame.bodies[0].face = null;
                 rig.Save();
+                PlayerLoop.Frame(0.5f);
                 face.UpdateFace();
                 Assert.False(mesh.activeSelf);
             }
