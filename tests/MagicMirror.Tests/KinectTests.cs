@@ -153,12 +153,17 @@ namespace MagicMirror.Tests
             {
                 var camera = ForegroundCamera();
                 var view = new GameObject("LiveView", typeof(MeshFilter), typeof(MeshRenderer), typeof(LiveViewMeshController)).GetComponent<LiveViewMeshController>();
+                // A plane not fitted to the camera keeps its own scale, here 16:9.
+                var placed = new GameObject("PlacedView", typeof(MeshFilter), typeof(MeshRenderer), typeof(LiveViewMeshController)).GetComponent<LiveViewMeshController>();
+                placed.FitCameraSize = false;
+                placed.transform.localScale = new Vector3(3.2f, 1.8f, 1f);
                 PlayerLoop.Frames(2, 1f / 30f);
 
                 // A 16:9 image on a 16:9 plane, level sensor: the UVs are the plain grid over the whole image.
                 var uv = view.GetMainMesh().uv;
                 Assert.Equal(121, uv.Length);
                 Near(new Vector2(0.3f, 0.7f), uv[7 * 11 + 3]);
+                Near(new Vector2(0.3f, 0.7f), placed.GetMainMesh().uv[7 * 11 + 3]);
                 Rect whole = view.GetMeshDisplayRatioRect();
                 Near(new Vector3(0, 0, 1), new Vector3(whole.x, whole.y, whole.width));
                 Assert.Equal(1f, whole.height, 4);
@@ -203,7 +208,7 @@ namespace MagicMirror.Tests
         [Fact]
         public void JointDisplays_MarkTheUsersJointsAndTheAvatarsBones()
         {
-            using (var rig = new KinectRig(KinectFrames.Frame(KinectFrames.Body())))
+            using (var rig = new KinectRig(KinectFrames.Frame()))
             {
                 var camera = ForegroundCamera();
                 var skeleton = new GameObject("Skeleton", typeof(SkeletonJointDisplay));
@@ -216,8 +221,14 @@ namespace MagicMirror.Tests
                 var model = new GameObject("Model", typeof(ModelJointDisplay));
                 PlayerLoop.Frames(2, 1f / 30f);
 
+                // No user yet: the skeleton's joints and bones are made hidden; the user comes: they show.
                 var container = skeleton.transform.GetChild(0);
                 var markers = Enumerable.Range(0, container.childCount).Select(i => container.GetChild(i)).ToList();
+                Assert.Equal(49, markers.Count);
+                Assert.All(markers, m => Assert.False(m.gameObject.activeSelf));
+                rig.Frame.bodies.Add(KinectFrames.Body());
+                rig.Save();
+                Assert.All(markers, m => Assert.True(m.gameObject.activeSelf));
                 var head = markers.Single(m => m.name == "3 - Head");
                 Near(rig.Kinect.GetJointPosColorOverlay(KinectFrames.UserId, 3, camera, camera.pixelRect), head.position);
                 Assert.True(head.position.y > markers.Single(m => m.name == "0 - SpineBase").position.y);
@@ -246,17 +257,20 @@ namespace MagicMirror.Tests
                 var units = new float[17];
                 units[(int)FaceShapeAnimations.JawOpen] = 0.4f;
                 rig.Frame.bodies[0].face = KinectFrames.Face(rig.Kinect, KinectFrames.UserId, units);
-                // The HD-face model: 1347 points on the face, 0.1 m before the head, and its triangles.
+                // The HD-face model: 1347 points on the face, 0.1 m before the head, and its triangles; the depth image sees them.
                 Vector3 head = KinectFrames.Joint(JointType.Head);
                 rig.Frame.bodies[0].face.vertices = Enumerable.Range(0, 1347).Select(i => new[] { head.x + i % 37 * 0.004f - 0.07f, head.y + i / 37 * 0.004f - 0.07f, head.z - 0.1f }).ToArray();
                 rig.Frame.bodies[0].face.triangles = Enumerable.Range(0, 1344).ToArray();
+                ushort[] depth = rig.Frame.depthMap = Enumerable.Repeat((ushort)2400, 512 * 424).ToArray();
                 rig.Save();
+                var camera = ForegroundCamera();
                 var mesh = new GameObject("FaceMesh", typeof(MeshFilter), typeof(MeshRenderer));
                 mesh.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
                 mesh.SetActive(false);
                 var face = new GameObject("Face", typeof(FaceController)).GetComponent<FaceController>();
                 face.playerId = KinectFrames.UserId;
                 face.faceModelMesh = mesh;
+                face.foregroundCamera = camera;
                 face.faceTrackingTolerance = 0f;
 
                 face.UpdateFace();
@@ -268,17 +282,49 @@ namespace MagicMirror.Tests
                 Vector3 rotation = face.GetHeadRotation(true).eulerAngles;
                 Assert.Equal(5f, rotation.x, 3);
                 Assert.Equal(350f, rotation.y, 3);
-                Near(head + new Vector3(-0.07f, -0.07f, -0.1f), mesh.GetComponent<MeshFilter>().mesh.vertices[0]);
-                Assert.Equal(1344, mesh.GetComponent<MeshFilter>().mesh.triangles.Length);
+                Mesh m = mesh.GetComponent<MeshFilter>().mesh;
+                Assert.Equal(1344, m.triangles.Length);
                 Assert.True(mesh.activeSelf);
+                // Each point is shown, and textured, where the colour image shows it.
+                var faces = rig.Controller.GetComponent<FacetrackingManager>();
+                void OnTheImage(int i)
+                {
+                    Vector2 uv = faces.GetFaceModelUV()[i];
+                    Near(uv, m.uv[i]);
+                    Near(camera.ScreenToWorldPoint(new Vector3(uv.x * camera.pixelWidth, (1 - uv.y) * camera.pixelHeight, 2.4f)), mesh.transform.position + m.vertices[i]);
+                }
+                OnTheImage(0);
 
-                // The user steps 0.3 m aside: the mesh follows the head; the face is lost: the mesh hides.
+                // The user steps 0.3 m aside: the mesh follows the face.
                 foreach (var v in rig.Frame.bodies[0].face.vertices) v[0] += 0.3f;
                 rig.Save();
+                faces.ResetFaceModelUV();
                 face.UpdateFace();
-                Near(head + new Vector3(0.23f, -0.07f, -0.1f), mesh.GetComponent<MeshFilter>().mesh.vertices[0]);
+                OnTheImage(1346);
+
+                // A point the depth image misses keeps its place while the face holds still; when it is the
+                // front point, the fit is dropped and the mesh hides until the point is seen again.
+                int Pixel(int i) { Vector2 d = rig.Kinect.MapSpacePointToDepthCoords(faces.GetFaceModelVertex(i)); return (int)d.x + (int)d.y * 512; }
+                Vector3 kept = m.vertices[1346];
+                depth[Pixel(1346)] = 0;
+                rig.Save();
+                face.UpdateFace();
+                Near(kept, m.vertices[1346]);
+                var renderer = mesh.GetComponent<MeshRenderer>();
+                Assert.True(renderer.enabled);
+                depth[Pixel(27)] = 0;
+                rig.Save();
+                face.UpdateFace();
+                Assert.False(renderer.enabled);
+                depth[Pixel(27)] = 2400;
+                rig.Save();
+                face.UpdateFace();
+                Assert.True(renderer.enabled);
+
+                // The face is lost for half a second: the mesh hides.
                 rig.Frame.bodies[0].face = null;
                 rig.Save();
+                PlayerLoop.Frame(0.5f);
                 face.UpdateFace();
                 Assert.False(mesh.activeSelf);
             }
