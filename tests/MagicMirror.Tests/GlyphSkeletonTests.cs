@@ -48,7 +48,20 @@ namespace MagicMirror.Tests
             connection.WriteOffsetVertices(positions, 0, Vector3.zero, Quaternion.identity, Vector3.one);
             connection.WriteOffsetVertices(positions, -0.5, Vector3.zero, Quaternion.identity, Vector3.one);
             connection.WriteTransition(walls, 0, 0.5, 0);
-            // A band: each edge of both rings once, no triangle twice.
+            AssertBand(positions, walls);
+
+            // Between two offset rings too.
+            positions.Clear();
+            walls.Clear();
+            connection.WriteOffsetVertices(positions, -0.25, Vector3.zero, Quaternion.identity, Vector3.one);
+            connection.WriteOffsetVertices(positions, -0.5, Vector3.zero, Quaternion.identity, Vector3.one);
+            connection.WriteTransition(walls, 0.25, 0.5, 0);
+            AssertBand(positions, walls);
+        }
+
+        /// <summary>A band: each edge of both rings once, no triangle twice.</summary>
+        static void AssertBand(List<Vector3> positions, List<int> walls)
+        {
             var edges = GlyphPipelineTests.Edges(positions, walls);
             Assert.All(edges, e => Assert.Equal(1, e.Value));
             Assert.Equal(positions.Count, edges.Count(e => !edges.ContainsKey((e.Key.Item2, e.Key.Item1))));

@@ -249,7 +249,7 @@ namespace Assets.Script.GlyphProccessing
                     indices.Add(baseIndex + lastLine.OffsetIndex);
 
                     indices.Add(offsetBase + lastLine.OffsetIndex);
-                    indices.Add(offsetBase + line.FromIndex);
+                    indices.Add(offsetBase + line.OffsetIndex);
                     indices.Add(baseIndex + line.OffsetIndex);
 
                     lastLine = line;
