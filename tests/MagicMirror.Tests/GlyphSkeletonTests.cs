@@ -68,6 +68,26 @@ namespace MagicMirror.Tests
         }
 
         [Fact]
+        public void SmoothedSkeletonKeepsASinglePointALineAndFindsLoopsAfterLines()
+        {
+            var builder = new Skeleton.Builder();
+            builder.StartPath();
+            builder.AddPoint(new IndexedDoubleVector2(new DoubleVector2(1, 1), new ZType(0, 0)));
+            builder.EndPath();
+            builder.StartPath();
+            foreach (var (x, y) in new[] { (0, 0), (0, 2), (2, 2), (2, 0), (0, 0) })
+                builder.AddPoint(new IndexedDoubleVector2(new DoubleVector2(x, y), new ZType(0, 0)));
+            builder.EndPath();
+
+            var smoothed = new SmoothSkeletonFilter().FilterSkeleton(builder.Build(null), new Dictionary<string, object>());
+
+            Assert.Equal(1, smoothed.LineCount);
+            Assert.Single(smoothed.Paths[0]);
+            Assert.Equal(1, smoothed.LoopCount);
+            Assert.Equal(5, smoothed.Paths[smoothed.GetLoopAbsoluteIndex(0)].Count);
+        }
+
+        [Fact]
         public void ConnectorStitchesEveryEdgeOnce()
         {
             // Two rings of 9 points whose source indices come in runs of three: 0,0,0,1,1,1,2,2,2.

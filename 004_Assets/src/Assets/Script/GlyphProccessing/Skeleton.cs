@@ -34,7 +34,7 @@ namespace Assets.Script.GlyphProccessing
 
         public int GetLoopAbsoluteIndex(int loopIndex)
         {
-            return loopIndex - LineCount;
+            return loopIndex + LineCount;
         }
 
         public void AddGizmos()

@@ -60,7 +60,9 @@ namespace Assets.Script.GlyphProccessing.SkeletonFilters
                         }
                     }
 
-                    builder.AddPoint(contour[contour.Count - 1]);
+                    // A single-point path keeps its one point, so it stays a line.
+                    if (contour.Count > 1)
+                        builder.AddPoint(contour[contour.Count - 1]);
                     builder.EndPath();
                 }
             }
