@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets.Script.Common;
 using Assets.Script.GlyphProccessing;
 using Assets.Script.GlyphProccessing.ContourConnector;
@@ -22,7 +24,11 @@ namespace MagicMirror.Tests
             var outline = GlyphPipelineTests.Run(4, GlyphPipelineTests.Square(0, 0, 4, 1)).BaseGlyphContour;
             var settings = new Dictionary<string, object> { ["VerticesPerUnit"] = 4.0 };
             var diagram = new VoronoiDiagramData();
-            new VoronoiDiagramImplementation().CreateVoronoi(outline, diagram);
+            var creator = new VoronoiDiagramImplementation();
+            creator.CreateVoronoi(outline, diagram);
+            // The creator keeps no wrappers of a past diagram.
+            Assert.All(typeof(VoronoiDiagramImplementation).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Select(f => f.GetValue(creator)).OfType<IDictionary>(), cache => Assert.Equal(0, cache.Count));
             new EdgeFilter().FilterDiagram(outline, diagram);
             var processor = new SkeletonProccessor(5000);
 

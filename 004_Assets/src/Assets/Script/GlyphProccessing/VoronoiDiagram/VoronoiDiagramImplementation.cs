@@ -47,6 +47,9 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram
             // Select is lazy, but Set enumerates both sequences right away, so they are consumed
             // before the list is returned to the pool.
             createInto.Set(edges.Select(x => EdgeFromImplementation(x)), sites.Select(x => SiteFromImplementation(x)));
+            mVertexDictionary.Clear();
+            mEdgeDictionary.Clear();
+            mSiteDictionary.Clear();
 
 
 
@@ -55,8 +58,8 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram
 
 
         /// <summary>
-        /// These caches are never cleared, so the same VPoint, VEdge or FortuneSite maps to the
-        /// same wrapper on every call, and the caches grow over time.
+        /// Within one call the same VPoint, VEdge or FortuneSite maps to the same wrapper; the
+        /// caches are cleared after each call, since the library makes new objects every run.
         /// </summary>
         private Dictionary<VPoint, VoronoiVertex> mVertexDictionary = new Dictionary<VPoint, VoronoiVertex>();
         private Dictionary<VEdge, VoronoiEdge> mEdgeDictionary = new Dictionary<VEdge, VoronoiEdge>();
