@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets.Script.Common;
 using Assets.Script.GlyphProccessing;
 using Assets.Script.GlyphProccessing.ContourConnector;
@@ -22,7 +24,11 @@ namespace MagicMirror.Tests
             var outline = GlyphPipelineTests.Run(4, GlyphPipelineTests.Square(0, 0, 4, 1)).BaseGlyphContour;
             var settings = new Dictionary<string, object> { ["VerticesPerUnit"] = 4.0 };
             var diagram = new VoronoiDiagramData();
-            new VoronoiDiagramImplementation().CreateVoronoi(outline, diagram);
+            var creator = new VoronoiDiagramImplementation();
+            creator.CreateVoronoi(outline, diagram);
+            // The creator keeps no wrappers of a past diagram.
+            Assert.All(typeof(VoronoiDiagramImplementation).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                .Select(f => f.GetValue(creator)).OfType<IDictionary>(), cache => Assert.Equal(0, cache.Count));
             new EdgeFilter().FilterDiagram(outline, diagram);
             var processor = new SkeletonProccessor(5000);
 
@@ -48,10 +54,43 @@ namespace MagicMirror.Tests
             connection.WriteOffsetVertices(positions, 0, Vector3.zero, Quaternion.identity, Vector3.one);
             connection.WriteOffsetVertices(positions, -0.5, Vector3.zero, Quaternion.identity, Vector3.one);
             connection.WriteTransition(walls, 0, 0.5, 0);
-            // A band: each edge of both rings once, no triangle twice.
+            AssertBand(positions, walls);
+
+            // Between two offset rings too.
+            positions.Clear();
+            walls.Clear();
+            connection.WriteOffsetVertices(positions, -0.25, Vector3.zero, Quaternion.identity, Vector3.one);
+            connection.WriteOffsetVertices(positions, -0.5, Vector3.zero, Quaternion.identity, Vector3.one);
+            connection.WriteTransition(walls, 0.25, 0.5, 0);
+            AssertBand(positions, walls);
+        }
+
+        /// <summary>A band: each edge of both rings once, no triangle twice.</summary>
+        static void AssertBand(List<Vector3> positions, List<int> walls)
+        {
             var edges = GlyphPipelineTests.Edges(positions, walls);
             Assert.All(edges, e => Assert.Equal(1, e.Value));
             Assert.Equal(positions.Count, edges.Count(e => !edges.ContainsKey((e.Key.Item2, e.Key.Item1))));
+        }
+
+        [Fact]
+        public void SmoothedSkeletonKeepsASinglePointALineAndFindsLoopsAfterLines()
+        {
+            var builder = new Skeleton.Builder();
+            builder.StartPath();
+            builder.AddPoint(new IndexedDoubleVector2(new DoubleVector2(1, 1), new ZType(0, 0)));
+            builder.EndPath();
+            builder.StartPath();
+            foreach (var (x, y) in new[] { (0, 0), (0, 2), (2, 2), (2, 0), (0, 0) })
+                builder.AddPoint(new IndexedDoubleVector2(new DoubleVector2(x, y), new ZType(0, 0)));
+            builder.EndPath();
+
+            var smoothed = new SmoothSkeletonFilter().FilterSkeleton(builder.Build(null), new Dictionary<string, object>());
+
+            Assert.Equal(1, smoothed.LineCount);
+            Assert.Single(smoothed.Paths[0]);
+            Assert.Equal(1, smoothed.LoopCount);
+            Assert.Equal(5, smoothed.Paths[smoothed.GetLoopAbsoluteIndex(0)].Count);
         }
 
         [Fact]
