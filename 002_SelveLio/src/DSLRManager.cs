@@ -88,7 +88,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
                         IsTakingPhoto = false;
                     if (IsFilming)
                         IsFilming = false;
-                    OnImageLoaded(string.Empty);
+                    if (OnImageLoaded != null) OnImageLoaded(string.Empty);
                     break;
             }
         }
@@ -416,6 +416,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
         {
             Debug.LogError("DSLR: EDSDK not initialized");
             Log("DSLR: EDSDK not initialized");
+            Error = CustomError.CaptureFail;
             return;
         }
 
@@ -452,7 +453,8 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             }
 
             // After 10 busy replies, one half-press and release cycle is sent before a single last
-            // attempt. filePath is cleared whatever the result.
+            // attempt. filePath is cleared whatever the result. A shot that still fails is reported as
+            // a capture failure, since no download event will come for it.
             if (err == EDSDK.EdsError.EDS_ERR_DEVICE_BUSY)
             {
                 PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_Halfway);
@@ -468,10 +470,12 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             {
                 Debug.LogError("DSLR: Camera focus failed");
                 Log("DSLR: Camera focus failed");
-                PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_CompletelyNonAF);
+                err = PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_CompletelyNonAF);
                 Thread.Sleep(100);
                 PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_OFF);
             }
+
+            if (err != EDSDK.EdsError.EDS_ERR_OK) Error = CustomError.CaptureFail;
         }).Start();
     }
 

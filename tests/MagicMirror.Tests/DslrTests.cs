@@ -133,7 +133,8 @@ namespace MagicMirror.Tests
             };
             File.WriteAllText(Path.Combine(Application.dataPath, "Json", "DSLRSetting.json"), JsonConvert.SerializeObject(setting));
             int photos = 0;
-            _dslr.OnImageLoaded += path => photos++;
+            string last = null;
+            _dslr.OnImageLoaded += path => { photos++; last = path; };
             _dslr.OpenSession();
             Assert.Equal(CameraMode.Night, _dslr.DSLRSetting.CameraMode);
             Assert.Equal((int)CameraValues.ISO("1600"), _dslr.GetCameraSetting(CameraSetting.ISOAuto));
@@ -147,7 +148,18 @@ namespace MagicMirror.Tests
             Assert.Equal((int)CameraValues.AV("8.0"), _dslr.GetCameraSetting(CameraSetting.AVAuto));
             Assert.Equal((int)CameraValues.TV("1/250"), _dslr.GetCameraSetting(CameraSetting.TVAuto));
             _dslr.TakePhoto();
-            Until(() => photos == 2);
+            Until(() => photos == 2 && !_dslr.IsTakingPhoto);
+
+            // A shot the camera cannot take is reported with an empty path, and the next one is taken.
+            var shot = Path.Combine(_camera, "shot1.jpg");
+            File.Move(shot, shot + ".away");
+            _dslr.TakePhoto();
+            Until(() => photos == 3 && !_dslr.IsTakingPhoto);
+            Assert.Equal("", last);
+            File.Move(shot + ".away", shot);
+            _dslr.TakePhoto();
+            Until(() => photos == 4);
+            Assert.True(File.Exists(last));
         }
     }
 }
