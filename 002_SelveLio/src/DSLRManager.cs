@@ -171,7 +171,8 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
     {
         timer += Time.unscaledDeltaTime;
         // Unscaled time adds up here. After 900 seconds (15 minutes) of live view, live view is
-        // closed and reopened, and the timer resets.
+        // closed and reopened in the same step (its settings applied again, the frame loop goes
+        // on), and the timer resets.
         if (timer >= 900f)
             if (IsLiveViewOn)
             {
@@ -332,9 +333,8 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
 
     public void CloseLiveView()
     {
-        // This stops every coroutine on this behaviour, including image downloads and focus
-        // passes, not just the live view loop.
-        StopAllCoroutines();
+        // The live view loop ends by itself once IsLiveViewOn is cleared, and then releases its
+        // streams and turns EVF output off. Image downloads and focus passes carry on.
         CloseLiveView(false);
     }
 

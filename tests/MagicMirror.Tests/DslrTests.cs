@@ -101,6 +101,24 @@ namespace MagicMirror.Tests
         }
 
         [Fact]
+        public void LiveViewShowsTheCameraAgainAfterItsRestartAndAfterCloseAndStart()
+        {
+            _dslr.OpenSession();
+            _dslr.StartLiveView();
+            Until(() => _dslr.GetLiveView() != null && _dslr.GetLiveView().width == 64);
+            // The camera sees another picture: the 15-minute restart goes on showing it.
+            File.WriteAllBytes(Path.Combine(_camera, "liveview1.jpg"), Jpeg(32, 24, Color.blue));
+            PlayerLoop.Frame(900f);
+            Until(() => _dslr.GetLiveView().width == 32);
+
+            _dslr.CloseLiveView();
+            PlayerLoop.Frames(2, Dt); // the loop ends and turns EVF output off
+            File.WriteAllBytes(Path.Combine(_camera, "liveview1.jpg"), Jpeg(16, 16, Color.white));
+            _dslr.StartLiveView();
+            Until(() => _dslr.GetLiveView().width == 16);
+        }
+
+        [Fact]
         public void RecordedVideoIsDownloadedAndConvertedWithFfmpeg()
         {
             var movie = Path.Combine(_camera, "movie1.mov");
