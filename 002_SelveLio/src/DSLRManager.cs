@@ -256,7 +256,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             EDSDK.EdsSetCameraStateEventHandler(MainCamera.Ref, EDSDK.StateEvent_All, SDKStateEvent,
                 IntPtr.Zero);
             EDSDK.EdsSetObjectEventHandler(MainCamera.Ref, EDSDK.ObjectEvent_All, SDKObjectEvent, IntPtr.Zero);
-            EDSDK.EdsSetCameraAddedHandler(CameraAddedEvent, IntPtr.Zero);
+            EDSDK.EdsSetCameraAddedHandler(SDKCameraAddedEvent, IntPtr.Zero);
             EDSDK.EdsSetPropertyEventHandler(MainCamera.Ref, EDSDK.PropertyEvent_All, SDKPropertyEvent, IntPtr.Zero);
             CameraSessionOpen = true;
 
