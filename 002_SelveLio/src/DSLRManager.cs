@@ -520,7 +520,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
     private void StartFilming()
     {
         // This makes the next downloaded item be treated as video. It is cleared after a
-        // successful download.
+        // successful download, or when the recording fails to start.
         downloadVideo = true;
 
         if (!IsFilming)
@@ -538,6 +538,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             else
             {
                 Debug.LogError("DSLR: Record failed");
+                downloadVideo = false;
                 Error = CustomError.CaptureFail;
             }
         }

@@ -121,12 +121,20 @@ namespace MagicMirror.Tests
         [Fact]
         public void RecordedVideoIsDownloadedAndConvertedWithFfmpeg()
         {
-            var movie = Path.Combine(_camera, "movie1.mov");
-            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-y -loglevel error -f lavfi -i testsrc=size=64x48:rate=10 -t 1 \"" + movie + "\"") { UseShellExecute = false }))
-                ffmpeg.WaitForExit();
             string video = null;
             _dslr.OnImageLoaded += path => video = path;
             _dslr.OpenSession();
+            // With no clip to record the camera refuses: the failure is reported, and the next photo is a photo.
+            _dslr.RecordVideo();
+            Assert.Equal("", video);
+            _dslr.TakePhoto();
+            Until(() => video != "" && !_dslr.IsTakingPhoto);
+            Assert.EndsWith(".jpg", video);
+
+            var movie = Path.Combine(_camera, "movie1.mov");
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-y -loglevel error -f lavfi -i testsrc=size=64x48:rate=10 -t 1 \"" + movie + "\"") { UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            video = null;
 
             _dslr.RecordVideo();
             Assert.True(_dslr.IsFilming);
