@@ -973,6 +973,9 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
         }
         else
         {
+            // Any other item (a RAW file beside the JPEG, say) is skipped, and later items are
+            // still downloaded.
+            _downloadingImage = false;
             yield break;
         }
 
