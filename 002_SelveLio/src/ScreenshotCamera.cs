@@ -39,7 +39,7 @@ public class ScreenshotCamera : MonoBehaviour
         {
             if (camera is T)
             {
-                return (T)Convert.ChangeType(camera, typeof(T));
+                return (T)(object)camera;
             }
         }
         return (T)Convert.ChangeType(null, typeof(T));
@@ -66,7 +66,7 @@ public class ScreenshotCamera : MonoBehaviour
         {
             if (camera is T)
             {
-                cameraList.Add((T)Convert.ChangeType(camera, typeof(T)));
+                cameraList.Add((T)(object)camera);
             }
         }
         return cameraList;
@@ -301,7 +301,9 @@ public class ScreenshotCamera : MonoBehaviour
             camera.enabled = false;
         }
 
-        return screenshotTexture.GetPixels32();
+        Color32[] pixels = screenshotTexture.GetPixels32();
+        Destroy(screenshotTexture);
+        return pixels;
     }
 
     protected bool SaveImage(int width, int height, Color32[] colors, string path)
@@ -322,6 +324,7 @@ public class ScreenshotCamera : MonoBehaviour
                 break;
         }
 
+        Destroy(screenshotTexture);
         File.WriteAllBytes(path, bytes);
         return true;
     }
@@ -375,8 +378,8 @@ public class ScreenshotCamera : MonoBehaviour
         {
             Directory.CreateDirectory(MMTempMediaDir);
         }
-        // The callback receives the path before the file is written, so it must not expect the
-        // file to exist yet.
+        // The callback receives the path before the file is written (only when savePhoto is
+        // set), so it must not expect the file to exist yet.
         string filename = Path.Combine(MMTempMediaDir, "IMG_" + durationString + (outputFormat == ImageOutputFormat.PNG ? ".png" : ".jpg"));
 
         if (callback != null)
@@ -384,7 +387,8 @@ public class ScreenshotCamera : MonoBehaviour
             callback(screenShot, filename);
         }
 
-        yield return SaveImage(filename, screenShot, outputFormat);
+        if (savePhoto)
+            yield return SaveImage(filename, screenShot, outputFormat);
     }
 
     public static IEnumerator TakePhotoOnCameraAsync2(Camera camera, int resWidth, int resHeight, bool flipPhoto, UnityAction<Texture2D, string> callback, bool savePhoto, ImageOutputFormat outputFormat = ImageOutputFormat.JPG)
@@ -423,7 +427,8 @@ public class ScreenshotCamera : MonoBehaviour
             callback(img, filename);
         }
 
-        yield return SaveImage(filename, img, outputFormat);
+        if (savePhoto)
+            yield return SaveImage(filename, img, outputFormat);
     }
 
     /// <summary>
@@ -463,7 +468,9 @@ public class ScreenshotCamera : MonoBehaviour
         camera.rect = oRect;
 
         // Unlike GetSSBitmap, this leaves the camera enabled after the shot.
-        return screenshotTexture.GetPixels32();
+        Color32[] pixels = screenshotTexture.GetPixels32();
+        Destroy(screenshotTexture);
+        return pixels;
     }
 
     protected static bool SaveImage(string path, Texture2D texture, ImageOutputFormat outputFormat = ImageOutputFormat.JPG)

@@ -32,8 +32,10 @@ namespace MagicMirror.Tests
                     PlayerLoop.Frame(Dt);
                     Assert.Same(shooter, ScreenshotCamera.GetSSCCamera());
 
+                    int textures = Textures();
                     Input.SimulateKeyDown(KeyCode.K);
                     PlayerLoop.Frames(4, Dt);
+                    Assert.Equal(textures, Textures()); // the shot keeps no texture alive
                     string shot = Sent(launcher.Received(), "UnityCapture:");
                     Assert.Equal(DorvaRoInterop.Instance.Application.MMTempMediaDir, Path.GetDirectoryName(Path.GetFullPath(shot)));
                     Assert.Matches(@"^IMG_\d{18}\.png$", Path.GetFileName(shot));
@@ -59,6 +61,48 @@ namespace MagicMirror.Tests
                 try { Directory.Delete(root, true); } catch (IOException) { }
             }
         }
+
+        [Fact]
+        public void CameraHelpersFindByBaseTypeKeepNoReadbackAndSaveOnlyWhenAsked()
+        {
+            PlayerLoop.Reset();
+            var root = Path.Combine(Path.GetTempPath(), "mm-screenshot-" + Guid.NewGuid().ToString("N"));
+            Application.dataPath = root;
+            try
+            {
+                var manager = new GameObject("MagicMirrorManager").AddComponent<MagicMirrorManager>();
+                manager.enabled = false;
+                var go = new GameObject("Screenshot camera");
+                var camera = go.AddComponent<Camera>();
+                var shooter = go.AddComponent<ScreenshotCamera>();
+                PlayerLoop.Frame(Dt);
+                Assert.Same(shooter, ScreenshotCamera.GetSSCCamera<MonoBehaviour>());
+                Assert.Same(shooter, Assert.Single(ScreenshotCamera.GetSSCCameras<Behaviour>()));
+
+                // A photo on the camera: only the returned texture is new.
+                int textures = Textures();
+                var photo = ScreenshotCamera.TakePhotoOnCameraSync(camera, 48, 64);
+                PlayerLoop.Frame(Dt);
+                Assert.Equal(textures + 1, Textures());
+                Assert.Equal(48, photo.width);
+
+                // With savePhoto false the callback gets the texture and a path, and no file is written.
+                string async = null, screen = null;
+                ScreenshotCamera.TakePhotoOnCameraAsync(camera, 48, 64, false, (t, path) => async = path, false);
+                manager.StartCoroutine(ScreenshotCamera.Screenshot((t, path) => screen = path, false));
+                PlayerLoop.Frames(30, Dt);
+                Assert.NotNull(async);
+                Assert.NotNull(screen);
+                Assert.False(File.Exists(async));
+                Assert.False(File.Exists(screen));
+            }
+            finally
+            {
+                try { Directory.Delete(root, true); } catch (IOException) { }
+            }
+        }
+
+        static int Textures() => Resources.FindObjectsOfTypeAll<Texture2D>().Length;
 
         static string Sent(string line, string command)
         {
