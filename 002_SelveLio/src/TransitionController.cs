@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,6 +7,7 @@ public class TransitionController : MonoBehaviour
     public Vector2 size = new Vector2(100, 100);
     public RawImage MainImage;
     private bool ss;
+    private Texture2D tex;
     // Start is called before the first frame update
     void Start()
     {
@@ -18,18 +20,21 @@ public class TransitionController : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.L))
         {
-            ScreenShot();
+            StartCoroutine(ScreenShot());
         }
     }
     void OnModUnload()
     {
         ss = true;
     }
-    void ScreenShot()
+    IEnumerator ScreenShot()
     {
-        // Copies the full screen into a new RGB texture without mipmaps; Apply uploads the pixels
-        // before the RawImage shows them.
-        var tex = new Texture2D((int)GetRect().width, (int)GetRect().height, TextureFormat.RGB24, false);
+        // The screen is readable only once the frame is drawn.
+        yield return new WaitForEndOfFrame();
+        // Copies the full screen into a new RGB texture without mipmaps, in place of the previous
+        // one; Apply uploads the pixels before the RawImage shows them.
+        if (tex != null) Destroy(tex);
+        tex = new Texture2D((int)GetRect().width, (int)GetRect().height, TextureFormat.RGB24, false);
         tex.ReadPixels(GetRect(), 0, 0);
         tex.Apply();
         MainImage.texture = tex;
