@@ -88,7 +88,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
                         IsTakingPhoto = false;
                     if (IsFilming)
                         IsFilming = false;
-                    OnImageLoaded(string.Empty);
+                    if (OnImageLoaded != null) OnImageLoaded(string.Empty);
                     break;
             }
         }
@@ -171,7 +171,8 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
     {
         timer += Time.unscaledDeltaTime;
         // Unscaled time adds up here. After 900 seconds (15 minutes) of live view, live view is
-        // closed and reopened, and the timer resets.
+        // closed and reopened in the same step (its settings applied again, the frame loop goes
+        // on), and the timer resets.
         if (timer >= 900f)
             if (IsLiveViewOn)
             {
@@ -255,7 +256,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             EDSDK.EdsSetCameraStateEventHandler(MainCamera.Ref, EDSDK.StateEvent_All, SDKStateEvent,
                 IntPtr.Zero);
             EDSDK.EdsSetObjectEventHandler(MainCamera.Ref, EDSDK.ObjectEvent_All, SDKObjectEvent, IntPtr.Zero);
-            EDSDK.EdsSetCameraAddedHandler(CameraAddedEvent, IntPtr.Zero);
+            EDSDK.EdsSetCameraAddedHandler(SDKCameraAddedEvent, IntPtr.Zero);
             EDSDK.EdsSetPropertyEventHandler(MainCamera.Ref, EDSDK.PropertyEvent_All, SDKPropertyEvent, IntPtr.Zero);
             CameraSessionOpen = true;
 
@@ -332,9 +333,8 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
 
     public void CloseLiveView()
     {
-        // This stops every coroutine on this behaviour, including image downloads and focus
-        // passes, not just the live view loop.
-        StopAllCoroutines();
+        // The live view loop ends by itself once IsLiveViewOn is cleared, and then releases its
+        // streams and turns EVF output off. Image downloads and focus passes carry on.
         CloseLiveView(false);
     }
 
@@ -416,6 +416,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
         {
             Debug.LogError("DSLR: EDSDK not initialized");
             Log("DSLR: EDSDK not initialized");
+            Error = CustomError.CaptureFail;
             return;
         }
 
@@ -452,7 +453,8 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             }
 
             // After 10 busy replies, one half-press and release cycle is sent before a single last
-            // attempt. filePath is cleared whatever the result.
+            // attempt. filePath is cleared whatever the result. A shot that still fails is reported as
+            // a capture failure, since no download event will come for it.
             if (err == EDSDK.EdsError.EDS_ERR_DEVICE_BUSY)
             {
                 PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_Halfway);
@@ -468,10 +470,12 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             {
                 Debug.LogError("DSLR: Camera focus failed");
                 Log("DSLR: Camera focus failed");
-                PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_CompletelyNonAF);
+                err = PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_CompletelyNonAF);
                 Thread.Sleep(100);
                 PressShutterButton(EDSDK.EdsShutterButton.CameraCommand_ShutterButton_OFF);
             }
+
+            if (err != EDSDK.EdsError.EDS_ERR_OK) Error = CustomError.CaptureFail;
         }).Start();
     }
 
@@ -516,7 +520,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
     private void StartFilming()
     {
         // This makes the next downloaded item be treated as video. It is cleared after a
-        // successful download.
+        // successful download, or when the recording fails to start.
         downloadVideo = true;
 
         if (!IsFilming)
@@ -534,6 +538,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             else
             {
                 Debug.LogError("DSLR: Record failed");
+                downloadVideo = false;
                 Error = CustomError.CaptureFail;
             }
         }
@@ -968,6 +973,9 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
         }
         else
         {
+            // Any other item (a RAW file beside the JPEG, say) is skipped, and later items are
+            // still downloaded.
+            _downloadingImage = false;
             yield break;
         }
 

@@ -101,14 +101,40 @@ namespace MagicMirror.Tests
         }
 
         [Fact]
+        public void LiveViewShowsTheCameraAgainAfterItsRestartAndAfterCloseAndStart()
+        {
+            _dslr.OpenSession();
+            _dslr.StartLiveView();
+            Until(() => _dslr.GetLiveView() != null && _dslr.GetLiveView().width == 64);
+            // The camera sees another picture: the 15-minute restart goes on showing it.
+            File.WriteAllBytes(Path.Combine(_camera, "liveview1.jpg"), Jpeg(32, 24, Color.blue));
+            PlayerLoop.Frame(900f);
+            Until(() => _dslr.GetLiveView().width == 32);
+
+            _dslr.CloseLiveView();
+            PlayerLoop.Frames(2, Dt); // the loop ends and turns EVF output off
+            File.WriteAllBytes(Path.Combine(_camera, "liveview1.jpg"), Jpeg(16, 16, Color.white));
+            _dslr.StartLiveView();
+            Until(() => _dslr.GetLiveView().width == 16);
+        }
+
+        [Fact]
         public void RecordedVideoIsDownloadedAndConvertedWithFfmpeg()
         {
-            var movie = Path.Combine(_camera, "movie1.mov");
-            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-y -loglevel error -f lavfi -i testsrc=size=64x48:rate=10 -t 1 \"" + movie + "\"") { UseShellExecute = false }))
-                ffmpeg.WaitForExit();
             string video = null;
             _dslr.OnImageLoaded += path => video = path;
             _dslr.OpenSession();
+            // With no clip to record the camera refuses: the failure is reported, and the next photo is a photo.
+            _dslr.RecordVideo();
+            Assert.Equal("", video);
+            _dslr.TakePhoto();
+            Until(() => video != "" && !_dslr.IsTakingPhoto);
+            Assert.EndsWith(".jpg", video);
+
+            var movie = Path.Combine(_camera, "movie1.mov");
+            using (var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-y -loglevel error -f lavfi -i testsrc=size=64x48:rate=10 -t 1 \"" + movie + "\"") { UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            video = null;
 
             _dslr.RecordVideo();
             Assert.True(_dslr.IsFilming);
@@ -133,7 +159,8 @@ namespace MagicMirror.Tests
             };
             File.WriteAllText(Path.Combine(Application.dataPath, "Json", "DSLRSetting.json"), JsonConvert.SerializeObject(setting));
             int photos = 0;
-            _dslr.OnImageLoaded += path => photos++;
+            string last = null;
+            _dslr.OnImageLoaded += path => { photos++; last = path; };
             _dslr.OpenSession();
             Assert.Equal(CameraMode.Night, _dslr.DSLRSetting.CameraMode);
             Assert.Equal((int)CameraValues.ISO("1600"), _dslr.GetCameraSetting(CameraSetting.ISOAuto));
@@ -147,7 +174,18 @@ namespace MagicMirror.Tests
             Assert.Equal((int)CameraValues.AV("8.0"), _dslr.GetCameraSetting(CameraSetting.AVAuto));
             Assert.Equal((int)CameraValues.TV("1/250"), _dslr.GetCameraSetting(CameraSetting.TVAuto));
             _dslr.TakePhoto();
-            Until(() => photos == 2);
+            Until(() => photos == 2 && !_dslr.IsTakingPhoto);
+
+            // A shot the camera cannot take is reported with an empty path, and the next one is taken.
+            var shot = Path.Combine(_camera, "shot1.jpg");
+            File.Move(shot, shot + ".away");
+            _dslr.TakePhoto();
+            Until(() => photos == 3 && !_dslr.IsTakingPhoto);
+            Assert.Equal("", last);
+            File.Move(shot + ".away", shot);
+            _dslr.TakePhoto();
+            Until(() => photos == 4);
+            Assert.True(File.Exists(last));
         }
     }
 }
