@@ -97,8 +97,8 @@ namespace LorbeRel
                     });
         }
         /// <summary>
-        /// Same outcome handling as UploadUserUsageLog, but the changes stay on the in-memory
-        /// object and are never saved to the database.
+        /// Same outcome handling as UploadUserUsageLog: the changes are saved to the database, so
+        /// the reupload check does not send a synced log again.
         /// </summary>
         public void UploadUserUsageLogPulsar(Database.UserUsageLog log)
         {
@@ -109,10 +109,12 @@ namespace LorbeRel
                     log.IsCreated = true;
                     log.IsSync = true;
                     log.LastSyncDateTime = DateTime.Now;
+                    DatabaseManager.Instance.UpdateData(log);
                 }
                 else
                 {
                     log.LastSyncDateTime = DateTime.Now;
+                    DatabaseManager.Instance.UpdateData(log);
                 }
             });
         }
@@ -309,6 +311,7 @@ namespace LorbeRel
             };
             //rq to Pulsar
             string postData = JsonConvert.SerializeObject(body);
+            Post(postData);
         }
         public void UpdateEventPlayLogPulsar(string mediaId, string sessionId, DateTime Time, Database.DBModelBase.Categories categoryname)
         {

@@ -75,6 +75,27 @@ namespace MagicMirror.Tests
             }
         }
 
+        // The queue is shared (kiosk runs on this machine, earlier runs): this test's message is the
+        // one whose data has the given value. Others stay unacknowledged and go back when the channel closes.
+        private static JObject Queued(IModel channel, string field, string value)
+        {
+            JObject body = null;
+            Assert.True(KioskStore.Until(() =>
+            {
+                BasicGetResult message;
+                while (body == null && (message = channel.BasicGet("mm-log", false)) != null)
+                {
+                    var queued = JObject.Parse(Encoding.UTF8.GetString(message.Body.ToArray()));
+                    if ((string)queued["data"]?[field] != value)
+                        continue;
+                    channel.BasicAck(message.DeliveryTag, false);
+                    body = queued;
+                }
+                return body != null;
+            }));
+            return body;
+        }
+
         // The queue bridge hands a Pulsar click log on to the broker's "mm-log" queue. (A stubs/Portal
         // that a kiosk run keeps on 8081 does the same.)
         [Fact]
@@ -87,25 +108,31 @@ namespace MagicMirror.Tests
                 channel.QueueDeclare("mm-log", true, false, false, null);
                 ServerLogManager.Instance.CreatePulsarClickLog(DBModelBase.Categories.DirectLink, "Url: app:Quiz");
 
-                // The queue is shared (kiosk runs on this machine, earlier runs): this kiosk's message is the
-                // one with its media id. Others stay unacknowledged and go back when the channel closes.
-                JObject body = null;
-                Assert.True(KioskStore.Until(() =>
-                {
-                    BasicGetResult message;
-                    while (body == null && (message = channel.BasicGet("mm-log", false)) != null)
-                    {
-                        var queued = JObject.Parse(Encoding.UTF8.GetString(message.Body.ToArray()));
-                        if ((string)queued["data"]?["MediaId"] != kiosk.Media.Id)
-                            continue;
-                        channel.BasicAck(message.DeliveryTag, false);
-                        body = queued;
-                    }
-                    return body != null;
-                }));
+                var body = Queued(channel, "MediaId", kiosk.Media.Id);
                 Assert.Equal("DirectLink", (string)body["data"]["Category"]);
                 Assert.Equal(kiosk.Media.Id, (string)body["data"]["MediaId"]);
                 Assert.Equal("Url: app:Quiz", (string)body["data"]["Data"]["Content"]);
+            }
+        }
+
+        // A Pulsar usage log goes up to the portal once (its row is saved as synced, so the re-upload
+        // worker leaves it) and its MMLog reaches the broker's "mm-log" queue.
+        [Fact]
+        public void PulsarUsageLogIsSavedAsSyncedAndReachesTheBroker()
+        {
+            using (var kiosk = new KioskStore(bridgePort: IsFree(8081) ? 8081 : 0))
+            using (var connection = new ConnectionFactory { HostName = "localhost" }.CreateConnection())
+            using (var channel = connection.CreateModel())
+            {
+                channel.QueueDeclare("mm-log", true, false, false, null);
+                var user = new LorbeRel.Model.MMUser();
+                ServerLogManager.Instance.CreatePulsarUsageLog(user);
+
+                Assert.Equal("UsageLog", (string)Queued(channel, "SessionId", user.SessionId)["data"]["LogType"]);
+                Assert.True(KioskStore.Until(() => ServerLogManager.Instance.UserUsageLogIsCreated(user.SessionId), 0));
+                KioskStore.Pass(31);
+                KioskStore.Settle();
+                Assert.Equal(user.SessionId, (string)kiosk.Portal.Received("CreateUpdateUsageLog").Single()["CustomerIdentifier"]);
             }
         }
     }
