@@ -23,21 +23,18 @@ namespace LorbeRel
         }
 
         /// <summary>
-        /// Prints the whole path list Quantity times; the first failure stops the remaining copies
-        /// and is swallowed.
+        /// Prints the whole path list Quantity times; a failed file does not stop the remaining
+        /// copies, and the first failure is thrown to the caller once they are printed.
         /// </summary>
         public void Print(PrintCommandData data)
         {
-            try
+            Exception failure = null;
+            for (int i = 0; i < data.Quantity; i++)
             {
-                for (int i = 0; i < data.Quantity; i++)
-                {
-                    data.Paths.ForEach(path => { SimplyPrint(path); });
-                }
+                data.Paths.ForEach(path => { try { SimplyPrint(path); } catch (Exception e) { failure = failure ?? e; } });
             }
-            catch (Exception)
-            {
-            }
+            if (failure != null)
+                throw failure;
         }
 
         public void SimplyPrint(string path)

@@ -74,6 +74,21 @@ namespace MagicMirror.Tests
             catch (IOException) { return false; }
         }
 
+        // cups-pdf writes the jobs one after another, in the background.
+        static List<string> Printed(HashSet<string> before, int count)
+        {
+            var clock = Stopwatch.StartNew();
+            List<string> printed;
+            do
+            {
+                Thread.Sleep(200);
+                printed = Pdfs().Where(p => !before.Contains(p)).ToList();
+            }
+            while ((printed.Count < count || !printed.All(Complete)) && clock.Elapsed.TotalSeconds < 60);
+            Assert.True(printed.Count == count, "expected a PDF per photo in " + string.Join(" or ", PdfFolders()) + " (CUPS with cups-pdf as the default printer)");
+            return printed;
+        }
+
         [Fact]
         public void EachPhotoIsPrintedOnItsOwnPage()
         {
@@ -82,24 +97,25 @@ namespace MagicMirror.Tests
 
             new PrintingManager().PrintPhoto(1, photos);
 
-            // cups-pdf writes the jobs one after another, in the background.
-            var clock = Stopwatch.StartNew();
-            List<string> printed;
-            do
-            {
-                Thread.Sleep(200);
-                printed = Pdfs().Where(p => !before.Contains(p)).ToList();
-            }
-            while ((printed.Count < photos.Length || !printed.All(Complete)) && clock.Elapsed.TotalSeconds < 60);
-            Assert.True(printed.Count == photos.Length, "expected a PDF per photo in " + string.Join(" or ", PdfFolders()) + " (CUPS with cups-pdf as the default printer)");
-
-            foreach (var pdf in printed)
+            foreach (var pdf in Printed(before, photos.Length))
             {
                 var text = File.ReadAllText(pdf, Encoding.ASCII);
                 Assert.Single(Regex.Matches(text, @"/Type\s*/Page\b(?!s)"));
                 Assert.Matches(@"/Subtype\s*/Image", text);
                 File.Delete(pdf);
             }
+        }
+
+        // A photo file that is missing does not stop the others; the caller gets its error.
+        [Fact]
+        public void AMissingPhotoFailsThePrintAndTheOthersArePrinted()
+        {
+            var before = new HashSet<string>(Pdfs());
+            var photo = Photo("portrait.png", 200, 300, Color.Blue);
+
+            Assert.Throws<FileNotFoundException>(() => new PrintingManager().PrintPhoto(1, Path.Combine(_dir, "missing.png"), photo));
+
+            File.Delete(Printed(before, 1).Single());
         }
     }
 }
