@@ -729,14 +729,16 @@ namespace LorbeRel {
         /// <summary>
         /// A file is deleted only when the check runs at least 5 minutes after the record's
         /// LastSyncDateTime. For example, a record synced at time t is handled on the first check
-        /// after t + 5 min. If the file is already gone, the record is not updated.
+        /// after t + 5 min. If the file is already gone, the record is marked deleted all the same.
         /// </summary>
         private float CheckMediaForDelete() {
             var nf = DatabaseManager.Instance.GetUndeletedMedia();
             if (nf != null) {
-                if (System.DateTime.Now > nf.LastSyncDateTime.AddMinutes(5) && System.IO.File.Exists(nf.MediaPath)) {
-                    System.IO.File.Delete(nf.MediaPath);
-                    Debug.Log("[DeleteMedia]*Success*: " + nf.MediaPath);
+                if (System.DateTime.Now > nf.LastSyncDateTime.AddMinutes(5)) {
+                    if (System.IO.File.Exists(nf.MediaPath)) {
+                        System.IO.File.Delete(nf.MediaPath);
+                        Debug.Log("[DeleteMedia]*Success*: " + nf.MediaPath);
+                    }
 
                     nf.MediaDeletedDateTime = System.DateTime.Now;
                     DatabaseManager.Instance.UpdateData(nf);

@@ -146,7 +146,7 @@ namespace MagicMirror.Tests
 
         // A private photo whose upload failed is kept (not deleted by the clean-up worker) until the
         // re-upload worker has uploaded it; then it is deleted, and a later private file closed as
-        // InvalidFile is deleted by the clean-up worker.
+        // InvalidFile is deleted by the clean-up worker, also after one whose file was removed by hand.
         [Fact]
         public void PrivateMediaIsDeletedOnlyAfterItWasUploaded()
         {
@@ -171,13 +171,17 @@ namespace MagicMirror.Tests
                 Assert.False(File.Exists(photo));
                 Assert.Equal("IMG_private.png", (string)kiosk.Portal.Received("UploadImageVideo").Single()["Name"]);
 
-                string empty = Path.Combine(kiosk.DataPath, "IMG_empty.png");
-                File.WriteAllBytes(empty, new byte[0]);
-                SharingManager.Instance.UploadMedia(session, empty, true);
-                Assert.Equal("InvalidFile", DatabaseManager.Instance.GetMediaUpload(empty).Status);
-                row = DatabaseManager.Instance.GetMediaUpload(empty);
-                row.LastSyncDateTime = DateTime.Now.AddMinutes(-10);
-                DatabaseManager.Instance.UpdateMediaUpload(row);
+                string gone = Path.Combine(kiosk.DataPath, "IMG_gone.png"), empty = Path.Combine(kiosk.DataPath, "IMG_empty.png");
+                foreach (string path in new[] { gone, empty })
+                {
+                    File.WriteAllBytes(path, new byte[0]);
+                    SharingManager.Instance.UploadMedia(session, path, true);
+                    Assert.Equal("InvalidFile", DatabaseManager.Instance.GetMediaUpload(path).Status);
+                    row = DatabaseManager.Instance.GetMediaUpload(path);
+                    row.LastSyncDateTime = DateTime.Now.AddMinutes(-10);
+                    DatabaseManager.Instance.UpdateMediaUpload(row);
+                }
+                File.Delete(gone);
                 KioskStore.Pass(61);
                 Assert.False(File.Exists(empty));
             }
