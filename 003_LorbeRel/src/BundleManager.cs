@@ -13,11 +13,14 @@ public sealed class BundleManager : ManagerBehaviour<BundleManager>
     public static List<string> LoadingAssetBundles = new List<string>();
     public static Dictionary<string, AssetBundle> LoadedAssetBundles = new Dictionary<string, AssetBundle>();
     public static Dictionary<string, string> LoadedAssetBundleNames = new Dictionary<string, string>();
+    static List<AssetBundleCreateRequest> LoadingRequests = new List<AssetBundleCreateRequest>();
     public static void ResetBundleData()
     {
         // Coroutines stop first so an in-flight load cannot add a bundle back after the caches are
-        // cleared. Unload(false) keeps objects already instantiated from the bundle.
+        // cleared; the bundle such a load still brings in is unloaded here instead. Unload(false)
+        // keeps objects already instantiated from the bundle.
         Instance.StopAllCoroutines(); LoadingAssetBundles.Clear();
+        foreach (var request in LoadingRequests) if (request.assetBundle) request.assetBundle.Unload(false); LoadingRequests.Clear();
         foreach (AssetBundle bundle in LoadedAssetBundles.Values)
         {
             bundle.Unload(false);
@@ -54,11 +57,11 @@ public sealed class BundleManager : ManagerBehaviour<BundleManager>
         while (LoadingAssetBundles.Count > 0 && LoadingAssetBundles.Contains(bundlePath)) yield return 0;
         if (LoadedAssetBundles.Count > 0 && LoadedAssetBundles.ContainsKey(bundlePath)) yield break;
         VarifyAssetBundle(bundlePath, bundleName);
-        var bundleLoadRequest = AssetBundle.LoadFromFileAsync(bundlePath);
+        var bundleLoadRequest = AssetBundle.LoadFromFileAsync(bundlePath); LoadingRequests.Add(bundleLoadRequest);
         // The path is marked before yielding so concurrent callers wait instead of loading it
         // twice.
         if (!LoadingAssetBundles.Contains(bundlePath)) LoadingAssetBundles.Add(bundlePath);
-        yield return bundleLoadRequest;
+        yield return bundleLoadRequest; LoadingRequests.Remove(bundleLoadRequest);
         if(LoadingAssetBundles.Contains(bundlePath)) LoadingAssetBundles.Remove(bundlePath);
         // A failed load caches nothing.
         if (bundleLoadRequest.assetBundle) AddAssetBundle(bundlePath, bundleName, bundleLoadRequest.assetBundle);

@@ -42,6 +42,12 @@ namespace MagicMirror.Tests
 
             BundleManager.UnloadBundle(Path.Combine(_data, "ui.bundle"));
             Assert.NotNull(Get("Panel"));
+
+            // A reset while a load is under way unloads the bundle that load brings in as well.
+            BundleManager.ResetBundleData();
+            BundleManager.Instance.StartCoroutine(BundleManager.GetBundleAsset(_data, "ui.bundle", "Panel", go => { }));
+            BundleManager.ResetBundleData();
+            Assert.NotNull(Get("Panel"));
         }
     }
 }
