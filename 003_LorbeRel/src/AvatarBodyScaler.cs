@@ -124,9 +124,10 @@ namespace LorbeRel
                     UpdateBodyScaler();
                 }
 
-                // The ratios come from the shared manager, so every scaler shows the same user's
-                // result. An empty list keeps the base shape.
-                MinRatios = userSizeManager.CurrentBodyRatio;
+                // The ratios are copied from the shared manager, so every scaler shows the same
+                // user's result and clearing a scaler's copy keeps the measurement. An empty list
+                // keeps the base shape.
+                MinRatios = userSizeManager.CurrentBodyRatio.ToList();
                 if (IsEnabled && MinRatios.Count != 0)
                 {
                     UpdateBlendShape();
@@ -265,9 +266,9 @@ namespace LorbeRel
         }
         void UpdateBlendShape()
         {
-            // An all-zero set of ratios counts as no measurement, so the avatar goes back to its
-            // base shape instead of being pushed to full thin.
-            if (MinRatios[0] == 0 && MinRatios[1] == 0 && MinRatios[2] == 0)
+            // An empty or all-zero set of ratios counts as no measurement, so the avatar goes back
+            // to its base shape instead of being pushed to full thin.
+            if (MinRatios.Count == 0 || MinRatios[0] == 0 && MinRatios[1] == 0 && MinRatios[2] == 0)
             {
                 ResetBlendShapeValue();
                 return;

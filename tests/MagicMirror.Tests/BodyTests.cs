@@ -143,6 +143,17 @@ namespace MagicMirror.Tests
                 Assert.Equal(KinectFrames.UserId, sizes.CurrentBodyScaleUserId);
                 Assert.InRange(skin.GetBlendShapeWeight(0), 25f, 65f);
                 Assert.Equal(0f, skin.GetBlendShapeWeight(1));
+
+                // Disabled, the avatar takes its base shape and the measurement is kept; enabled
+                // again, the shape comes back.
+                var scaler = avatar.GetComponent<AvatarBodyScaler>();
+                scaler.ToggleEnable();
+                PlayerLoop.Frames(2, 1f / 30f);
+                Assert.Equal(0f, skin.GetBlendShapeWeight(0));
+                Assert.Equal(3, sizes.CurrentBodyRatio.Count);
+                scaler.ToggleEnable();
+                PlayerLoop.Frame(1f / 30f);
+                Assert.InRange(skin.GetBlendShapeWeight(0), 25f, 65f);
             }
         }
     }
