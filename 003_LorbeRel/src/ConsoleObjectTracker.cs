@@ -55,9 +55,9 @@ namespace LorbeRel
             RemoveMemberTracker(obj);
             List<MemberTracker> Trackers = new List<MemberTracker>();
 
-            // Takes public properties and fields, static ones included. Write-only properties are
-            // left out because they have nothing to show.
-            foreach (var info in obj.GetType().GetProperties().Where((info)=>info.CanRead).ToArray()){
+            // Takes public properties and fields, static ones included. Write-only properties and
+            // indexers are left out because they have nothing to show without an index.
+            foreach (var info in obj.GetType().GetProperties().Where((info)=>info.CanRead && info.GetIndexParameters().Length == 0).ToArray()){
                 Trackers.Add(new PropertyTracker(obj, null, info));
             }
 

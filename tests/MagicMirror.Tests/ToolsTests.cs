@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using KinectLibs;
 using LorbeRel;
 using UnityEngine;
@@ -63,6 +64,17 @@ namespace MagicMirror.Tests
                 Assert.Equal(Screen.width, snapshot.texture.width);
                 Assert.Equal(Screen.height, snapshot.texture.height);
             }
+        }
+
+        // The console's object tracker shows an object's members with their values (a string's
+        // indexer is not one of them).
+        [Fact]
+        public void ObjectTrackerShowsTheMembersOfAnObject()
+        {
+            var tracker = new ConsoleObjectTracker();
+            tracker.AddObject("Mirror");
+            var members = tracker.GetMembers(tracker.GetMembers()[0].Object);
+            Assert.Equal(new[] { "Length: 6", "Empty: " }, members.Select(m => m.Name + ": " + m.Value));
         }
     }
 }
