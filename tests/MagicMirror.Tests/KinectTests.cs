@@ -235,6 +235,10 @@ namespace MagicMirror.Tests
                 rig.Frame.bodies[0] = KinectFrames.Body(dx: 0.3f);
                 rig.Save();
                 Near(rig.Kinect.GetJointPosition(KinectFrames.UserId, (int)JointType.SpineMid), spineMarker.position);
+
+                // BonesTool's map gives each of the avatar's bones to one Kinect joint only.
+                var map = LorbeRel.Tools.BonesTool.JointMap2HumanBodyBones;
+                Assert.Equal(map.Count, map.Values.Distinct().Count());
             }
         }
 

@@ -22,7 +22,7 @@ namespace LorbeRel.Tools
                     { JointType.ElbowRight, HumanBodyBones.LeftLowerArm },
                     { JointType.WristRight, HumanBodyBones.LeftHand },
                     { JointType.HandRight, HumanBodyBones.LeftIndexProximal },
-                    { JointType.HandTipRight, HumanBodyBones.LeftThumbProximal },
+                    { JointType.HandTipRight, HumanBodyBones.LeftIndexIntermediate },
                     { JointType.ThumbRight, HumanBodyBones.LeftThumbProximal },
 
                     { JointType.ShoulderLeft, HumanBodyBones.RightUpperArm },
