@@ -17,4 +17,5 @@ public class BlendShapeIndexList
 /// <summary>
 /// Concrete subclass so Unity can serialize the generic event.
 /// </summary>
+[Serializable]
 public class AvatarScalerEvent : UnityEvent<AvatarScaler> { }
