@@ -122,10 +122,10 @@ namespace LorbeRel
             string jsonData = JsonConvert.SerializeObject(UserLog);
             
             byte[] postData = Encoding.UTF8.GetBytes(jsonData);
-            // No upload handler is attached, so the request body is empty and the JSON is not
-            // sent.
+            // The JSON goes as the request body through an upload handler.
             var webRequest = new UnityWebRequest(url);
             webRequest.method = POST;
+            webRequest.uploadHandler = new UploadHandlerRaw(postData);
             webRequest.SetRequestHeader("content-type", "application/json");
             yield return webRequest.Send();
             if (webRequest.isNetworkError || webRequest.isHttpError)
