@@ -132,7 +132,7 @@ namespace LorbeRel.Face
             ExpressionResults.Clear();
             // Neutral is always present and first, whatever the chosen set; duplicates in the set
             // are skipped below.
-            ExpressionResults.Add(new FaceExpressionResult(FacialExpression.Neutral, FaceExpressionUtils.GetDetectorByType(FacialExpression.Neutral)));
+            ExpressionResults.Add(new FaceExpressionResult(FacialExpression.Neutral, FaceExpressionUtils.GetDetectorByType(FacialExpression.Neutral)) {StableValue = _stabilizer});
             foreach (var FaceExpression in FaceExpressions)
             {
                 if (ExpressionResults.All(r => r.Expression != FaceExpression))
