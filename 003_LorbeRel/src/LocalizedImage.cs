@@ -111,6 +111,8 @@ namespace LorbeRel
         protected void Start()
         {
             Initialize();
+            // A component that removed itself in Initialize does nothing more.
+            if (!Initialized) return;
             OnLanguageChanged = ManagerBehaviour<LocalizationManager>.Instance.OnLanguageChanged;
             if (OnLanguageChanged != null)
             {
