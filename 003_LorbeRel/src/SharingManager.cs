@@ -241,13 +241,16 @@ namespace LorbeRel {
 
         /// <summary>
         /// This is the background variant of SendEmail(EmailSendLog), and it raises no sharing
-        /// events. Unlike that method, it neither checks nor marks the in-flight list for the pair.
+        /// events. Like that method, it checks and marks the in-flight list for the pair.
         /// </summary>
         private void SendEmailWithoutTrigger(EmailSendLog data) {
             string mediaUploadErrorMessage = "";
             if (IsMediaUploadedSuccessfully(data.SessionId, ref mediaUploadErrorMessage) && mediaUploadErrorMessage.IsNullOrEmpty()
-                && ServerLogManager.Instance.UserUsageLogIsCreated(data.SessionId)) {
+                && ServerLogManager.Instance.UserUsageLogIsCreated(data.SessionId)
+                && !IsExistingSendingEmailId(data.SessionId, data.Email)) {
+                AddSendingEmailId(data.SessionId, data.Email);
                 ControlPanelController.Instance.SendEmail(data.SessionId, data.Email, (response) => {
+                    RemoveSendingEmailId(data.SessionId, data.Email);
                     if (response.IsSuccess) {
                         data.IsSync = true;
                         data.TimeSent = System.DateTime.Now;

@@ -17,7 +17,8 @@ namespace MagicMirror.Tests
     public class SharingTests
     {
         // The visitor's photo is uploaded and the session's usage log stored and sent; then e-mail and
-        // SMS each reach the portal's outbox once, and the QR code's URL is the photo's.
+        // SMS each reach the portal's outbox once, also with the resend workers running while they are
+        // on their way, and the QR code's URL is the photo's.
         private static string ShareSession(KioskStore kiosk, bool privacy = false)
         {
             string photo = kiosk.WriteMedia("IMG_" + Guid.NewGuid().ToString("N") + ".png");
@@ -42,8 +43,11 @@ namespace MagicMirror.Tests
                 SharingManager.Instance.SharingSucceed.AddListener(succeeded.Add);
                 SharingManager.Instance.SharingImageSucceed.AddListener(u => url = u);
 
+                // The resend workers (due 30 s after SharingManager started) run in the frame after the sends.
+                KioskStore.Pass(29.75f);
                 SharingManager.Instance.SendEmails(new List<string> { "visitor@example.com" }, session);
                 SharingManager.Instance.SendSMS("+15550100", session);
+                KioskStore.Pass(0.25f);
                 SharingManager.Instance.GetImageUrl();
                 Assert.True(KioskStore.Until(() => succeeded.Count >= 2 && url != null, 0));
                 KioskStore.Settle();
