@@ -241,13 +241,16 @@ namespace LorbeRel {
 
         /// <summary>
         /// This is the background variant of SendEmail(EmailSendLog), and it raises no sharing
-        /// events. Unlike that method, it neither checks nor marks the in-flight list for the pair.
+        /// events. Like that method, it checks and marks the in-flight list for the pair.
         /// </summary>
         private void SendEmailWithoutTrigger(EmailSendLog data) {
             string mediaUploadErrorMessage = "";
             if (IsMediaUploadedSuccessfully(data.SessionId, ref mediaUploadErrorMessage) && mediaUploadErrorMessage.IsNullOrEmpty()
-                && ServerLogManager.Instance.UserUsageLogIsCreated(data.SessionId)) {
+                && ServerLogManager.Instance.UserUsageLogIsCreated(data.SessionId)
+                && !IsExistingSendingEmailId(data.SessionId, data.Email)) {
+                AddSendingEmailId(data.SessionId, data.Email);
                 ControlPanelController.Instance.SendEmail(data.SessionId, data.Email, (response) => {
+                    RemoveSendingEmailId(data.SessionId, data.Email);
                     if (response.IsSuccess) {
                         data.IsSync = true;
                         data.TimeSent = System.DateTime.Now;
@@ -729,14 +732,16 @@ namespace LorbeRel {
         /// <summary>
         /// A file is deleted only when the check runs at least 5 minutes after the record's
         /// LastSyncDateTime. For example, a record synced at time t is handled on the first check
-        /// after t + 5 min. If the file is already gone, the record is not updated.
+        /// after t + 5 min. If the file is already gone, the record is marked deleted all the same.
         /// </summary>
         private float CheckMediaForDelete() {
             var nf = DatabaseManager.Instance.GetUndeletedMedia();
             if (nf != null) {
-                if (System.DateTime.Now > nf.LastSyncDateTime.AddMinutes(5) && System.IO.File.Exists(nf.MediaPath)) {
-                    System.IO.File.Delete(nf.MediaPath);
-                    Debug.Log("[DeleteMedia]*Success*: " + nf.MediaPath);
+                if (System.DateTime.Now > nf.LastSyncDateTime.AddMinutes(5)) {
+                    if (System.IO.File.Exists(nf.MediaPath)) {
+                        System.IO.File.Delete(nf.MediaPath);
+                        Debug.Log("[DeleteMedia]*Success*: " + nf.MediaPath);
+                    }
 
                     nf.MediaDeletedDateTime = System.DateTime.Now;
                     DatabaseManager.Instance.UpdateData(nf);

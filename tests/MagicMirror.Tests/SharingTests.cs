@@ -17,7 +17,8 @@ namespace MagicMirror.Tests
     public class SharingTests
     {
         // The visitor's photo is uploaded and the session's usage log stored and sent; then e-mail and
-        // SMS each reach the portal's outbox once, and the QR code's URL is the photo's.
+        // SMS each reach the portal's outbox once, also with the resend workers running while they are
+        // on their way, and the QR code's URL is the photo's.
         private static string ShareSession(KioskStore kiosk, bool privacy = false)
         {
             string photo = kiosk.WriteMedia("IMG_" + Guid.NewGuid().ToString("N") + ".png");
@@ -42,8 +43,11 @@ namespace MagicMirror.Tests
                 SharingManager.Instance.SharingSucceed.AddListener(succeeded.Add);
                 SharingManager.Instance.SharingImageSucceed.AddListener(u => url = u);
 
+                // The resend workers (due 30 s after SharingManager started) run in the frame after the sends.
+                KioskStore.Pass(29.75f);
                 SharingManager.Instance.SendEmails(new List<string> { "visitor@example.com" }, session);
                 SharingManager.Instance.SendSMS("+15550100", session);
+                KioskStore.Pass(0.25f);
                 SharingManager.Instance.GetImageUrl();
                 Assert.True(KioskStore.Until(() => succeeded.Count >= 2 && url != null, 0));
                 KioskStore.Settle();
@@ -146,7 +150,7 @@ namespace MagicMirror.Tests
 
         // A private photo whose upload failed is kept (not deleted by the clean-up worker) until the
         // re-upload worker has uploaded it; then it is deleted, and a later private file closed as
-        // InvalidFile is deleted by the clean-up worker.
+        // InvalidFile is deleted by the clean-up worker, also after one whose file was removed by hand.
         [Fact]
         public void PrivateMediaIsDeletedOnlyAfterItWasUploaded()
         {
@@ -171,13 +175,17 @@ namespace MagicMirror.Tests
                 Assert.False(File.Exists(photo));
                 Assert.Equal("IMG_private.png", (string)kiosk.Portal.Received("UploadImageVideo").Single()["Name"]);
 
-                string empty = Path.Combine(kiosk.DataPath, "IMG_empty.png");
-                File.WriteAllBytes(empty, new byte[0]);
-                SharingManager.Instance.UploadMedia(session, empty, true);
-                Assert.Equal("InvalidFile", DatabaseManager.Instance.GetMediaUpload(empty).Status);
-                row = DatabaseManager.Instance.GetMediaUpload(empty);
-                row.LastSyncDateTime = DateTime.Now.AddMinutes(-10);
-                DatabaseManager.Instance.UpdateMediaUpload(row);
+                string gone = Path.Combine(kiosk.DataPath, "IMG_gone.png"), empty = Path.Combine(kiosk.DataPath, "IMG_empty.png");
+                foreach (string path in new[] { gone, empty })
+                {
+                    File.WriteAllBytes(path, new byte[0]);
+                    SharingManager.Instance.UploadMedia(session, path, true);
+                    Assert.Equal("InvalidFile", DatabaseManager.Instance.GetMediaUpload(path).Status);
+                    row = DatabaseManager.Instance.GetMediaUpload(path);
+                    row.LastSyncDateTime = DateTime.Now.AddMinutes(-10);
+                    DatabaseManager.Instance.UpdateMediaUpload(row);
+                }
+                File.Delete(gone);
                 KioskStore.Pass(61);
                 Assert.False(File.Exists(empty));
             }
