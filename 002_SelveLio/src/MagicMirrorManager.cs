@@ -520,9 +520,9 @@ public class MagicMirrorManager: MonoBehaviour
             CurrentWayFindingList.Clear();
             foreach (var item in DeviceData.WayFinding)
             {
-                // Dictionary.Add throws on a repeated MediaId, which would stop the rest of the
-                // way-finding entries loading.
-                CurrentWayFindingList.Add(item.MediaId, item);
+                // A repeated MediaId keeps its last entry, as SwitchToWayFinding takes the last
+                // match.
+                CurrentWayFindingList[item.MediaId] = item;
             }
         }
 

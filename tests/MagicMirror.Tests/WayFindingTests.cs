@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using LorbeRel;
+using Newtonsoft.Json;
 using SQLite4Unity3d;
 using Xunit;
 using ZenFulcrum.EmbeddedBrowser;
@@ -96,6 +97,20 @@ namespace MagicMirror.Tests
                 kiosk.Type("page ReadEvent ChangeApp:Close");
                 Assert.True(LoopbackWebSite.RunUntil(() => kiosk.MediaId == "shopapp"));
                 Assert.Equal(0, WayFindingManager.Instance.RouteCount);
+            }
+        }
+
+        // A device file naming a shop twice for the promotion: the start goes on to hook the map's
+        // events (the tenth route resets the count) and the last entry counts.
+        [Fact]
+        public void RepeatedWayFindingEntryOfAMediaKeepsTheStartWhole()
+        {
+            var device = JsonConvert.SerializeObject(Device()).Replace("\"WayFinding\":[", "\"WayFinding\":[{\"MediaId\":\"promo\",\"ShopName\":\"Bakery\"},");
+            using (var kiosk = new StartedKiosk(("Device.json", JsonConvert.DeserializeObject(device))).Start())
+            {
+                WayFindingManager.Instance.RouteCount = 10;
+                Assert.Equal(0, WayFindingManager.Instance.RouteCount);
+                Assert.Equal("Cafe", kiosk.Manager.CurrentWayFindingList["promo"].ShopName);
             }
         }
 
