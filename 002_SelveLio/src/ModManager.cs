@@ -184,6 +184,10 @@ public class ModManager : MonoBehaviour
             Mod.OnResolveReference += OnResolvePath;
             appModHost = SaveAppModHost(modFilePath, Mod.Load(modFileURI, true));
         }
+        // No host is kept (a zero cap, or a load that gave no host): there is no scene to show.
+        if (appModHost == null) {
+            yield break;
+        }
 
         MagicMirrorManager.Instance.ReleaseNote = appModHost.ReleaseNoteData;
 
@@ -422,6 +426,10 @@ public class ModManager : MonoBehaviour
 
         public void RemoveModScene(ModScene scene) {
             if ( ModScenes.ContainsValue( scene ) ) {
+                // The evicted scene is unloaded too, or scenes loaded additively would pile up.
+                if (scene.scene.isLoaded) {
+                    SceneManager.UnloadSceneAsync(scene.scene);
+                }
                 scene.Dispose();
                 // The scene is located by value because ModScenes is keyed by media Id.
                 ModScenes.Remove(ModScenes.FirstOrDefault(s => s.Value == scene).Key);

@@ -29,10 +29,10 @@ namespace MagicMirror.Tests
         }
 
         /// <summary>Loads the media's app as the program does, showing its components when displayed.</summary>
-        public static bool LoadApp(MagicMirrorManager mmm, MMMedia media)
+        public static bool LoadApp(MagicMirrorManager mmm, MMMedia media, bool isMain = true)
         {
             MMMedia displayed = null;
-            ModManager.Instance.LoadMediaMod(media, true, m =>
+            ModManager.Instance.LoadMediaMod(media, isMain, m =>
             {
                 displayed = m;
                 mmm.StartCoroutine((System.Collections.IEnumerator)typeof(MagicMirrorManager)
@@ -96,6 +96,27 @@ namespace MagicMirror.Tests
             ModManager.Instance.ClearMediaMod();
             Assert.True(TestMods.LoadApp(mmm, TestMods.AppMedia("m2")));
             Assert.Equal("m2", AppController.Main.name);
+        }
+
+        // After a main media, each further media's scene loads beside it and replaces the one before
+        // (one scene besides the main ones). With no app host kept (a zero cap) the load stops quietly.
+        [Fact]
+        public void FurtherMediaScenesReplaceEachOtherAndNoHostKeptShowsNothing()
+        {
+            var mmm = TestMods.StartScene();
+            Assert.True(TestMods.LoadApp(mmm, TestMods.AppMedia("main")));
+            foreach (var id in new[] { "m2", "m3", "m4" })
+                Assert.True(TestMods.LoadApp(mmm, TestMods.AppMedia(id), false));
+            PlayerLoop.Frame(0.02f);
+            Assert.Equal(2, Enumerable.Range(0, SceneManager.sceneCount).Count(i => SceneManager.GetSceneAt(i).name == "FooScene"));
+
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+            ModManager.Instance.ClearMediaMod();
+            ModManager.Instance.MaxAppModCount = 0;
+            ModManager.Instance.LoadMediaMod(TestMods.AppMedia("m1"));
+            PlayerLoop.Frames(3, 0.02f);
+            Assert.Empty(exceptions);
         }
     }
 }
