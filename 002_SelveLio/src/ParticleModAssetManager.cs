@@ -161,11 +161,9 @@ public class ParticleModAssetManager : MonoBehaviour, IParticleModAssetManager, 
 
     public void GetAssetAsync<T>(string category, string assetName, UnityAction<T> callback) where T : UnityEngine.Object
     {
-        // The lookup runs through Loom.RunAsync and the callback gets the result, null included.
-        Loom.RunAsync(() =>
-        {
-            var asset = GetAsset<T>(category, assetName);
-            if (callback != null) callback(asset);
-        });
+        // The lookup loads the mod and its asset, which only the main thread may do, so it runs on
+        // the caller's thread; the callback gets the result, null included.
+        var asset = GetAsset<T>(category, assetName);
+        if (callback != null) callback(asset);
     }
 }

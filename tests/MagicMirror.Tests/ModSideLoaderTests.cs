@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using LorbeRel;
 using LorbeRel.Model;
 using UMod;
@@ -44,6 +45,11 @@ namespace MagicMirror.Tests
             Assert.Equal("SessionCustomMods", cap.transform.parent.name);
             var spark = ParticleModAssetManager.Instance.GetAsset("Sparks", "Spark");
             Assert.Equal("Spark", spark.name);
+            // Asked for through the async call, it comes to the callback on the main thread.
+            int callbackThread = -1;
+            ParticleModAssetManager.Instance.GetAssetAsync("Sparks", "Spark", asset => callbackThread = asset ? Thread.CurrentThread.ManagedThreadId : -1);
+            PlayerLoop.Frame(0.02f);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, callbackThread);
             PlayerLoop.Frame(0.02f);
             mmm.MediaChanged.Invoke(new MMMedia { Id = "m2" });
             PlayerLoop.Frame(0.02f);
