@@ -98,6 +98,11 @@ public class MagicMirrorManager: MonoBehaviour
     private bool MediaIsDisplaying;
 
     /// <summary>
+    /// The running media timer (DelayChangeMedia), which a key press restarts alone.
+    /// </summary>
+    private Coroutine delayChangeMedia;
+
+    /// <summary>
     /// 尋路本地資料庫
     /// </summary>
     private WayFindingDB wayfindingDB;
@@ -1236,7 +1241,7 @@ public class MagicMirrorManager: MonoBehaviour
             }
 
             //依媒體播放時長啟動切換協程
-            StartCoroutine(DelayChangeMedia(MMScheduleDataManager.Instance.MediaData.Duration));
+            delayChangeMedia = StartCoroutine(DelayChangeMedia(MMScheduleDataManager.Instance.MediaData.Duration));
 
         }
 
@@ -1280,10 +1285,10 @@ public class MagicMirrorManager: MonoBehaviour
         if (!CurrentMedia || CurrentMedia.Duration > 30)
             return;
 
-        // StopAllCoroutines stops every coroutine started by this component, not just the media
-        // timer, before the timer is restarted with the full duration.
-        StopAllCoroutines();
-        StartCoroutine(DelayChangeMedia(MMScheduleDataManager.Instance.MediaData.Duration));
+        // Only the media timer is stopped, so a coroutine of the media such as DisplayComponents
+        // goes on, before the timer is restarted with the full duration.
+        StopCoroutine(delayChangeMedia);
+        delayChangeMedia = StartCoroutine(DelayChangeMedia(MMScheduleDataManager.Instance.MediaData.Duration));
     }
 
     /// <summary>

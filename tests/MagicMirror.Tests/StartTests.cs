@@ -306,6 +306,24 @@ namespace MagicMirror.Tests
             }
         }
 
+        // The components of a short media's app wait for the app to set itself up: a touch meanwhile
+        // restarts the media's time only, and the components come once the app is set up.
+        [Fact]
+        public void TouchBeforeAShortMediasAppIsSetUpLeavesItsComponentsComing()
+        {
+            using (var kiosk = new StartedKiosk(("Device.json", StartedKiosk.Device(new[] { "m1" }, 20))))
+            {
+                TestMods.WriteApp(kiosk.Store.DataPath);
+                kiosk.Start();
+                kiosk.Manager.StartCoroutine((System.Collections.IEnumerator)typeof(MagicMirrorManager)
+                    .GetMethod("DisplayComponents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(kiosk.Manager, null));
+                kiosk.Type("key Mouse0");
+                ModManager.Instance.LoadMediaMod(TestMods.AppMedia("m1"));
+                kiosk.Run(1);
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<ComponentController>(true), c => c.gameObject.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene());
+            }
+        }
+
         [Fact]
         public void ExcelHelperSavesAndLoadsWorkbooksOnceTheKioskHasStarted()
         {
