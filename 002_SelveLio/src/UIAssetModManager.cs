@@ -47,7 +47,8 @@ class UIAssetModManager : ManagerBehaviour<UIAssetModManager>
                     a.name = a.name.Replace("(Clone)", "");
                     if (findobj.transform.parent)
                     {
-                        var parentObj = GameObject.Find(findobj.transform.parent.name);
+                        // The replaced object's own parent, not the first object of that name.
+                        var parentObj = findobj.transform.parent.gameObject;
                         a.transform.parent = parentObj.transform;
                     }
                     Destroy(findobj);

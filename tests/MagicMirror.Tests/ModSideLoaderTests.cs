@@ -34,6 +34,8 @@ namespace MagicMirror.Tests
             TestMods.Write(Path.Combine(_data, "UIAssetMod", "Photobooth", "m1", "skin.umod"),
                 "StartButton.prefab", TestMods.Prefab("StartButton", "", TestMods.Prefab("Skinned")));
             var mmm = TestMods.StartScene();
+            // The scene holds more than one object named Canvas.
+            new GameObject("Canvas");
             var canvas = new GameObject("Canvas");
             new GameObject("StartButton").transform.SetParent(canvas.transform, false);
             IAllGameObjectLoaded loaded = AllGameObjectLoaded.Instance;
