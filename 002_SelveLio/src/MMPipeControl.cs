@@ -198,7 +198,8 @@ public class MMPipeControl : IMMPipeControl
     {
         if (DorvaRoCommandEvents.ContainsKey(_event))
         {
-            DorvaRoCommandEvents[_event] = null;
+            // The event stays, emptied, so a later AddListener or message for it still finds it.
+            DorvaRoCommandEvents[_event].RemoveAllListeners();
         }
     }
 

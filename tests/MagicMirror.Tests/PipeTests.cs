@@ -140,6 +140,13 @@ namespace MagicMirror.Tests
                 launcher.Send(() => got.Count >= 3, "SetUnityActive:true", "DorvaRoEvent:OnLoginFailed:{\"ErrorMessage\":\"denied\"}", "OnCommandTakePhoto:3");
 
                 Assert.Equal(new[] { "active true", "failed denied", "photo 3" }, got);
+
+                // Cleared, the event takes new listeners, and only they hear its next line.
+                launcher.Control.ClearListener(MMPipeEvent.SetUnityActive);
+                launcher.Control.AddListener(MMPipeEvent.SetUnityActive, p => got.Add("again " + p));
+                launcher.Send(() => got.Count >= 4, "SetUnityActive:false");
+                Assert.Equal("again false", got.Last());
+                Assert.Equal(4, got.Count);
             }
         }
 
