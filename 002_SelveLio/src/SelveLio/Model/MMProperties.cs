@@ -29,7 +29,8 @@ namespace SelveLio.Model
 
         public Type GetPropertyType(string key)
         {
-            return this[key].GetType();
+            // A null value has no type, so CheckKeyAndType gives false for it.
+            return this[key]?.GetType();
         }
     }
 }
