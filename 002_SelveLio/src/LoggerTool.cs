@@ -87,7 +87,7 @@ public class LoggerTool : LoggerManager, ILoggerTool, IDllTool
 
         // The console gets Info and above; the file also gets Debug.
         var consoleRule = new NLog.Config.LoggingRule("*", LogLevel.Info, LogLevel.Fatal, logconsole);
-        fileRule = new NLog.Config.LoggingRule("*", LogLevel.Debug, LogLevel.Fatal, logfile);
+        fileRule = new NLog.Config.LoggingRule("*", LogLevel.Debug, LogLevel.Fatal, asyncWrapper);
 
         config.LoggingRules.Add(consoleRule);
         config.LoggingRules.Add(fileRule);
