@@ -76,9 +76,9 @@ public class MainIdlePanelController : AppStateViewController
         if (!MessageText)
             return;
 
-        // StopCoroutine gets a new enumerator instance that was never started, so a running
-        // animation may not be stopped and two can overlap.
-        this.StopCoroutine(this.TextAnimation());
+        // The running animation and the removal or display it waits on are stopped, so two never
+        // write the text at once.
+        this.StopAllCoroutines();
         this.StartCoroutine(this.TextAnimation());
     }
 
