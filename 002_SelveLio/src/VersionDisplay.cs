@@ -69,8 +69,9 @@ public class AppVersionProvider : AbstractVersionProvider
         get { return _versionIndex; }
         set
         {
-            // With no parsed note or version list the index is -1 and no version is selected.
-            if (note == null || note.Versions == null)
+            // With no parsed note or an absent or empty version list the index is -1 and no
+            // version is selected.
+            if (note == null || note.Versions == null || note.Versions.Count == 0)
             {
                 _versionIndex = -1;
                 CurVersion = null;
@@ -217,7 +218,7 @@ public class CoreVersionProvider : AbstractVersionProvider
         get { return _versionIndex; }
         set
         {
-            if (note == null || note.Versions == null)
+            if (note == null || note.Versions == null || note.Versions.Count == 0)
             {
                 _versionIndex = -1;
                 CurVersion = null;
