@@ -83,9 +83,10 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
             CurrentId = match.Groups[2].Value.Trim();
             foreach (Match m in ParameterPattern.Matches(link))
             {
-                // Dictionary.Add throws on a repeated key, compared case-insensitively, so a link
-                // like "App:1,app:2" fails here.
-                _navigationParameters.Add(m.Groups[1].Value.Trim(), m.Groups.Count > 2 ? m.Groups[2].Value.Trim() : "");
+                // A key repeated in the link, compared case-insensitively (as in "App:1,app:2"),
+                // keeps its first value, as CurrentId does.
+                if (!_navigationParameters.ContainsKey(m.Groups[1].Value.Trim()))
+                    _navigationParameters.Add(m.Groups[1].Value.Trim(), m.Groups.Count > 2 ? m.Groups[2].Value.Trim() : "");
             }
         }
         else
