@@ -96,6 +96,7 @@ namespace MagicMirror.Tests
             ModManager.Instance.ClearMediaMod();
             Assert.True(TestMods.LoadApp(mmm, TestMods.AppMedia("m2")));
             Assert.Equal("m2", AppController.Main.name);
+            Assert.True(Mod.IsModLoaded("Foo"));
         }
 
         // After a main media, each further media's scene loads beside it and replaces the one before
