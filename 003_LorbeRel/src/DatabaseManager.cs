@@ -445,11 +445,13 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
             return;
         }
 
+        // Without the replace flag a stored row for the pair is kept as it is; the given log
+        // takes its Id.
         var existingSendLog = this.GetEmailSendLog(emailSendLog.SessionId, emailSendLog.Email);
         if (existingSendLog != null)
             emailSendLog.Id = existingSendLog.Id;
-
-        this.DBConnection.Insert(emailSendLog);
+        else
+            this.DBConnection.Insert(emailSendLog);
     }
 
     /// <summary>
@@ -524,11 +526,13 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
             return;
         }
 
+        // Without the replace flag a stored row for the pair is kept as it is; the given log
+        // takes its Id.
         var existingSendLog = this.GetSMSSendLog(smsSendLog.SessionId, smsSendLog.PhoneNumber);
         if (existingSendLog != null)
             smsSendLog.Id = existingSendLog.Id;
-
-        this.DBConnection.Insert(smsSendLog);
+        else
+            this.DBConnection.Insert(smsSendLog);
     }
 
     /// <summary>
@@ -599,12 +603,13 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
             return;
         }
 
-        // Uploads are matched on MediaPath alone, not on session.
+        // Uploads are matched on MediaPath alone, not on session. Without the replace flag a
+        // stored row for the path is kept as it is; the given upload takes its Id.
         var existingMediaUpload = this.GetMediaUpload(mediaUpload.MediaPath);
         if (existingMediaUpload != null)
             mediaUpload.Id = existingMediaUpload.Id;
-
-        this.DBConnection.Insert(mediaUpload);
+        else
+            this.DBConnection.Insert(mediaUpload);
     }
 
     public MediaUpload AddMediaUpload(string sessionId, string mediaFilePath, bool isPrivacy = false, bool forceReplaceWhenExist = false)

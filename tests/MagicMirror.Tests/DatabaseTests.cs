@@ -178,5 +178,35 @@ namespace MagicMirror.Tests
                 Assert.Equal("Cafe", (string)((JArray)wayFindingPushes.Single())[0]["name"]);
             }
         }
+
+        // Job 8's send queue: a log or upload added again without the replace flag keeps the stored
+        // row (sent stays sent) and takes its Id.
+        [Fact]
+        public void SendLogsAndUploadsAddedAgainWithoutReplaceKeepTheStoredRow()
+        {
+            using (var kiosk = new KioskStore())
+            {
+                var db = DatabaseManager.Instance;
+                var email = db.AddEmailSendLog("s1", "a@x.com");
+                var sms = db.AddSMSSendLog("s1", "0912");
+                var upload = db.AddMediaUpload("s1", "/photo.png");
+                email.IsSync = sms.IsSync = upload.IsSync = true;
+                db.UpdateEmailSendLog(email);
+                db.UpdateSMSSendLog(sms);
+                db.UpdateMediaUpload(upload);
+
+                var email2 = new EmailSendLog { SessionId = "s1", Email = "a@x.com" };
+                var sms2 = new SMSSendLog { SessionId = "s1", PhoneNumber = "0912" };
+                var upload2 = new MediaUpload { SessionId = "s2", MediaPath = "/photo.png" };
+                db.AddEmailSendLog(email2);
+                db.AddSMSSendLog(sms2);
+                db.AddMediaUpload(upload2);
+
+                Assert.Equal(new[] { email.Id, sms.Id, upload.Id }, new[] { email2.Id, sms2.Id, upload2.Id });
+                Assert.Empty(db.GetUnsendEmails());
+                Assert.Empty(db.GetUnsendSMSs());
+                Assert.Empty(db.GetUnuploadedMedias());
+            }
+        }
     }
 }
