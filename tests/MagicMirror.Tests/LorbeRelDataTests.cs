@@ -149,6 +149,17 @@ namespace MagicMirror.Tests
             Assert.True(index.GotoIndex(m => m.Id == "y"));
             Assert.False(index.GotoIndex(m => m.Id == "w"));
             Assert.Equal(1, index.Index);
+            // An empty list or Clear leaves nothing selected, and the arrows after Clear select nothing.
+            var once = new ListDataSelector<MMMedia>(new List<MMMedia> { new MMMedia { Id = "x" } }) { AllowSameDataChanging = false };
+            once.UpdateListData(new List<MMMedia>());
+            Assert.Null(once.Data);
+            once.UpdateListData(new List<MMMedia> { new MMMedia { Id = "x" } });
+            once.Clear();
+            Assert.Null(once.Data);
+            once.Next();
+            once.AllowLooping = false;
+            once.UpdateListData(new List<MMMedia>());
+            Assert.Null(once.Data);
 
             // By key: an unknown key clears the selection; new data is re-read by ResetCurrentData.
             var pair = new MediaSelectorPair();
@@ -163,6 +174,10 @@ namespace MagicMirror.Tests
             Assert.Same(fresh, pair.Medias.Data);
             pair.Medias.SetSelectedData(fresh);
             Assert.Equal(new[] { "-:b", "b:-", "-:b", "b:b" }, pair.Log.Where(l => l.Contains(" ")).Select(l => l.Split(' ')[0]));
+            // A key gone from the new data is no longer selected.
+            pair.Medias.UpdateListData(new List<MMMedia>());
+            pair.Medias.ResetCurrentData();
+            Assert.Null(pair.Medias.Data);
         }
 
         string MediaFolder()

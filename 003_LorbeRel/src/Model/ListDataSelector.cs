@@ -114,13 +114,13 @@ namespace LorbeRel.Model
             return MainData[newKey];
         }
         /// <summary>
-        /// The pair is cleared first so the lookup by the same key counts as a change and Data is
-        /// re-read from the current MainData.
+        /// The pair is set to the key without its model first, so the lookup by the same key counts
+        /// as a change and Data is re-read from the current MainData (null when the key is gone).
         /// </summary>
         public virtual void ResetCurrentData()
         {
             var currentKey = Key;
-            _selectedValuePair = default(KeyValuePair<key, Model>);
+            _selectedValuePair = new KeyValuePair<key, Model>(currentKey, default(Model));
             SetData(currentKey);
         }
 
@@ -157,7 +157,7 @@ namespace LorbeRel.Model
                 if (AllowLooping)
                     resultValue = (DataCount != 0) ? (value + DataCount) % DataCount : -1;
                 else
-                    resultValue = Mathf.Max(NotAllowNullData ? 0 : -1, Mathf.Min(DataCount - 1, value));
+                    resultValue = Mathf.Min(DataCount - 1, Mathf.Max(NotAllowNullData ? 0 : -1, value));
                 if (AllowSameDataChanging || _index != resultValue)
                 {
                     _index = resultValue;
@@ -242,12 +242,12 @@ namespace LorbeRel.Model
         }
 
         /// <summary>
-        /// Setting _index to -1 first makes the following assignment count as a change, so Data is
-        /// always refreshed.
+        /// Setting _index to a value no assignment gives first makes the following assignment count
+        /// as a change, so Data is always refreshed.
         /// </summary>
         public virtual void ResetToIndex(int index)
         {
-            _index = -1;
+            _index = int.MinValue;
             Index = index;
         }
         public virtual void ResetCurrentData()
@@ -283,10 +283,10 @@ namespace LorbeRel.Model
         }
         public virtual void Clear()
         {
-            // DataCount is left unchanged, so setting Index after Clear can index into a null
-            // list.
             MainData = null;
+            DataCount = 0;
             _index = -1;
+            Data = default(Model);
         }
     }
 }
