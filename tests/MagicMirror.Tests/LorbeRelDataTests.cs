@@ -213,6 +213,17 @@ namespace MagicMirror.Tests
         }
 
         [Fact]
+        public void LayoutInfoFromJson()
+        {
+            // A null entry counts as empty; the keys of read-only properties (Id, Type) leave the
+            // settable LayoutAssetPath filled.
+            var info = JsonConvert.DeserializeObject<MMLayoutInfo>("{\"PageId\":null,\"Id\":\"p3\",\"Type\":\"Info\",\"Image1\":null,\"LayoutAssetPath\":\"/assets\"}");
+            Assert.Equal("p3", info.Id);
+            Assert.False(info.HasImage(1));
+            Assert.Equal("/assets", info.LayoutAssetPath);
+        }
+
+        [Fact]
         public void LanguageCsvLoadsAndSwitches()
         {
             var folder = MediaFolder();

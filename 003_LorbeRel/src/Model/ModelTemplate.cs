@@ -368,8 +368,8 @@ namespace LorbeRel.Model
         }
         public bool HasData(string key)
         {
-            // A key whose value is null throws here, because ToString is called on it.
-            return ContainsKey(key) && !this[key].ToString().IsNullOrEmpty();
+            // A key whose value is null counts as empty.
+            return ContainsKey(key) && !(this[key]?.ToString()).IsNullOrEmpty();
         }
 
         /// <summary>
@@ -446,8 +446,8 @@ namespace LorbeRel.Model
             return cachedTexture.Texture;
         }
         /// <summary>
-        /// After JSON deserialization, copies entries whose keys match property names into those
-        /// properties; any conversion failure is ignored and stops the remaining copies.
+        /// After JSON deserialization, copies entries whose keys match settable property names into
+        /// those properties; any conversion failure is ignored and stops the remaining copies.
         /// </summary>
         [OnDeserialized]
         internal void OnDeserializedMethod(StreamingContext context)
@@ -456,7 +456,7 @@ namespace LorbeRel.Model
             {
                 foreach (var pro in Properties)
                 {
-                    if (ContainsKey(pro.Name))
+                    if (pro.CanWrite && ContainsKey(pro.Name))
                     {
                         pro.SetValue(this, Convert.ChangeType(this[pro.Name], pro.PropertyType), null);
                     }
