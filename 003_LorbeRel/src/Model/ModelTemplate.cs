@@ -436,9 +436,11 @@ namespace LorbeRel.Model
 
             ImageHelper.GetDimensions(path);
 
-            // The placeholder is made before loading and is cached along with the loaded texture.
+            // The placeholder made with the cache entry is destroyed when the loaded texture
+            // replaces it.
             CachedTexture cachedTexture = new CachedTexture();
 
+            UnityEngine.Object.Destroy(cachedTexture.Texture);
             cachedTexture.SetTexture(path.LoadTexture());
 
             AddCachedImages(path, cachedTexture);
