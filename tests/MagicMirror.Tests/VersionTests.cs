@@ -36,6 +36,16 @@ namespace MagicMirror.Tests
             Assert.Equal("1.2.0", saved.GetLatestVersion());
             Assert.Equal(new[] { "1.2.1", "\"Say \"\"hi\"\", now\",Fixed", "1.2.0", "\"Photo frames\",Added", "1.1.0", "\"Timeout\",Fixed", "", "" },
                 File.ReadAllText(csv).Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+
+            // One exporter used twice gives the same rows again.
+            string text = File.ReadAllText(csv);
+            var exporter = new ReleaseNoteExport();
+            exporter.SaveCSV(csv, note);
+            exporter.SaveCSV(csv, note);
+            exporter.SaveExcel(csv, note);
+            exporter.SaveExcel(csv, note);
+            Assert.Equal(text, File.ReadAllText(csv));
+            Assert.Equal(exporter.csvData.Count, exporter.excelData.Count);
         }
     }
 }

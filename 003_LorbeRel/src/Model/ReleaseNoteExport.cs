@@ -5,7 +5,7 @@ using UnityEngine;
 namespace LorbeRel.Model
 {
     /// <summary>
-    /// csvData and excelData accumulate across calls, so reusing one exporter repeats earlier rows.
+    /// csvData and excelData hold the rows of the last call.
     /// </summary>
     public class ReleaseNoteExport
     {
@@ -15,6 +15,7 @@ namespace LorbeRel.Model
 
         public void SaveCSV(string path, ReleaseNote data)
         {
+            csvData.Clear();
             // One row per version number, followed by one row per note as quoted message and type.
             foreach(ReleaseVersion version in data.Versions)
             {
@@ -60,6 +61,7 @@ namespace LorbeRel.Model
         /// </summary>
         public void SaveExcel(string path, ReleaseNote data)
         {
+            excelData.Clear();
             foreach (ReleaseVersion version in data.Versions)
             {
                 temp = new string[1];
