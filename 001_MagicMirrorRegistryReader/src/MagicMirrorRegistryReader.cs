@@ -30,7 +30,7 @@ namespace MagicMirrorRegistryReader
                 // default.
                 mmid = s;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
