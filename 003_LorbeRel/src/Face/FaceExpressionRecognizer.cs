@@ -55,7 +55,7 @@ namespace LorbeRel.Face
         private FaceExpressionResult ExpressionResult = FaceExpressionResult.NoResult;
         public FaceExpressionResult LatestExpressionResult;
 
-        private bool _isWearingFlasses; 
+        private bool _isWearingGlasses; 
 
         private int glassesCheckingCount = 20;
 
@@ -66,7 +66,7 @@ namespace LorbeRel.Face
             get
             {
                 RecognizeFaceExpression();
-                return _isWearingFlasses;
+                return _isWearingGlasses;
             }
             set
             {
@@ -83,7 +83,7 @@ namespace LorbeRel.Face
                 }
 
                 // Majority vote: at least half of the stored readings must be true, e.g. 10 of 20.
-                _isWearingFlasses = glassesCheckingValue.Sum(v => v ? 1 : 0f) / glassesCheckingValue.Count >= 0.5f;
+                _isWearingGlasses = glassesCheckingValue.Sum(v => v ? 1 : 0f) / glassesCheckingValue.Count >= 0.5f;
             }
         }
 
