@@ -73,7 +73,7 @@ public class DlibFaceInterop
     /// <summary>
     /// Fills both eye openings, points 36 to 41 and 42 to 47.
     /// </summary>
-    static int[] tri_EyeHold = {
+    static int[] tri_EyeHole = {
             38,39,40,  37,38,40,  37,40,41,  37,41,36,
             42,43,47,  43,44,47,  47,44,46,  44,45,46
             };
@@ -83,7 +83,7 @@ public class DlibFaceInterop
             case FaceTrianglesType.All:
                 // The order is Face, Lip, MouthHole, then EyeHole. AllWithHole leaves out the last
                 // two, so the mesh keeps its mouth and eye openings.
-                return tri_Face.Concat(tri_Lip.Concat(tri_MouthHole.Concat(tri_EyeHold))).ToArray();
+                return tri_Face.Concat(tri_Lip.Concat(tri_MouthHole.Concat(tri_EyeHole))).ToArray();
             case FaceTrianglesType.AllWithHole:
                 return tri_Face.Concat(tri_Lip).ToArray(); 
             case FaceTrianglesType.Lip:
@@ -94,8 +94,8 @@ public class DlibFaceInterop
             case FaceTrianglesType.MouthHole:
                 return tri_MouthHole.ToList().ToArray();
             case FaceTrianglesType.EyeHole:
-                return tri_EyeHold.ToList().ToArray();
-        }; return tri_Face.Concat(tri_Lip.Concat(tri_MouthHole.Concat(tri_EyeHold))).ToArray();
+                return tri_EyeHole.ToList().ToArray();
+        }; return tri_Face.Concat(tri_Lip.Concat(tri_MouthHole.Concat(tri_EyeHole))).ToArray();
     }
 
     /// <summary>
