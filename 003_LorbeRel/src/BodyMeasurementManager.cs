@@ -496,8 +496,8 @@ namespace LorbeRel
                 float grad = Measurement.GetGradient(jointMap[1], jointMap[20]);
                 float yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad);
                 var leftEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad, yIntercept);
-                var depth1 = rawDepth[(int)(leftEdge.y) * kinectManager.GetDepthImageWidth() + (int)leftEdge.x];
-                var newLeftEdgePos = kinectManager.MapDepthPointToColorCoords(leftEdge, depth1);
+                var leftEdgeDepth = rawDepth[(int)(leftEdge.y) * kinectManager.GetDepthImageWidth() + (int)leftEdge.x];
+                var newLeftEdgePos = kinectManager.MapDepthPointToColorCoords(leftEdge, leftEdgeDepth);
                 // Although the list is named for depth, it holds colour-space coordinates: left
                 // shoulder edge first, then right. It is empty when the joints or the texture are
                 // not valid.
@@ -506,8 +506,8 @@ namespace LorbeRel
                 yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderRight], grad);
                 var rightEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderRight], grad, yIntercept);
 
-                var depth2 = rawDepth[(int)(rightEdge.y) * kinectManager.GetDepthImageWidth() + (int)rightEdge.x];
-                var newRightEdgePos = kinectManager.MapDepthPointToColorCoords(rightEdge, depth2);
+                var rightEdgeDepth = rawDepth[(int)(rightEdge.y) * kinectManager.GetDepthImageWidth() + (int)rightEdge.x];
+                var newRightEdgePos = kinectManager.MapDepthPointToColorCoords(rightEdge, rightEdgeDepth);
 
                 extraDepthPoints.Add(newRightEdgePos);
             }
