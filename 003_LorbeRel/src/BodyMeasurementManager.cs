@@ -484,7 +484,7 @@ namespace LorbeRel
         }
         List<Vector2> GetShoulderEdgePoints(IKinectManager kinectManager, Texture2D bodyTexture, long userID)
         {
-            List<Vector2> extraDepthPoints = new List<Vector2>();
+            List<Vector2> edgeColorPoints = new List<Vector2>();
             List<Vector2> jointMap = GetSkeletonJointsDepthMap(kinectManager, userID);
 
             if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && jointMap.Count == 25)
@@ -498,10 +498,10 @@ namespace LorbeRel
                 var leftEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad, yIntercept);
                 var leftEdgeDepth = rawDepth[(int)(leftEdge.y) * kinectManager.GetDepthImageWidth() + (int)leftEdge.x];
                 var newLeftEdgePos = kinectManager.MapDepthPointToColorCoords(leftEdge, leftEdgeDepth);
-                // Although the list is named for depth, it holds colour-space coordinates: left
+                // The list holds colour-space coordinates: left
                 // shoulder edge first, then right. It is empty when the joints or the texture are
                 // not valid.
-                extraDepthPoints.Add(newLeftEdgePos);
+                edgeColorPoints.Add(newLeftEdgePos);
 
                 yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderRight], grad);
                 var rightEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderRight], grad, yIntercept);
@@ -509,9 +509,9 @@ namespace LorbeRel
                 var rightEdgeDepth = rawDepth[(int)(rightEdge.y) * kinectManager.GetDepthImageWidth() + (int)rightEdge.x];
                 var newRightEdgePos = kinectManager.MapDepthPointToColorCoords(rightEdge, rightEdgeDepth);
 
-                extraDepthPoints.Add(newRightEdgePos);
+                edgeColorPoints.Add(newRightEdgePos);
             }
-            return extraDepthPoints;
+            return edgeColorPoints;
         }
 
         public bool CheckAllNonZeroMeasurements(List<float> bodyMeasurements)
