@@ -235,18 +235,17 @@ namespace LorbeRel
         float GetLegLength(List<Vector3> spaceJoints, ref bool isLeftLeg)
         {
             float legLength = 0;
-            // Indices 12..15 and 16..19 are the Kinect v2 hip, knee, ankle and foot joints of the
-            // left and right leg. Each leg length is the sum of its three segments.
+            // Each leg length is the sum of its three segments.
             if (Measurement.IsValid(spaceJoints))
             {
-                float leftThighWidth = Vector3.Distance(spaceJoints[12], spaceJoints[13]);
-                float leftCalfWidth = Vector3.Distance(spaceJoints[13], spaceJoints[14]);
-                float leftFootWidth = Vector3.Distance(spaceJoints[14], spaceJoints[15]);
+                float leftThighWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipLeft], spaceJoints[(int)KinectInterop.JointType.KneeLeft]);
+                float leftCalfWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeLeft], spaceJoints[(int)KinectInterop.JointType.AnkleLeft]);
+                float leftFootWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleLeft], spaceJoints[(int)KinectInterop.JointType.FootLeft]);
                 float leftLegLength = leftThighWidth + leftCalfWidth + leftFootWidth;
 
-                float rightThighWidth = Vector3.Distance(spaceJoints[16], spaceJoints[17]);
-                float rightCalfWidth = Vector3.Distance(spaceJoints[17], spaceJoints[18]);
-                float rightFootWidth = Vector3.Distance(spaceJoints[18], spaceJoints[19]);
+                float rightThighWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipRight], spaceJoints[(int)KinectInterop.JointType.KneeRight]);
+                float rightCalfWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeRight], spaceJoints[(int)KinectInterop.JointType.AnkleRight]);
+                float rightFootWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleRight], spaceJoints[(int)KinectInterop.JointType.FootRight]);
                 float rightLegLength = rightThighWidth + rightCalfWidth + rightFootWidth;
                 // The longer leg is used, and on a tie it is the left leg. isLeftLeg tells the
                 // caller which joints to draw.
@@ -269,7 +268,7 @@ namespace LorbeRel
             // KinectInterop.JointType only when all 25 are present. If one joint is missing, every
             // later index would shift onto the wrong joint, so the whole measurement is skipped
             // and an empty BodyMeasurement comes back.
-            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && Measurement.IsValid(spaceJoints) && jointMap.Count == 25 && spaceJoints.Count == 25)
+            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && Measurement.IsValid(spaceJoints) && jointMap.Count == (int)KinectInterop.JointType.Count && spaceJoints.Count == (int)KinectInterop.JointType.Count)
             {
                 ushort[] rawDepth = kinectManager.GetRawDepthMap();
 
@@ -487,13 +486,13 @@ namespace LorbeRel
             List<Vector2> edgeColorPoints = new List<Vector2>();
             List<Vector2> jointMap = GetSkeletonJointsDepthMap(kinectManager, userID);
 
-            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && jointMap.Count == 25)
+            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && jointMap.Count == (int)KinectInterop.JointType.Count)
             {
                 ushort[] rawDepth = kinectManager.GetRawDepthMap();
-                // Joints 1 and 20 are SpineMid and SpineShoulder in Kinect v2 order. Each shoulder
+                // Each shoulder
                 // edge is searched for along a line through the shoulder joint parallel to the
                 // spine.
-                float grad = Measurement.GetGradient(jointMap[1], jointMap[20]);
+                float grad = Measurement.GetGradient(jointMap[(int)KinectInterop.JointType.SpineMid], jointMap[(int)KinectInterop.JointType.SpineShoulder]);
                 float yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad);
                 var leftEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad, yIntercept);
                 var leftEdgeDepth = rawDepth[(int)(leftEdge.y) * kinectManager.GetDepthImageWidth() + (int)leftEdge.x];
