@@ -238,15 +238,15 @@ namespace LorbeRel
             // Each leg length is the sum of its three segments.
             if (Measurement.IsValid(spaceJoints))
             {
-                float leftThighWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipLeft], spaceJoints[(int)KinectInterop.JointType.KneeLeft]);
-                float leftCalfWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeLeft], spaceJoints[(int)KinectInterop.JointType.AnkleLeft]);
-                float leftFootWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleLeft], spaceJoints[(int)KinectInterop.JointType.FootLeft]);
-                float leftLegLength = leftThighWidth + leftCalfWidth + leftFootWidth;
+                float leftThighLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipLeft], spaceJoints[(int)KinectInterop.JointType.KneeLeft]);
+                float leftCalfLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeLeft], spaceJoints[(int)KinectInterop.JointType.AnkleLeft]);
+                float leftFootLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleLeft], spaceJoints[(int)KinectInterop.JointType.FootLeft]);
+                float leftLegLength = leftThighLength + leftCalfLength + leftFootLength;
 
-                float rightThighWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipRight], spaceJoints[(int)KinectInterop.JointType.KneeRight]);
-                float rightCalfWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeRight], spaceJoints[(int)KinectInterop.JointType.AnkleRight]);
-                float rightFootWidth = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleRight], spaceJoints[(int)KinectInterop.JointType.FootRight]);
-                float rightLegLength = rightThighWidth + rightCalfWidth + rightFootWidth;
+                float rightThighLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipRight], spaceJoints[(int)KinectInterop.JointType.KneeRight]);
+                float rightCalfLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeRight], spaceJoints[(int)KinectInterop.JointType.AnkleRight]);
+                float rightFootLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleRight], spaceJoints[(int)KinectInterop.JointType.FootRight]);
+                float rightLegLength = rightThighLength + rightCalfLength + rightFootLength;
                 // The longer leg is used, and on a tie it is the left leg. isLeftLeg tells the
                 // caller which joints to draw.
                 legLength = leftLegLength >= rightLegLength ? leftLegLength : rightLegLength;
