@@ -58,15 +58,15 @@ namespace LorbeRel
         /// </summary>
         string APIUrl(string api, Dictionary<string, string> parameterDic)
         {
-            var parameterArray = new List<string>();
+            var parameters = new List<string>();
 
             foreach (var key in parameterDic.Keys)
             {
                 // Order follows dictionary enumeration, which matches insertion order for these
                 // small dictionaries.
-                parameterArray.Add(string.Format("{0}={1}", key, System.Uri.EscapeDataString(parameterDic[key] ?? "")));
+                parameters.Add(string.Format("{0}={1}", key, System.Uri.EscapeDataString(parameterDic[key] ?? "")));
             }
-            return APIUrl(api, parameterArray.Count == 0 ? "" : "?" + string.Join("&", parameterArray.ToArray()));
+            return APIUrl(api, parameters.Count == 0 ? "" : "?" + string.Join("&", parameters.ToArray()));
         }
 
         string APIUrl(string api, string extra = "")
