@@ -17,26 +17,22 @@ public partial class ComponentFactory
     /// </summary>
     public static IBrowser AddBrowserComponent(GameObject targetObject)
     {
-        IBrowser inst = targetObject.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
-        return inst;
+        return targetObject.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
     }
 
     public static IBrowser AddBrowserGUIComponent(GameObject targetObject)
     {
-        IBrowser inst = targetObject.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
-        return inst;
+        return targetObject.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
     }
 
     public static IBrowser AddKeyboard(GameObject targetKeyboard)
     {
         // The keyboard component is returned as IBrowser, so it must implement that interface.
-        IBrowser inst = targetKeyboard.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
-        return inst;
+        return targetKeyboard.AddComponent<ZenFulcrum.EmbeddedBrowser.Browser>();
     }
     // Providers implementations
     public static IProMediaPlayer AddMediaPlayer(GameObject targetObject)
     {
-        IProMediaPlayer inst = targetObject.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
-        return inst;
+        return targetObject.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
     }
 }
