@@ -67,7 +67,7 @@ namespace LorbeRel
                         originalPos = new Vector2(Mathf.Clamp(originalPos.x * kinectManager.GetDepthImageWidth(), 0,
                                 (float)(kinectManager.GetDepthImageWidth() - 1)),
                                 Mathf.Clamp((1 - originalPos.y) * kinectManager.GetDepthImageHeight(), 0,
-                               (float)(kinectManager.GetDepthImageHeight() - 1)));;
+                               (float)(kinectManager.GetDepthImageHeight() - 1)));
                         skeletonJoints.Add(originalPos);
                     }
                 }
