@@ -620,14 +620,14 @@ public class DatabaseManager : MonoBehaviour, IDatabaseManager
         if (existingMediaUpload != null)
             return existingMediaUpload;
 
-        var newSendLog = new MediaUpload
+        var newMediaUpload = new MediaUpload
         {
             SessionId = sessionId,
             MediaPath = mediaFilePath,
             IsPrivacy = isPrivacy
         };
-        this.AddMediaUpload(newSendLog, forceReplaceWhenExist);
-        return newSendLog;
+        this.AddMediaUpload(newMediaUpload, forceReplaceWhenExist);
+        return newMediaUpload;
     }
 
     public void SetMediaUploadToSync(string mediaPath)
