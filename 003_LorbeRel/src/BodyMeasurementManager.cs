@@ -67,7 +67,7 @@ namespace LorbeRel
                         originalPos = new Vector2(Mathf.Clamp(originalPos.x * kinectManager.GetDepthImageWidth(), 0,
                                 (float)(kinectManager.GetDepthImageWidth() - 1)),
                                 Mathf.Clamp((1 - originalPos.y) * kinectManager.GetDepthImageHeight(), 0,
-                               (float)(kinectManager.GetDepthImageHeight() - 1)));;
+                               (float)(kinectManager.GetDepthImageHeight() - 1)));
                         skeletonJoints.Add(originalPos);
                     }
                 }
@@ -235,19 +235,18 @@ namespace LorbeRel
         float GetLegLength(List<Vector3> spaceJoints, ref bool isLeftLeg)
         {
             float legLength = 0;
-            // Indices 12..15 and 16..19 are the Kinect v2 hip, knee, ankle and foot joints of the
-            // left and right leg. Each leg length is the sum of its three segments.
+            // Each leg length is the sum of its three segments.
             if (Measurement.IsValid(spaceJoints))
             {
-                float leftThighWidth = Vector3.Distance(spaceJoints[12], spaceJoints[13]);
-                float leftCalfWidth = Vector3.Distance(spaceJoints[13], spaceJoints[14]);
-                float leftFootWidth = Vector3.Distance(spaceJoints[14], spaceJoints[15]);
-                float leftLegLength = leftThighWidth + leftCalfWidth + leftFootWidth;
+                float leftThighLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipLeft], spaceJoints[(int)KinectInterop.JointType.KneeLeft]);
+                float leftCalfLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeLeft], spaceJoints[(int)KinectInterop.JointType.AnkleLeft]);
+                float leftFootLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleLeft], spaceJoints[(int)KinectInterop.JointType.FootLeft]);
+                float leftLegLength = leftThighLength + leftCalfLength + leftFootLength;
 
-                float rightThighWidth = Vector3.Distance(spaceJoints[16], spaceJoints[17]);
-                float rightCalfWidth = Vector3.Distance(spaceJoints[17], spaceJoints[18]);
-                float rightFootWidth = Vector3.Distance(spaceJoints[18], spaceJoints[19]);
-                float rightLegLength = rightThighWidth + rightCalfWidth + rightFootWidth;
+                float rightThighLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.HipRight], spaceJoints[(int)KinectInterop.JointType.KneeRight]);
+                float rightCalfLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.KneeRight], spaceJoints[(int)KinectInterop.JointType.AnkleRight]);
+                float rightFootLength = Vector3.Distance(spaceJoints[(int)KinectInterop.JointType.AnkleRight], spaceJoints[(int)KinectInterop.JointType.FootRight]);
+                float rightLegLength = rightThighLength + rightCalfLength + rightFootLength;
                 // The longer leg is used, and on a tie it is the left leg. isLeftLeg tells the
                 // caller which joints to draw.
                 legLength = leftLegLength >= rightLegLength ? leftLegLength : rightLegLength;
@@ -269,7 +268,7 @@ namespace LorbeRel
             // KinectInterop.JointType only when all 25 are present. If one joint is missing, every
             // later index would shift onto the wrong joint, so the whole measurement is skipped
             // and an empty BodyMeasurement comes back.
-            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && Measurement.IsValid(spaceJoints) && jointMap.Count == 25 && spaceJoints.Count == 25)
+            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && Measurement.IsValid(spaceJoints) && jointMap.Count == (int)KinectInterop.JointType.Count && spaceJoints.Count == (int)KinectInterop.JointType.Count)
             {
                 ushort[] rawDepth = kinectManager.GetRawDepthMap();
 
@@ -484,34 +483,34 @@ namespace LorbeRel
         }
         List<Vector2> GetShoulderEdgePoints(IKinectManager kinectManager, Texture2D bodyTexture, long userID)
         {
-            List<Vector2> extraDepthPoints = new List<Vector2>();
+            List<Vector2> edgeColorPoints = new List<Vector2>();
             List<Vector2> jointMap = GetSkeletonJointsDepthMap(kinectManager, userID);
 
-            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && jointMap.Count == 25)
+            if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && jointMap.Count == (int)KinectInterop.JointType.Count)
             {
                 ushort[] rawDepth = kinectManager.GetRawDepthMap();
-                // Joints 1 and 20 are SpineMid and SpineShoulder in Kinect v2 order. Each shoulder
+                // Each shoulder
                 // edge is searched for along a line through the shoulder joint parallel to the
                 // spine.
-                float grad = Measurement.GetGradient(jointMap[1], jointMap[20]);
+                float grad = Measurement.GetGradient(jointMap[(int)KinectInterop.JointType.SpineMid], jointMap[(int)KinectInterop.JointType.SpineShoulder]);
                 float yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad);
                 var leftEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad, yIntercept);
-                var depth1 = rawDepth[(int)(leftEdge.y) * kinectManager.GetDepthImageWidth() + (int)leftEdge.x];
-                var newLeftEdgePos = kinectManager.MapDepthPointToColorCoords(leftEdge, depth1);
-                // Although the list is named for depth, it holds colour-space coordinates: left
+                var leftEdgeDepth = rawDepth[(int)(leftEdge.y) * kinectManager.GetDepthImageWidth() + (int)leftEdge.x];
+                var newLeftEdgePos = kinectManager.MapDepthPointToColorCoords(leftEdge, leftEdgeDepth);
+                // The list holds colour-space coordinates: left
                 // shoulder edge first, then right. It is empty when the joints or the texture are
                 // not valid.
-                extraDepthPoints.Add(newLeftEdgePos);
+                edgeColorPoints.Add(newLeftEdgePos);
 
                 yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderRight], grad);
                 var rightEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderRight], grad, yIntercept);
 
-                var depth2 = rawDepth[(int)(rightEdge.y) * kinectManager.GetDepthImageWidth() + (int)rightEdge.x];
-                var newRightEdgePos = kinectManager.MapDepthPointToColorCoords(rightEdge, depth2);
+                var rightEdgeDepth = rawDepth[(int)(rightEdge.y) * kinectManager.GetDepthImageWidth() + (int)rightEdge.x];
+                var newRightEdgePos = kinectManager.MapDepthPointToColorCoords(rightEdge, rightEdgeDepth);
 
-                extraDepthPoints.Add(newRightEdgePos);
+                edgeColorPoints.Add(newRightEdgePos);
             }
-            return extraDepthPoints;
+            return edgeColorPoints;
         }
 
         public bool CheckAllNonZeroMeasurements(List<float> bodyMeasurements)
