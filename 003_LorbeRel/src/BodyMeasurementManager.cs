@@ -489,17 +489,15 @@ namespace LorbeRel
             if (Measurement.IsValid(bodyTexture) && Measurement.IsValid(jointMap) && jointMap.Count == (int)KinectInterop.JointType.Count)
             {
                 ushort[] rawDepth = kinectManager.GetRawDepthMap();
-                // Each shoulder
-                // edge is searched for along a line through the shoulder joint parallel to the
-                // spine.
+                // Each shoulder edge is searched for along a line through the shoulder joint parallel
+                // to the spine.
                 float grad = Measurement.GetGradient(jointMap[(int)KinectInterop.JointType.SpineMid], jointMap[(int)KinectInterop.JointType.SpineShoulder]);
                 float yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad);
                 var leftEdge = Measurement.FindTopForegroundEdgePoint(bodyTexture, jointMap[(int)KinectInterop.JointType.ShoulderLeft], grad, yIntercept);
                 var leftEdgeDepth = rawDepth[(int)(leftEdge.y) * kinectManager.GetDepthImageWidth() + (int)leftEdge.x];
                 var newLeftEdgePos = kinectManager.MapDepthPointToColorCoords(leftEdge, leftEdgeDepth);
-                // The list holds colour-space coordinates: left
-                // shoulder edge first, then right. It is empty when the joints or the texture are
-                // not valid.
+                // The list holds colour-space coordinates: left shoulder edge first, then right. It
+                // is empty when the joints or the texture are not valid.
                 edgeColorPoints.Add(newLeftEdgePos);
 
                 yIntercept = Measurement.GetYIntercept(jointMap[(int)KinectInterop.JointType.ShoulderRight], grad);
