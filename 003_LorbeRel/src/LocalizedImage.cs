@@ -192,7 +192,7 @@ namespace LorbeRel
                     new Vector2(0.5f, 0.5f),
                     100.0f);
 
-                SetSpirte(sprite);
+                SetSprite(sprite);
             }
             else SetTexture(texture);
         }
@@ -200,7 +200,7 @@ namespace LorbeRel
         private void ClearTexture()
         {
             // Both setters run, but each does nothing when its own target was not found.
-            SetSpirte(null);
+            SetSprite(null);
             SetTexture(null);
         }
 
@@ -219,7 +219,7 @@ namespace LorbeRel
             }
         }
 
-        private void SetSpirte(Sprite sprite)
+        private void SetSprite(Sprite sprite)
         {
             if (TargetImage)
             {
