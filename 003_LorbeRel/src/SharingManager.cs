@@ -461,18 +461,18 @@ namespace LorbeRel {
         /// </summary>
         public IEnumerator GetImageUrl(string sessionId) {
             float startTime = Time.realtimeSinceStartup;
-            bool retriving = false;
-            bool retrived = false;
+            bool retrieving = false;
+            bool retrieved = false;
             if (!MagicMirror.InternetIsConnecting) {
                 yield return new WaitUntil(() => MagicMirror.InternetIsConnecting || ((Time.realtimeSinceStartup - startTime) > 30f));
             }
-            while (!retrived && MagicMirror.Main.MainUser.SessionId == sessionId && (Time.realtimeSinceStartup - startTime) < 30f) {
-                if (!retriving && !retriving) {
-                    retriving = true;
+            while (!retrieved && MagicMirror.Main.MainUser.SessionId == sessionId && (Time.realtimeSinceStartup - startTime) < 30f) {
+                if (!retrieving && !retrieving) {
+                    retrieving = true;
                     ControlPanelController.Instance.GetDownloadUrl(sessionId, (response) => {
-                        retriving = false;
+                        retrieving = false;
                         if (response.IsSuccess) {
-                            retrived = true;
+                            retrieved = true;
                             // The guard keeps StoredImageUrlIds and StoredImageUrls in step.
                             // Dictionary.Add would throw on a duplicate key.
                             if (!StoredImageUrls.ContainsKey(sessionId)) {
