@@ -467,7 +467,7 @@ namespace LorbeRel {
                 yield return new WaitUntil(() => MagicMirror.InternetIsConnecting || ((Time.realtimeSinceStartup - startTime) > 30f));
             }
             while (!retrieved && MagicMirror.Main.MainUser.SessionId == sessionId && (Time.realtimeSinceStartup - startTime) < 30f) {
-                if (!retrieving && !retrieving) {
+                if (!retrieving) {
                     retrieving = true;
                     ControlPanelController.Instance.GetDownloadUrl(sessionId, (response) => {
                         retrieving = false;
