@@ -644,16 +644,16 @@ namespace LorbeRel {
             return false;
         }
 
-        private List<string> GetMediaPathsBySession(string sessionId, bool ununloaded = false) {
-            return GetMediaUploadsBySession(sessionId, ununloaded).Select((media) => media.MediaPath).ToList();
+        private List<string> GetMediaPathsBySession(string sessionId, bool unuploaded = false) {
+            return GetMediaUploadsBySession(sessionId, unuploaded).Select((media) => media.MediaPath).ToList();
         }
 
         /// <summary>
-        /// When ununloaded is true, only records with IsSync false are returned.
+        /// When unuploaded is true, only records with IsSync false are returned.
         /// </summary>
-        private List<MediaUpload> GetMediaUploadsBySession(string sessionId, bool ununloaded = false) {
+        private List<MediaUpload> GetMediaUploadsBySession(string sessionId, bool unuploaded = false) {
             var medias = DatabaseManager.Instance.GetMediasUploadBySessionId(sessionId);
-            if (ununloaded) {
+            if (unuploaded) {
                 return medias.Where((media) => !media.IsSync).ToList();
             }
             return medias;
