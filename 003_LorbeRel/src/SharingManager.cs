@@ -691,9 +691,9 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnuploadedMedia();
-            if (nf != null) {
-                UploadMedia(nf);
+            var media = DatabaseManager.Instance.GetUnuploadedMedia();
+            if (media != null) {
+                UploadMedia(media);
                 return 10;
             }
             return 120;
@@ -706,9 +706,9 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnsendEmail(EMAIL_MAX_ERROR, 0);
-            if (nf != null) {
-                SendEmailWithoutTrigger(nf);
+            var emailLog = DatabaseManager.Instance.GetUnsendEmail(EMAIL_MAX_ERROR, 0);
+            if (emailLog != null) {
+                SendEmailWithoutTrigger(emailLog);
                 return 10;
             }
             return 120;
@@ -721,9 +721,9 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnsendSMS(SMS_MAX_ERROR, 0);
-            if (nf != null) {
-                SendSMSWithoutTrigger(nf);
+            var smsLog = DatabaseManager.Instance.GetUnsendSMS(SMS_MAX_ERROR, 0);
+            if (smsLog != null) {
+                SendSMSWithoutTrigger(smsLog);
                 return 10;
             }
             return 120;
@@ -735,16 +735,16 @@ namespace LorbeRel {
         /// after t + 5 min. If the file is already gone, the record is marked deleted all the same.
         /// </summary>
         private float CheckMediaForDelete() {
-            var nf = DatabaseManager.Instance.GetUndeletedMedia();
-            if (nf != null) {
-                if (System.DateTime.Now > nf.LastSyncDateTime.AddMinutes(5)) {
-                    if (System.IO.File.Exists(nf.MediaPath)) {
-                        System.IO.File.Delete(nf.MediaPath);
-                        Debug.Log("[DeleteMedia]*Success*: " + nf.MediaPath);
+            var media = DatabaseManager.Instance.GetUndeletedMedia();
+            if (media != null) {
+                if (System.DateTime.Now > media.LastSyncDateTime.AddMinutes(5)) {
+                    if (System.IO.File.Exists(media.MediaPath)) {
+                        System.IO.File.Delete(media.MediaPath);
+                        Debug.Log("[DeleteMedia]*Success*: " + media.MediaPath);
                     }
 
-                    nf.MediaDeletedDateTime = System.DateTime.Now;
-                    DatabaseManager.Instance.UpdateData(nf);
+                    media.MediaDeletedDateTime = System.DateTime.Now;
+                    DatabaseManager.Instance.UpdateData(media);
                     return 5;
                 }
             }
