@@ -274,13 +274,13 @@ namespace LorbeRel {
 				// is taken as horizontal (0).
 				float ninetyDegreeGradient = gradient<float.MaxValue ? -1f/gradient : 0f;
 				float ninetyDegreeYIntercept = GetYIntercept(center, ninetyDegreeGradient);
-				Vector2 start3DRelativeEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
+				Vector2 relative2DEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
 				Vector2 widthStart, widthEnd;
 				// When the segment is at least as tall as it is wide (ties included), the
 				// perpendicular runs closer to horizontal. Stepping x one pixel at a time then
 				// leaves no gaps, so left/right scans are used. Otherwise y is stepped with
 				// top/bottom scans.
-				if (!(Mathf.Abs(start3DRelativeEndPoint.x) > Mathf.Abs(start3DRelativeEndPoint.y))) {
+				if (!(Mathf.Abs(relative2DEndPoint.x) > Mathf.Abs(relative2DEndPoint.y))) {
 					widthStart = FindLeftForegroundEdgePoint(bodyTexture, center, ninetyDegreeGradient, ninetyDegreeYIntercept);
 					widthEnd = FindRightForegroundEdgePoint(bodyTexture, center, ninetyDegreeGradient, ninetyDegreeYIntercept);
 				}
@@ -316,9 +316,9 @@ namespace LorbeRel {
 				float ninetyDegreeGradient = gradient<float.MaxValue ? -1f/gradient : 0f;
 				float ninetyDegreeYIntercept = GetYIntercept(start2DPoint, ninetyDegreeGradient);
 				
-				Vector2 start3DRelativeEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
+				Vector2 relative2DEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
 				Vector2 widthStart, widthEnd;
-				if (!(Mathf.Abs(start3DRelativeEndPoint.x) > Mathf.Abs(start3DRelativeEndPoint.y))) {
+				if (!(Mathf.Abs(relative2DEndPoint.x) > Mathf.Abs(relative2DEndPoint.y))) {
 					widthStart = FindLeftForegroundEdgePoint(bodyTexture, start2DPoint, ninetyDegreeGradient, ninetyDegreeYIntercept);
 					widthEnd = FindRightForegroundEdgePoint(bodyTexture, start2DPoint, ninetyDegreeGradient, ninetyDegreeYIntercept);
 				}
