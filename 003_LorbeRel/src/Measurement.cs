@@ -363,7 +363,7 @@ namespace LorbeRel {
 				bool unitYIsPositive = entry2DPoint.y>=0f ? true : false;
 				bool incrementX = Mathf.Abs(entry2DPoint.x) > Mathf.Abs(entry2DPoint.y) ? true : false;
 				bool incrementY = !incrementX;
-				bool isLine = true;
+				bool isFirstSample = true;
 				Vector2 widthCenterPoint = start2DPoint;
 
 				// Walks pixel by pixel from the start joint toward the end joint along the joint
@@ -389,14 +389,14 @@ namespace LorbeRel {
 					// The first sample seeds width and its end points, so the min/max comparison
 					// below has something to compare against. Without this seed, a shortest search
 					// would never beat the initial 0.
-					if (isLine) {
+					if (isFirstSample) {
 						width = extendedCrossSectionDistance;
 						widthStartPoint.x = Mathf.Clamp(extendedWidthStartPoint.x, 0, bodyTexture.width-1);
 						widthStartPoint.y = Mathf.Clamp(extendedWidthStartPoint.y, 0, bodyTexture.height-1);
 						widthEndPoint.x = Mathf.Clamp(extendedWidthEndPoint.x, 0, bodyTexture.width-1);
 						widthEndPoint.y = Mathf.Clamp(extendedWidthEndPoint.y, 0, bodyTexture.height-1);
 						widthCenterPoint = extendedEndPoint;
-						isLine = false;
+						isFirstSample = false;
 					}
 
 					if ((isShortest && extendedCrossSectionDistance<width) || (!isShortest && extendedCrossSectionDistance>width)) {
