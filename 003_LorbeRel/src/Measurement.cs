@@ -270,7 +270,7 @@ namespace LorbeRel {
 
 				float gradient = GetGradient(start2DPoint, end2DPoint);
 				// The perpendicular of a line with slope m has slope -1/m. For example, m = 2
-				// gives -0.5. When GetGetGradient has returned float.MaxValue, the perpendicular
+				// gives -0.5. When GetGradient has returned float.MaxValue, the perpendicular
 				// is taken as horizontal (0).
 				float ninetyDegreeGradient = gradient<float.MaxValue ? -1f/gradient : 0f;
 				float ninetyDegreeYIntercept = GetYIntercept(center, ninetyDegreeGradient);
