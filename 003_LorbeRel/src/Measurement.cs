@@ -270,17 +270,17 @@ namespace LorbeRel {
 
 				float gradient = GetGradient(start2DPoint, end2DPoint);
 				// The perpendicular of a line with slope m has slope -1/m. For example, m = 2
-				// gives -0.5. When GetGetGradient has returned float.MaxValue, the perpendicular
+				// gives -0.5. When GetGradient has returned float.MaxValue, the perpendicular
 				// is taken as horizontal (0).
 				float ninetyDegreeGradient = gradient<float.MaxValue ? -1f/gradient : 0f;
 				float ninetyDegreeYIntercept = GetYIntercept(center, ninetyDegreeGradient);
-				Vector2 start3DRelativeEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
+				Vector2 relative2DEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
 				Vector2 widthStart, widthEnd;
 				// When the segment is at least as tall as it is wide (ties included), the
 				// perpendicular runs closer to horizontal. Stepping x one pixel at a time then
 				// leaves no gaps, so left/right scans are used. Otherwise y is stepped with
 				// top/bottom scans.
-				if (!(Mathf.Abs(start3DRelativeEndPoint.x) > Mathf.Abs(start3DRelativeEndPoint.y))) {
+				if (!(Mathf.Abs(relative2DEndPoint.x) > Mathf.Abs(relative2DEndPoint.y))) {
 					widthStart = FindLeftForegroundEdgePoint(bodyTexture, center, ninetyDegreeGradient, ninetyDegreeYIntercept);
 					widthEnd = FindRightForegroundEdgePoint(bodyTexture, center, ninetyDegreeGradient, ninetyDegreeYIntercept);
 				}
@@ -316,9 +316,9 @@ namespace LorbeRel {
 				float ninetyDegreeGradient = gradient<float.MaxValue ? -1f/gradient : 0f;
 				float ninetyDegreeYIntercept = GetYIntercept(start2DPoint, ninetyDegreeGradient);
 				
-				Vector2 start3DRelativeEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
+				Vector2 relative2DEndPoint = new Vector2(end2DPoint.x-start2DPoint.x, end2DPoint.y-start2DPoint.y);
 				Vector2 widthStart, widthEnd;
-				if (!(Mathf.Abs(start3DRelativeEndPoint.x) > Mathf.Abs(start3DRelativeEndPoint.y))) {
+				if (!(Mathf.Abs(relative2DEndPoint.x) > Mathf.Abs(relative2DEndPoint.y))) {
 					widthStart = FindLeftForegroundEdgePoint(bodyTexture, start2DPoint, ninetyDegreeGradient, ninetyDegreeYIntercept);
 					widthEnd = FindRightForegroundEdgePoint(bodyTexture, start2DPoint, ninetyDegreeGradient, ninetyDegreeYIntercept);
 				}
@@ -363,7 +363,7 @@ namespace LorbeRel {
 				bool unitYIsPositive = entry2DPoint.y>=0f ? true : false;
 				bool incrementX = Mathf.Abs(entry2DPoint.x) > Mathf.Abs(entry2DPoint.y) ? true : false;
 				bool incrementY = !incrementX;
-				bool isLine = true;
+				bool isFirstSample = true;
 				Vector2 widthCenterPoint = start2DPoint;
 
 				// Walks pixel by pixel from the start joint toward the end joint along the joint
@@ -389,14 +389,14 @@ namespace LorbeRel {
 					// The first sample seeds width and its end points, so the min/max comparison
 					// below has something to compare against. Without this seed, a shortest search
 					// would never beat the initial 0.
-					if (isLine) {
+					if (isFirstSample) {
 						width = extendedCrossSectionDistance;
 						widthStartPoint.x = Mathf.Clamp(extendedWidthStartPoint.x, 0, bodyTexture.width-1);
 						widthStartPoint.y = Mathf.Clamp(extendedWidthStartPoint.y, 0, bodyTexture.height-1);
 						widthEndPoint.x = Mathf.Clamp(extendedWidthEndPoint.x, 0, bodyTexture.width-1);
 						widthEndPoint.y = Mathf.Clamp(extendedWidthEndPoint.y, 0, bodyTexture.height-1);
 						widthCenterPoint = extendedEndPoint;
-						isLine = false;
+						isFirstSample = false;
 					}
 
 					if ((isShortest && extendedCrossSectionDistance<width) || (!isShortest && extendedCrossSectionDistance>width)) {

@@ -461,18 +461,18 @@ namespace LorbeRel {
         /// </summary>
         public IEnumerator GetImageUrl(string sessionId) {
             float startTime = Time.realtimeSinceStartup;
-            bool retriving = false;
-            bool retrived = false;
+            bool retrieving = false;
+            bool retrieved = false;
             if (!MagicMirror.InternetIsConnecting) {
                 yield return new WaitUntil(() => MagicMirror.InternetIsConnecting || ((Time.realtimeSinceStartup - startTime) > 30f));
             }
-            while (!retrived && MagicMirror.Main.MainUser.SessionId == sessionId && (Time.realtimeSinceStartup - startTime) < 30f) {
-                if (!retriving && !retriving) {
-                    retriving = true;
+            while (!retrieved && MagicMirror.Main.MainUser.SessionId == sessionId && (Time.realtimeSinceStartup - startTime) < 30f) {
+                if (!retrieving) {
+                    retrieving = true;
                     ControlPanelController.Instance.GetDownloadUrl(sessionId, (response) => {
-                        retriving = false;
+                        retrieving = false;
                         if (response.IsSuccess) {
-                            retrived = true;
+                            retrieved = true;
                             // The guard keeps StoredImageUrlIds and StoredImageUrls in step.
                             // Dictionary.Add would throw on a duplicate key.
                             if (!StoredImageUrls.ContainsKey(sessionId)) {
@@ -644,16 +644,16 @@ namespace LorbeRel {
             return false;
         }
 
-        private List<string> GetMediaPathsBySession(string sessionId, bool ununloaded = false) {
-            return GetMediaUploadsBySession(sessionId, ununloaded).Select((media) => media.MediaPath).ToList();
+        private List<string> GetMediaPathsBySession(string sessionId, bool unuploaded = false) {
+            return GetMediaUploadsBySession(sessionId, unuploaded).Select((media) => media.MediaPath).ToList();
         }
 
         /// <summary>
-        /// When ununloaded is true, only records with IsSync false are returned.
+        /// When unuploaded is true, only records with IsSync false are returned.
         /// </summary>
-        private List<MediaUpload> GetMediaUploadsBySession(string sessionId, bool ununloaded = false) {
+        private List<MediaUpload> GetMediaUploadsBySession(string sessionId, bool unuploaded = false) {
             var medias = DatabaseManager.Instance.GetMediasUploadBySessionId(sessionId);
-            if (ununloaded) {
+            if (unuploaded) {
                 return medias.Where((media) => !media.IsSync).ToList();
             }
             return medias;
@@ -691,9 +691,9 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnuploadedMedia();
-            if (nf != null) {
-                UploadMedia(nf);
+            var media = DatabaseManager.Instance.GetUnuploadedMedia();
+            if (media != null) {
+                UploadMedia(media);
                 return 10;
             }
             return 120;
@@ -706,9 +706,9 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnsendEmail(EMAIL_MAX_ERROR, 0);
-            if (nf != null) {
-                SendEmailWithoutTrigger(nf);
+            var emailLog = DatabaseManager.Instance.GetUnsendEmail(EMAIL_MAX_ERROR, 0);
+            if (emailLog != null) {
+                SendEmailWithoutTrigger(emailLog);
                 return 10;
             }
             return 120;
@@ -721,9 +721,9 @@ namespace LorbeRel {
                 }, true);
                 return 0;
             }
-            var nf = DatabaseManager.Instance.GetUnsendSMS(SMS_MAX_ERROR, 0);
-            if (nf != null) {
-                SendSMSWithoutTrigger(nf);
+            var smsLog = DatabaseManager.Instance.GetUnsendSMS(SMS_MAX_ERROR, 0);
+            if (smsLog != null) {
+                SendSMSWithoutTrigger(smsLog);
                 return 10;
             }
             return 120;
@@ -735,16 +735,16 @@ namespace LorbeRel {
         /// after t + 5 min. If the file is already gone, the record is marked deleted all the same.
         /// </summary>
         private float CheckMediaForDelete() {
-            var nf = DatabaseManager.Instance.GetUndeletedMedia();
-            if (nf != null) {
-                if (System.DateTime.Now > nf.LastSyncDateTime.AddMinutes(5)) {
-                    if (System.IO.File.Exists(nf.MediaPath)) {
-                        System.IO.File.Delete(nf.MediaPath);
-                        Debug.Log("[DeleteMedia]*Success*: " + nf.MediaPath);
+            var media = DatabaseManager.Instance.GetUndeletedMedia();
+            if (media != null) {
+                if (System.DateTime.Now > media.LastSyncDateTime.AddMinutes(5)) {
+                    if (System.IO.File.Exists(media.MediaPath)) {
+                        System.IO.File.Delete(media.MediaPath);
+                        Debug.Log("[DeleteMedia]*Success*: " + media.MediaPath);
                     }
 
-                    nf.MediaDeletedDateTime = System.DateTime.Now;
-                    DatabaseManager.Instance.UpdateData(nf);
+                    media.MediaDeletedDateTime = System.DateTime.Now;
+                    DatabaseManager.Instance.UpdateData(media);
                     return 5;
                 }
             }
