@@ -54,7 +54,7 @@ public class BackgroundRemoval
         float dist = Vector2.Distance(bodyJoints[(int)JointId.Neck], bodyJoints[(int)JointId.SpineShoulder]);
         Vector2 kneeLeftVec = bodyJoints[(int)JointId.KneeLeft];
         Vector2 footLeftVec2 = bodyJoints[(int)JointId.FootLeft];
-        Vector2 fottTipLeftVec = bodyJoints[(int)JointId.FootTipLeft];
+        Vector2 footTipLeftVec = bodyJoints[(int)JointId.FootTipLeft];
         Vector2 kneeRightVec = bodyJoints[(int)JointId.KneeRight];
         Vector2 footRightVec = bodyJoints[(int)JointId.FootRight];
         Vector2 footTipRightVec = bodyJoints[(int)JointId.FootTipRight];
@@ -67,22 +67,22 @@ public class BackgroundRemoval
         Vector4 rightCenter = footRightVec + unitvecRight * distatne;
         Vector3 vecNeck = kinectManager.GetJointPosition(userID, (int)JointId.Neck);
         Vector3 vecSpine = kinectManager.GetJointPosition(userID, (int)JointId.SpineShoulder);
-        Vector3 footLeftVec = kinectManager.GetJointPosition(userID, (int)JointId.FootLeft);
+        Vector3 footLeftVec3 = kinectManager.GetJointPosition(userID, (int)JointId.FootLeft);
         Vector3 footTipLeftVec3 = kinectManager.GetJointPosition(userID, (int)JointId.FootTipLeft);
-        Vector3 footRightVec2 = kinectManager.GetJointPosition(userID, (int)JointId.FootRight);
+        Vector3 footRightVec3 = kinectManager.GetJointPosition(userID, (int)JointId.FootRight);
         Vector3 footTipRightVec3 = kinectManager.GetJointPosition(userID, (int)JointId.FootTipRight);
         float distNSUnit = Vector3.Distance(vecNeck, vecSpine);
         // Threshold for height differences is one third of the neck-to-spine-shoulder distance in
         // sensor space.
-        float a = distNSUnit / 3;
-        float b = footLeftVec.y - footRightVec2.y;
-        float c = footTipLeftVec3.y - footTipRightVec3.y;
-        float d = footLeftVec.z - footRightVec2.z;
+        float threshold = distNSUnit / 3;
+        float heightDiff = footLeftVec3.y - footRightVec3.y;
+        float tipHeightDiff = footTipLeftVec3.y - footTipRightVec3.y;
+        float depthDiff = footLeftVec3.z - footRightVec3.z;
         RenderTexture rendertexFF = RenderTexture.GetTemporary(sensorData.alphaBodyTexture.width, sensorData.alphaBodyTexture.height, 0);
 
         // Both feet are masked when the feet or foot tips are at about the same height, or when
         // one is much further away in depth than twice the neck-to-spine distance.
-        if (Mathf.Abs(b) < a || Mathf.Abs(c) < a || (Mathf.Abs(b) > a && Mathf.Abs(d) > distNSUnit * 2) || (Mathf.Abs(c) > a && Mathf.Abs(d) > distNSUnit * 2))
+        if (Mathf.Abs(heightDiff) < threshold || Mathf.Abs(tipHeightDiff) < threshold || (Mathf.Abs(heightDiff) > threshold && Mathf.Abs(depthDiff) > distNSUnit * 2) || (Mathf.Abs(tipHeightDiff) > threshold && Mathf.Abs(depthDiff) > distNSUnit * 2))
         {
             sensorData.bodyMaskMaterial.SetVector("_MaskCenter", leftCenter);
             sensorData.bodyMaskMaterial.SetFloat("_MaskRadius", dist);
@@ -96,17 +96,17 @@ public class BackgroundRemoval
         }
         else
         {
-            TrackingState lffTrackingState = kinectManager.GetJointTrackingState(userID, (int)JointId.FootLeft);
-            TrackingState frffTrackingState = kinectManager.GetJointTrackingState(userID, (int)JointId.FootRight);
+            TrackingState footLeftTrackingState = kinectManager.GetJointTrackingState(userID, (int)JointId.FootLeft);
+            TrackingState footRightTrackingState = kinectManager.GetJointTrackingState(userID, (int)JointId.FootRight);
             // With the left foot higher and still tracked, only the right foot's area is masked.
-            if (b > 0 && lffTrackingState != TrackingState.NotTracked)
+            if (heightDiff > 0 && footLeftTrackingState != TrackingState.NotTracked)
             {
                 sensorData.bodyMaskMaterial.SetVector("_MaskCenter", rightCenter);
                 sensorData.bodyMaskMaterial.SetFloat("_MaskRadius", dist);
                 Graphics.Blit(sensorData.alphaBodyTexture, rendertexFF, sensorData.bodyMaskMaterial);
                 Graphics.Blit(rendertexFF, sensorData.alphaBodyTexture);
             }
-            else if (b < 0 && frffTrackingState != TrackingState.NotTracked)
+            else if (heightDiff < 0 && footRightTrackingState != TrackingState.NotTracked)
             {
                 sensorData.bodyMaskMaterial.SetVector("_MaskCenter", leftCenter);
                 sensorData.bodyMaskMaterial.SetFloat("_MaskRadius", dist);
