@@ -60,11 +60,10 @@ public class BackgroundRemoval
         Vector2 footTipRightVec = bodyJoints[(int)JointId.FootTipRight];
         Vector2 unitvecLeft = Measurement.GetUnitVector(kneeLeftVec, footLeftVec2);
         Vector2 unitvecRight = Measurement.GetUnitVector(kneeRightVec, footRightVec);
-        float distatne = dist;
         // Mask centers are moved beyond each foot along the knee-to-foot direction by that
         // distance.
-        Vector4 leftCenter = footLeftVec2 + unitvecLeft * distatne;
-        Vector4 rightCenter = footRightVec + unitvecRight * distatne;
+        Vector4 leftCenter = footLeftVec2 + unitvecLeft * dist;
+        Vector4 rightCenter = footRightVec + unitvecRight * dist;
         Vector3 vecNeck = kinectManager.GetJointPosition(userID, (int)JointId.Neck);
         Vector3 vecSpine = kinectManager.GetJointPosition(userID, (int)JointId.SpineShoulder);
         Vector3 footLeftVec3 = kinectManager.GetJointPosition(userID, (int)JointId.FootLeft);
