@@ -56,7 +56,7 @@ public class Console : MonoBehaviour
 
     GUIContent collapseLabel = new GUIContent("Collapse", "Hide repeated messages.");
     
-    GUIContent autoScrolleLabel = new GUIContent("AutoScroll", "Auto scroll messages.");
+    GUIContent autoScrollLabel = new GUIContent("AutoScroll", "Auto scroll messages.");
 
     private bool autoScroll = true;
 
@@ -152,7 +152,7 @@ public class Console : MonoBehaviour
         }
 
         collapse = GUILayout.Toggle(collapse, collapseLabel, GUILayout.ExpandWidth(false));
-        autoScroll = GUILayout.Toggle(autoScroll, autoScrolleLabel, GUILayout.ExpandWidth(false));
+        autoScroll = GUILayout.Toggle(autoScroll, autoScrollLabel, GUILayout.ExpandWidth(false));
                 
 
         GUILayout.EndHorizontal();
