@@ -7,10 +7,10 @@ public class DragKeyboard : MonoBehaviour, IPointerDownHandler, IDragHandler, IP
     public GameObject keyboard;
     Vector3 screenPoint;
     Vector3 offset;
-    private Vector3 OriPost;
+    private Vector3 originalPosition;
     void Start()
     {
-        OriPost = keyboard.transform.position;
+        originalPosition = keyboard.transform.position;
     }
     public void OnPointerDown(PointerEventData eventData)
     {
