@@ -596,7 +596,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
 
                 ytotal -= bufsize;
 
-                EDSDK.EdsDownload(ObjectPointer, (uint) bufsize, stream);
+                EDSDK.EdsDownload(ObjectPointer, bufsize, stream);
             } while (ytotal > 512);
 
             // This downloads the tail of 512 bytes or fewer that the loop leaves over. It must
@@ -710,7 +710,7 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
                 EDSDK.EdsGetPropertyDesc(MainCamera.Ref, PropID, out desc);
                 // PropDesc is a fixed-size array, and only the first NumElements entries are
                 // valid.
-                return desc.PropDesc.Take((int) desc.NumElements).ToList();
+                return desc.PropDesc.Take(desc.NumElements).ToList();
             }
 
             // Only the listed property IDs are allowed. Any other throws, while a missing camera
