@@ -586,22 +586,22 @@ public class DSLRManager : ManagerBehaviour<DSLRManager>, IDSLRManager
             uint bufsize = 0x1000 * 0x100;
 
             //now let's download the thing.
-            var ytotal = dirInfo.Size;
+            var bytesLeft = dirInfo.Size;
             // For example, with a 2,500,000-byte file: two full chunks leave 402,848 bytes.
             // 402,848 / 512 * 512 = 402,432 bytes go in the third call, leaving 416 for the final
             // EdsDownload after the loop.
             do
             {
-                if (ytotal < bufsize) bufsize = (uint) (ytotal / 512) * 512;
+                if (bytesLeft < bufsize) bufsize = (uint) (bytesLeft / 512) * 512;
 
-                ytotal -= bufsize;
+                bytesLeft -= bufsize;
 
                 EDSDK.EdsDownload(ObjectPointer, bufsize, stream);
-            } while (ytotal > 512);
+            } while (bytesLeft > 512);
 
             // This downloads the tail of 512 bytes or fewer that the loop leaves over. It must
             // come before EdsDownloadComplete.
-            EDSDK.EdsDownload(ObjectPointer, (uint) ytotal, stream);
+            EDSDK.EdsDownload(ObjectPointer, (uint) bytesLeft, stream);
             EDSDK.EdsDownloadComplete(ObjectPointer);
 
             if (stream != IntPtr.Zero) EDSDK.EdsRelease(stream);
