@@ -199,16 +199,16 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 		}
 
 		RealtimeSinceStartup = Time.realtimeSinceStartup;
-		UpdateRegistedIdsTime();
+		UpdateRegisteredIdsTime();
 
 		// Detection runs only once per new body frame. It rebuilds all prepared landmarks and then
 		// converts them to world space.
 		if (latestBodyFrameTimeStamp != kinectManager.GetBodyFrameTimestamp())
 		{
 			latestBodyFrameTimeStamp = kinectManager.GetBodyFrameTimestamp();
-			preparedFaceLanmark.Clear();
+			preparedFaceLandmark.Clear();
 			foreach (var id in RegisteredIds.Keys)
-				preparedFaceLanmark.Add(id, UpdateFaceLandmarkAsync(id));
+				preparedFaceLandmark.Add(id, UpdateFaceLandmarkAsync(id));
 
 			UpdateFaceLandmarks();
 		}
@@ -259,7 +259,7 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 
 	private Dictionary<long, float> RegisteredIdsTimeCount = new Dictionary<long, float>();
 
-	private Dictionary<long, DlibFaceInterop.FaceLandmark> preparedFaceLanmark =
+	private Dictionary<long, DlibFaceInterop.FaceLandmark> preparedFaceLandmark =
 		new Dictionary<long, DlibFaceInterop.FaceLandmark>();
 
 	public bool FaceLandmarkIsTracking(long userId)
@@ -322,7 +322,7 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 	/// <summary>
 	/// Each id counts down by frame time and is dropped with all its state once it reaches zero.
 	/// </summary>
-	private void UpdateRegistedIdsTime()
+	private void UpdateRegisteredIdsTime()
 	{
 		var timeout = new List<long>();
 		// The keys are copied because writing dictionary values while enumerating its keys would
@@ -344,15 +344,15 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 
 	private void UpdateFaceLandmarks()
 	{
-		foreach (var id in preparedFaceLanmark.Keys)
+		foreach (var id in preparedFaceLandmark.Keys)
 			if (RegisteredIds.ContainsKey(id))
 			{
 				RegisteredIds[id].Clear();
-				foreach (var vec3 in preparedFaceLanmark[id])
+				foreach (var vec3 in preparedFaceLandmark[id])
 					RegisteredIds[id].Add(foregroundCamera.ScreenToWorldPoint(vec3) - HeadPositions[id]);
 			}
 
-		preparedFaceLanmark.Clear();
+		preparedFaceLandmark.Clear();
 	}
 
 	private void ProcessFaceLandmarks()
@@ -371,9 +371,9 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 				if (previousTimestamp != manager.GetBodyFrameTimestamp())
 				{
 					previousTimestamp = manager.GetBodyFrameTimestamp();
-					preparedFaceLanmark.Clear();
+					preparedFaceLandmark.Clear();
 					foreach (var id in RegisteredIds.Keys)
-						preparedFaceLanmark.Add(id, UpdateFaceLandmarkAsync(id));
+						preparedFaceLandmark.Add(id, UpdateFaceLandmarkAsync(id));
 				}
 			}
 
@@ -449,26 +449,26 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 				var dlibfaceLandmark = new DlibFaceInterop.FaceLandmark();
 				// Moves an inner eye corner by the reverse of the offset from landmark 27 to
 				// landmark 51, so the point lands about that far on the other side of the eyes.
-				var forehead_LeftEyeBrownRight = facePoints[39] - (facePoints[51] - facePoints[27]);
-				var forehead_RightEyeBrownLeft = facePoints[42] - (facePoints[51] - facePoints[27]);
+				var forehead_LeftEyeBrowRight = facePoints[39] - (facePoints[51] - facePoints[27]);
+				var forehead_RightEyeBrowLeft = facePoints[42] - (facePoints[51] - facePoints[27]);
 
 				// Extends the line between the two forehead points beyond the left one, so the
 				// curve leaves the forehead heading outward.
 				var p0_LeftForeHeadRightBezierPoint =
-					forehead_LeftEyeBrownRight - (forehead_RightEyeBrownLeft - forehead_LeftEyeBrownRight);
+					forehead_LeftEyeBrowRight - (forehead_RightEyeBrowLeft - forehead_LeftEyeBrowRight);
 
 				// Reflects landmark 1 through landmark 0, so the curve reaches the jaw end along
 				// the face outline.
 				var p3_LeftFaceSideBezierPoint = facePoints[0] - (facePoints[1] - facePoints[0]);
 
-				facePoints.Add(forehead_LeftEyeBrownRight);
+				facePoints.Add(forehead_LeftEyeBrowRight);
 				// Each side gets the brow point plus ExtraForeheadPoint - 1 curve points at t = i
 				// / ExtraForeheadPoint. With 4 that is t = 0.25, 0.5 and 0.75. The ends are left
 				// out because t = 0 is the point just added and t = 1 is landmark 0, which is
 				// already in the list.
 				for (float i = 1; i < ExtraForeheadPoint; i++)
 					facePoints.Add(CalculateBezierPoint(1f / ExtraForeheadPoint * i,
-						forehead_LeftEyeBrownRight,
+						forehead_LeftEyeBrowRight,
 						p0_LeftForeHeadRightBezierPoint,
 						p3_LeftFaceSideBezierPoint,
 						facePoints[0]
@@ -476,14 +476,14 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 
 
 				var p0_RightForeheadLeftBezierPoint =
-					forehead_RightEyeBrownLeft - (forehead_LeftEyeBrownRight - forehead_RightEyeBrownLeft);
+					forehead_RightEyeBrowLeft - (forehead_LeftEyeBrowRight - forehead_RightEyeBrowLeft);
 
 				var p3_RightFaceSideBezierPoint = facePoints[16] - (facePoints[15] - facePoints[16]);
 
-				facePoints.Add(forehead_RightEyeBrownLeft);
+				facePoints.Add(forehead_RightEyeBrowLeft);
 				for (float j = 1; j < ExtraForeheadPoint; j++)
 					facePoints.Add(CalculateBezierPoint(1f / ExtraForeheadPoint * j,
-						forehead_RightEyeBrownLeft,
+						forehead_RightEyeBrowLeft,
 						p0_RightForeheadLeftBezierPoint,
 						p3_RightFaceSideBezierPoint,
 						facePoints[16]
@@ -565,7 +565,7 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 	/// Each eye centre is the mean of its six outline landmarks, 36-41 for the left eye and 42-47
 	/// for the right.
 	/// </summary>
-	private void GetEyePos(int userIndex, Vector3[] verties)
+	private void GetEyePos(int userIndex, Vector3[] vertices)
 	{
 		LeftEyes[userIndex] = GetCenterPoint(faceVertices[userIndex][36],
 			faceVertices[userIndex][41],
