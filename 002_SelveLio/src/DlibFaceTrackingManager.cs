@@ -436,7 +436,7 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 			{
 				var scaledRect = ScaleRect(faceRect, FaceSizeScale);
 
-				var FaceVaildTriangle = new bool[TotalMeshVertices];
+				var validPoints = new bool[TotalMeshVertices];
 				var facePoints = new List<Vector2>();
 				facePoints = faceLandmarkDetector.DetectLandmark(scaledRect);
 				var kinectToWorldMatrix = Matrix4x4.identity;
@@ -509,10 +509,10 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 
 					if (point != Vector2.zero)
 					{
-						FaceVaildTriangle[i] = point != Vector2.zero && !float.IsInfinity(point.x) &&
-						                       !float.IsInfinity(point.y);
+						validPoints[i] = point != Vector2.zero && !float.IsInfinity(point.x) &&
+						                 !float.IsInfinity(point.y);
 
-						if (FaceVaildTriangle[i])
+						if (validPoints[i])
 						{
 							// Maps colour-image pixels onto BackgroundRect. For a 1920-wide image
 							// drawn 960 wide, x = 600 becomes 300.
