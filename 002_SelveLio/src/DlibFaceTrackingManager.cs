@@ -516,8 +516,8 @@ public class DlibFaceTrackingManager : MonoBehaviour, IDlibFaceTrackingManager
 						{
 							// Maps colour-image pixels onto BackgroundRect. For a 1920-wide image
 							// drawn 960 wide, x = 600 becomes 300.
-							var ScaledPointX = (float) point.x * BackgroundRect.width / kinectManager.GetColorImageWidth();
-							var ScaledPointY = (float) point.y * BackgroundRect.height / kinectManager.GetColorImageHeight();
+							var ScaledPointX = point.x * BackgroundRect.width / kinectManager.GetColorImageWidth();
+							var ScaledPointY = point.y * BackgroundRect.height / kinectManager.GetColorImageHeight();
 
 
 							// Image rows count down from the top while screen y counts up, so y is
