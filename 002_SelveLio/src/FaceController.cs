@@ -496,8 +496,8 @@ public class FaceController : MonoBehaviour
 
                                 if (VerticesColorTracked[i])
                                 {
-                                    float xScaled = (float)colorSpacePoint2.x * foregroundCameraRect.width / kinectManager.GetColorImageWidth();
-                                    float yScaled = (float)colorSpacePoint2.y * foregroundCameraRect.height / kinectManager.GetColorImageHeight();
+                                    float xScaled = colorSpacePoint2.x * foregroundCameraRect.width / kinectManager.GetColorImageWidth();
+                                    float yScaled = colorSpacePoint2.y * foregroundCameraRect.height / kinectManager.GetColorImageHeight();
 
                                     float posX = foregroundCameraRect.x + xScaled;
                                     float posY = foregroundCameraRect.y + foregroundCameraRect.height - yScaled;
@@ -648,8 +648,8 @@ public class FaceController : MonoBehaviour
             Vector2 colorSpacePoint = kinectManager.MapDepthPointToColorCoords(depthPoint, depth);
             if (colorSpacePoint != Vector2.zero && !float.IsInfinity(colorSpacePoint.x) && !float.IsInfinity(colorSpacePoint.y))
             {
-                float xScaled = (float)colorSpacePoint.x * rect.width / kinectManager.GetColorImageWidth();
-                float yScaled = (float)colorSpacePoint.y * rect.height / kinectManager.GetColorImageHeight();
+                float xScaled = colorSpacePoint.x * rect.width / kinectManager.GetColorImageWidth();
+                float yScaled = colorSpacePoint.y * rect.height / kinectManager.GetColorImageHeight();
                 float posX = rect.x + xScaled;
                 float posY = rect.y + rect.height - yScaled;
                 return foregroundCamera.ScreenToWorldPoint(new Vector3(posX, posY, avModelVertices[index].z)) - headPosition;
