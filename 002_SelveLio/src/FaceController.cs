@@ -417,16 +417,16 @@ public class FaceController : MonoBehaviour
                     var sensorPoints = avModelVertices.Clone() as Vector3[];
 
                     var facePoint = avModelVertices[rotationFrontFaceIndex];
-                    var newPoint = avModelVertices[rotationTopFaceIndex];
+                    var topPoint = avModelVertices[rotationTopFaceIndex];
 
-                    var rot = Quaternion.LookRotation(facePoint, newPoint);
+                    var rot = Quaternion.LookRotation(facePoint, topPoint);
 
 
 
-                    var faceP = oldPoints[rotationFrontFaceIndex];
+                    var previousFrontPoint = oldPoints[rotationFrontFaceIndex];
 
                     // Rotation change since the previous frame, used to turn the stale vertices.
-                    var f = rot * Quaternion.Inverse(previousRotation);
+                    var rotationChange = rot * Quaternion.Inverse(previousRotation);
                     previousRotation = rot;
 
 
@@ -442,37 +442,37 @@ public class FaceController : MonoBehaviour
 
                     preFaceRot = faceRot;
 
-                    var show = faceRot.eulerAngles;
+                    var faceAngles = faceRot.eulerAngles;
                     // Pitch and roll come from the direction between model vertices 4 and 28, with
                     // axes swapped into the LookRotation frame.
                     var headFrontPos = avModelVertices[28] - avModelVertices[4];
-                    var dd = Quaternion.LookRotation(new Vector3(-headFrontPos.x, -headFrontPos.z, headFrontPos.y)).eulerAngles;
-                    show.x = dd.x;
-                    show.z = dd.y;
+                    var pitchRollAngles = Quaternion.LookRotation(new Vector3(-headFrontPos.x, -headFrontPos.z, headFrontPos.y)).eulerAngles;
+                    faceAngles.x = pitchRollAngles.x;
+                    faceAngles.z = pitchRollAngles.y;
 
 
                     // Yaw comes from the direction between model vertices 241 and 731, flattened
                     // to the horizontal plane.
                     var faceDir = avModelVertices[731] - avModelVertices[241];
-                    var faceD = Quaternion.LookRotation(new Vector3(-faceDir.z, 0, faceDir.x)).eulerAngles;
-                    show.y = faceD.y;
+                    var yawAngles = Quaternion.LookRotation(new Vector3(-faceDir.z, 0, faceDir.x)).eulerAngles;
+                    faceAngles.y = yawAngles.y;
 
                     // Angles are brought to the -180..180 range, so 350 becomes -10.
-                    if (show.x >= 180)
+                    if (faceAngles.x >= 180)
                     {
-                        show.x -= 360;
+                        faceAngles.x -= 360;
                     }
 
-                    if (show.y >= 180)
+                    if (faceAngles.y >= 180)
                     {
-                        show.y -= 360;
+                        faceAngles.y -= 360;
                     }
-                    if (show.z >= 180)
+                    if (faceAngles.z >= 180)
                     {
-                        show.z -= 360;
+                        faceAngles.z -= 360;
                     }
 
-                    faceRot = Quaternion.Euler(show);
+                    faceRot = Quaternion.Euler(faceAngles);
 
 
                     if (posRelOverlayColor && foregroundCamera)
@@ -515,8 +515,8 @@ public class FaceController : MonoBehaviour
                                     // rotation change about the front point and moved by the front
                                     // point's offset.
                                     avModelVertices[i] = oldPoints[i];
-                                    var action = RotatePointAroundPivot(avModelVertices[i], faceP, f.eulerAngles);
-                                    avModelVertices[i] = action + diff;
+                                    var rotatedPoint = RotatePointAroundPivot(avModelVertices[i], previousFrontPoint, rotationChange.eulerAngles);
+                                    avModelVertices[i] = rotatedPoint + diff;
                                 }
                             }
                         }
