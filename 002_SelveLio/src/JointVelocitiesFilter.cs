@@ -80,10 +80,10 @@ public class JointVelocitiesFilter
         {
             // untracked joints and the less reliable ones get wider jitter and deviation radii
             if ((bodyData.joint[i].trackingState != TrackingState.Tracked) ||
-                (i == 15) || (i == 19) || 
-                (i == 21) || (i == 23) || 
-                (i == 22) || (i == 24) || 
-                (i == 3))
+                (i == (int)KinectInterop.JointType.FootLeft) || (i == (int)KinectInterop.JointType.FootRight) || 
+                (i == (int)KinectInterop.JointType.HandTipLeft) || (i == (int)KinectInterop.JointType.HandTipRight) || 
+                (i == (int)KinectInterop.JointType.ThumbLeft) || (i == (int)KinectInterop.JointType.ThumbRight) || 
+                (i == (int)KinectInterop.JointType.Head))
             {
                 // With the default Init this gives a jitter radius of 0.1 and a deviation radius
                 // of 0.08.
