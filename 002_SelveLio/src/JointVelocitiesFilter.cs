@@ -107,7 +107,7 @@ public class JointVelocitiesFilter
         // the output is computed.
         var filteredVelocity = history[bodyIndex, jointIndex].filteredVelocity;
         var trend = history[bodyIndex, jointIndex].trend;
-        var pRI = history[bodyIndex, jointIndex].rawVelocity;
+        var previousRawVelocity = history[bodyIndex, jointIndex].rawVelocity;
         Vector3 diff;
 
         // A zero velocity restarts this joint, so the next frame is treated as its first again.
@@ -126,7 +126,7 @@ public class JointVelocitiesFilter
         else if (history[bodyIndex, jointIndex].frameCount == 1)
         {
             // First run.
-            filteredVelocity = (rawVelocity + pRI) * 0.5f;
+            filteredVelocity = (rawVelocity + previousRawVelocity) * 0.5f;
             // Initial delta: difference from the previous filtered velocity.
             diff = filteredVelocity - history[bodyIndex, jointIndex].filteredVelocity;
             // Initial trend: delta adjusted by correction.
