@@ -81,8 +81,8 @@ public class LanguagePanelController : MonoBehaviour
 
         if (!TemplateButton)
         {
-            var templeteToggle = GetComponentInChildren<Toggle>();
-            TemplateButton = templeteToggle ? templeteToggle.gameObject : null;
+            var templateToggle = GetComponentInChildren<Toggle>();
+            TemplateButton = templateToggle ? templateToggle.gameObject : null;
         }
 
         if (TemplateButton)
@@ -166,7 +166,7 @@ public class LanguagePanelController : MonoBehaviour
         }
     }
 
-    private Toggle CreateButton (string iconPath, string selectPath, UnityEngine.Events.UnityAction<bool> onValuChanged)
+    private Toggle CreateButton (string iconPath, string selectPath, UnityEngine.Events.UnityAction<bool> onValueChanged)
     {
         var lang = Instantiate(TemplateButton, MainGroup);
         var toggle = lang.GetComponentInChildren<Toggle>(true);
@@ -176,7 +176,7 @@ public class LanguagePanelController : MonoBehaviour
         if (toggle)
         {
             toggle.onValueChanged.AddListener((flag)=> {
-                onValuChanged(flag);
+                onValueChanged(flag);
             });
         }
 
