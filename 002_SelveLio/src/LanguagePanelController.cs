@@ -139,11 +139,11 @@ public class LanguagePanelController : MonoBehaviour
         if (!QuickMethods.IsNullOrEmpty(localInfo.Code))
         {
             var iconPath = MMApplication.Instance.GetGraphics($"lang_{localInfo.Code.ToLower()}.png");
-            var iconSelect1 = MMApplication.Instance.GetGraphics($"lang_select.png");
-            var iconSelect2 = MMApplication.Instance.GetGraphics($"lang_{localInfo.Code.ToLower()}_select.png");
+            var sharedSelectPath = MMApplication.Instance.GetGraphics($"lang_select.png");
+            var languageSelectPath = MMApplication.Instance.GetGraphics($"lang_{localInfo.Code.ToLower()}_select.png");
             // The selected icon prefers a language-specific file, then a shared one, then the
             // normal icon itself.
-            var selectPath = File.Exists(iconSelect2) ? iconSelect2 : File.Exists(iconSelect1) ? iconSelect1 : iconPath;
+            var selectPath = File.Exists(languageSelectPath) ? languageSelectPath : File.Exists(sharedSelectPath) ? sharedSelectPath : iconPath;
 
             var button = CreateButton(iconPath, selectPath, (flag) =>
             {
