@@ -69,7 +69,7 @@ public class LiveViewMeshController : MonoBehaviour
 
     private Rect MeshDisplayRatioRect;
 
-    private Vector3[] meshVetices;
+    private Vector3[] meshVertices;
     private Vector2[] meshUVs;
     private int[] meshTris;
 
@@ -196,11 +196,11 @@ public class LiveViewMeshController : MonoBehaviour
 
         // A GridSize of 10 gives 11 x 11 = 121 vertices and 10 x 10 x 6 = 600 triangle indices,
         // two triangles per cell.
-        meshVetices = new Vector3[(GridSize + 1) * (GridSize + 1)];
-        meshUVs = new Vector2[meshVetices.Length];
+        meshVertices = new Vector3[(GridSize + 1) * (GridSize + 1)];
+        meshUVs = new Vector2[meshVertices.Length];
         meshTris = new int[GridSize * GridSize * 6];
 
-        uvRatio = new Vector2[meshVetices.Length];
+        uvRatio = new Vector2[meshVertices.Length];
         int vertex = 0;
         int tris = 0;
 
@@ -212,7 +212,7 @@ public class LiveViewMeshController : MonoBehaviour
 
                 // Vertices span -0.5..0.5 so the object's localScale sets the plane's size
                 // directly.
-                meshVetices[vertex] = new Vector3((float)j / GridSize - 0.5f/*x*/, (float)i / GridSize - 0.5f/*y*/, 0/*z*/);
+                meshVertices[vertex] = new Vector3((float)j / GridSize - 0.5f/*x*/, (float)i / GridSize - 0.5f/*y*/, 0/*z*/);
                 meshUVs[vertex] = new Vector3(((float)j / (float)GridSize), ((float)i / (float)GridSize), 0);
                 if (i != GridSize && j != GridSize)
                 {
@@ -228,7 +228,7 @@ public class LiveViewMeshController : MonoBehaviour
         }
 
 
-        mainMesh.vertices = meshVetices;
+        mainMesh.vertices = meshVertices;
         mainMesh.uv = meshUVs;
         mainMesh.triangles = meshTris;
 
