@@ -405,19 +405,19 @@ public class LiveViewMeshController : MonoBehaviour
                 else
                 {
                     Vector3 headPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.Head);
-                    Vector3 nectPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.SpineShoulder);
+                    Vector3 neckPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.SpineShoulder);
 
                     // Sensor-space joints go through the depth image to colour pixels, the face rect's space.
-                    Vector2 headPol = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(headPos), (ushort)(headPos.z * 1000));
-                    Vector2 nectPol = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(nectPos), (ushort)(nectPos.z * 1000));
+                    Vector2 headColorPos = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(headPos), (ushort)(headPos.z * 1000));
+                    Vector2 neckColorPos = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(neckPos), (ushort)(neckPos.z * 1000));
 
                     // Without a face rect, a square of 0.9 times the head-to-neck distance,
                     // centred on the head, stands in for the face.
-                    float size = Vector2.Distance(headPol, nectPol) * .9f;
+                    float size = Vector2.Distance(headColorPos, neckColorPos) * .9f;
 
                     face = new Rect();
-                    face.x = headPol.x - size / 2;
-                    face.y = headPol.y - size / 2;
+                    face.x = headColorPos.x - size / 2;
+                    face.y = headColorPos.y - size / 2;
                     face.width = face.height = size;
                     
                 } 
