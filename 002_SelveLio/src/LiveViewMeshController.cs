@@ -516,16 +516,16 @@ public class LiveViewMeshController : MonoBehaviour
 
         // The applied tilt is the sensor angle times RotateRatio, limited to plus or minus
         // MaxAngle degrees.
-        float mainPlaneD = Mathf.Clamp(kinectSensorAngle * RotateRatio, -Mathf.Abs(MaxAngle), Mathf.Abs(MaxAngle));
+        float tiltAngle = Mathf.Clamp(kinectSensorAngle * RotateRatio, -Mathf.Abs(MaxAngle), Mathf.Abs(MaxAngle));
 
         int vertex = 0;
 
 
-        float mainPlaneRatio = Mathf.Abs(Mathf.Sin(mainPlaneD / 180 * Mathf.PI));
-        float mainPlaneRatioCos = Mathf.Cos(mainPlaneD / 180 * Mathf.PI);
+        float mainPlaneRatio = Mathf.Abs(Mathf.Sin(tiltAngle / 180 * Mathf.PI));
+        float mainPlaneRatioCos = Mathf.Cos(tiltAngle / 180 * Mathf.PI);
         // Negative angles bend the rows from the opposite edge; yr measures each row's distance
         // from the edge that stays full width.
-        int flip = mainPlaneD >= 0 ? 0 : 1;
+        int flip = tiltAngle >= 0 ? 0 : 1;
         for (int i = 0; i <= GridSize; i++)
         {
             for (int j = 0; j <= GridSize; j++)
