@@ -161,14 +161,14 @@ public class LoggerTool : LoggerManager, ILoggerTool, IDllTool
     {
         try
         {
-            var currntDir = QuickMethods.CombinePath(MMApplication.DEFAULT_APPASSET_DIRNAME, "Logs");
-            var fieles = Directory.GetFiles(currntDir, "*.log").ToList();
+            var currentDir = QuickMethods.CombinePath(MMApplication.DEFAULT_APPASSET_DIRNAME, "Logs");
+            var files = Directory.GetFiles(currentDir, "*.log").ToList();
 
-            var currnetFileName = GetLogFileName();
+            var currentFileName = GetLogFileName();
 
-            fieles.ForEach((file) =>
+            files.ForEach((file) =>
             {
-                if (!file.Contains(currnetFileName))
+                if (!file.Contains(currentFileName))
                 {
                     FileInfo info = new FileInfo(file);
                     if ((DateTime.Now - info.CreationTime).TotalDays > 30)
@@ -192,7 +192,7 @@ public class LoggerTool : LoggerManager, ILoggerTool, IDllTool
                     }
                 }
             });
-            fieles.Clear();
+            files.Clear();
         }
         catch
         {
