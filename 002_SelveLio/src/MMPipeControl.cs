@@ -58,8 +58,8 @@ public class MMPipeControl : IMMPipeControl
         // as the command with an empty parameter.
         int index = message.IndexOf(":");
         string command = index > 0 ? message.Substring(0, index) : message;
-        string paramater = index > 0 ? message.Substring(index + 1) : "";
-        Debug.Log("[PIPE MESSAGE] : " + command + ":" + paramater);
+        string parameter = index > 0 ? message.Substring(index + 1) : "";
+        Debug.Log("[PIPE MESSAGE] : " + command + ":" + parameter);
         try
         {
             // Enum.Parse throws on a name that is not an MMPipeEvent member; the outer catch then
@@ -69,7 +69,7 @@ public class MMPipeControl : IMMPipeControl
             {
                 try
                 {
-                    DorvaRoCommandEvents[mmEvent].Invoke(paramater);
+                    DorvaRoCommandEvents[mmEvent].Invoke(parameter);
                 }
                 catch(Exception ex)
                 {
@@ -81,7 +81,7 @@ public class MMPipeControl : IMMPipeControl
         {
             MMMobileCommandEvent mobileEvent;
             if (System.Enum.TryParse(command, out mobileEvent) && MobileCommandEvents.ContainsKey(mobileEvent))
-                MobileCommandEvents[mobileEvent].Invoke(paramater);
+                MobileCommandEvents[mobileEvent].Invoke(parameter);
         }
     }
 
@@ -135,7 +135,7 @@ public class MMPipeControl : IMMPipeControl
     {
         int index = message.IndexOf(":");
         string command = index > 0 ? message.Substring(0, index) : message;
-        string paramater = index > 0 ? message.Substring(index + 1) : "";
+        string parameter = index > 0 ? message.Substring(index + 1) : "";
         // Zero marks "not parsed", so an MMEEvent member whose value is 0 is never dispatched.
         MMEEvent mmeEvent = (MMEEvent)0;
         try
@@ -148,15 +148,15 @@ public class MMPipeControl : IMMPipeControl
         }
         if (mmeEvent != 0)
         {
-            Debug.Log(string.Format("Call Event {0}, Parameter - {1}", command, paramater));
+            Debug.Log(string.Format("Call Event {0}, Parameter - {1}", command, parameter));
             MMEArgs e = new MMEArgs();
-            if (!string.IsNullOrEmpty(paramater))
+            if (!string.IsNullOrEmpty(parameter))
             {
                 try
                 {
                     // JSON that fails to parse is logged and replaced by empty MMEArgs, so
                     // listeners still run.
-                    e = JsonConvert.DeserializeObject<MMEArgs>(paramater);
+                    e = JsonConvert.DeserializeObject<MMEArgs>(parameter);
                 }
                 catch (Exception ex)
                 {
@@ -245,12 +245,12 @@ public class MMPipeControl : IMMPipeControl
     /// <summary>
     /// Send a string comaand to server
     /// </summary>
-    public void SendCommand(string command, string paramter = "")
+    public void SendCommand(string command, string parameter = "")
     {
         Debug.Log("SendCommand");
         // Wire format is "command:parameter". An empty parameter still sends the trailing colon,
         // as in "X:".
-        _pipeClientSender.Send(command + ":" + paramter);
+        _pipeClientSender.Send(command + ":" + parameter);
     }
 
     public void RaisePropertyChanged(string key, string value)
