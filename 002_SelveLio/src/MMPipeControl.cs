@@ -264,7 +264,7 @@ public class MMPipeControl : IMMPipeControl
     {
         // For () => Foo this returns "Foo". A lambda body that is not a member access throws
         // InvalidCastException.
-        MemberExpression expressionBody = (MemberExpression)((LambdaExpression)(object)memberExpression).Body;
+        MemberExpression expressionBody = (MemberExpression)memberExpression.Body;
         return expressionBody.Member.Name;
     }
 
