@@ -149,7 +149,7 @@ public class BackgroundRemoval
                 {
                     List<Vector2> bodycolDatas = new List<Vector2>();
                     // 25 joints are read per body, indexed by joint number.
-                    for (int j = 0; j < 25; j++)
+                    for (int j = 0; j < (int)KinectInterop.JointType.Count; j++)
                     {
                         Vector2 point = kinectManager.GetJointColorMapPos(userId, j);
                         // Normalized map positions are scaled to color pixels with y flipped, so
