@@ -80,10 +80,10 @@ public class JointVelocitiesFilter
         {
             // untracked joints and the less reliable ones get wider jitter and deviation radii
             if ((bodyData.joint[i].trackingState != TrackingState.Tracked) ||
-                (i == 15) || (i == 19) || 
-                (i == 21) || (i == 23) || 
-                (i == 22) || (i == 24) || 
-                (i == 3))
+                (i == (int)KinectInterop.JointType.FootLeft) || (i == (int)KinectInterop.JointType.FootRight) || 
+                (i == (int)KinectInterop.JointType.HandTipLeft) || (i == (int)KinectInterop.JointType.HandTipRight) || 
+                (i == (int)KinectInterop.JointType.ThumbLeft) || (i == (int)KinectInterop.JointType.ThumbRight) || 
+                (i == (int)KinectInterop.JointType.Head))
             {
                 // With the default Init this gives a jitter radius of 0.1 and a deviation radius
                 // of 0.08.
@@ -107,7 +107,7 @@ public class JointVelocitiesFilter
         // the output is computed.
         var filteredVelocity = history[bodyIndex, jointIndex].filteredVelocity;
         var trend = history[bodyIndex, jointIndex].trend;
-        var pRI = history[bodyIndex, jointIndex].rawVelocity;
+        var previousRawVelocity = history[bodyIndex, jointIndex].rawVelocity;
         Vector3 diff;
 
         // A zero velocity restarts this joint, so the next frame is treated as its first again.
@@ -126,7 +126,7 @@ public class JointVelocitiesFilter
         else if (history[bodyIndex, jointIndex].frameCount == 1)
         {
             // First run.
-            filteredVelocity = (rawVelocity + pRI) * 0.5f;
+            filteredVelocity = (rawVelocity + previousRawVelocity) * 0.5f;
             // Initial delta: difference from the previous filtered velocity.
             diff = filteredVelocity - history[bodyIndex, jointIndex].filteredVelocity;
             // Initial trend: delta adjusted by correction.

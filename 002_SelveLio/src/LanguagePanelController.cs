@@ -81,8 +81,8 @@ public class LanguagePanelController : MonoBehaviour
 
         if (!TemplateButton)
         {
-            var templeteToggle = GetComponentInChildren<Toggle>();
-            TemplateButton = templeteToggle ? templeteToggle.gameObject : null;
+            var templateToggle = GetComponentInChildren<Toggle>();
+            TemplateButton = templateToggle ? templateToggle.gameObject : null;
         }
 
         if (TemplateButton)
@@ -139,11 +139,11 @@ public class LanguagePanelController : MonoBehaviour
         if (!QuickMethods.IsNullOrEmpty(localInfo.Code))
         {
             var iconPath = MMApplication.Instance.GetGraphics($"lang_{localInfo.Code.ToLower()}.png");
-            var iconSelect1 = MMApplication.Instance.GetGraphics($"lang_select.png");
-            var iconSelect2 = MMApplication.Instance.GetGraphics($"lang_{localInfo.Code.ToLower()}_select.png");
+            var sharedSelectPath = MMApplication.Instance.GetGraphics($"lang_select.png");
+            var languageSelectPath = MMApplication.Instance.GetGraphics($"lang_{localInfo.Code.ToLower()}_select.png");
             // The selected icon prefers a language-specific file, then a shared one, then the
             // normal icon itself.
-            var selectPath = File.Exists(iconSelect2) ? iconSelect2 : File.Exists(iconSelect1) ? iconSelect1 : iconPath;
+            var selectPath = File.Exists(languageSelectPath) ? languageSelectPath : File.Exists(sharedSelectPath) ? sharedSelectPath : iconPath;
 
             var button = CreateButton(iconPath, selectPath, (flag) =>
             {
@@ -166,7 +166,7 @@ public class LanguagePanelController : MonoBehaviour
         }
     }
 
-    private Toggle CreateButton (string iconPath, string selectPath, UnityEngine.Events.UnityAction<bool> onValuChanged)
+    private Toggle CreateButton (string iconPath, string selectPath, UnityEngine.Events.UnityAction<bool> onValueChanged)
     {
         var lang = Instantiate(TemplateButton, MainGroup);
         var toggle = lang.GetComponentInChildren<Toggle>(true);
@@ -176,7 +176,7 @@ public class LanguagePanelController : MonoBehaviour
         if (toggle)
         {
             toggle.onValueChanged.AddListener((flag)=> {
-                onValuChanged(flag);
+                onValueChanged(flag);
             });
         }
 

@@ -69,7 +69,7 @@ public class LiveViewMeshController : MonoBehaviour
 
     private Rect MeshDisplayRatioRect;
 
-    private Vector3[] meshVetices;
+    private Vector3[] meshVertices;
     private Vector2[] meshUVs;
     private int[] meshTris;
 
@@ -196,11 +196,11 @@ public class LiveViewMeshController : MonoBehaviour
 
         // A GridSize of 10 gives 11 x 11 = 121 vertices and 10 x 10 x 6 = 600 triangle indices,
         // two triangles per cell.
-        meshVetices = new Vector3[(GridSize + 1) * (GridSize + 1)];
-        meshUVs = new Vector2[meshVetices.Length];
+        meshVertices = new Vector3[(GridSize + 1) * (GridSize + 1)];
+        meshUVs = new Vector2[meshVertices.Length];
         meshTris = new int[GridSize * GridSize * 6];
 
-        uvRatio = new Vector2[meshVetices.Length];
+        uvRatio = new Vector2[meshVertices.Length];
         int vertex = 0;
         int tris = 0;
 
@@ -212,7 +212,7 @@ public class LiveViewMeshController : MonoBehaviour
 
                 // Vertices span -0.5..0.5 so the object's localScale sets the plane's size
                 // directly.
-                meshVetices[vertex] = new Vector3((float)j / GridSize - 0.5f/*x*/, (float)i / GridSize - 0.5f/*y*/, 0/*z*/);
+                meshVertices[vertex] = new Vector3((float)j / GridSize - 0.5f/*x*/, (float)i / GridSize - 0.5f/*y*/, 0/*z*/);
                 meshUVs[vertex] = new Vector3(((float)j / (float)GridSize), ((float)i / (float)GridSize), 0);
                 if (i != GridSize && j != GridSize)
                 {
@@ -228,7 +228,7 @@ public class LiveViewMeshController : MonoBehaviour
         }
 
 
-        mainMesh.vertices = meshVetices;
+        mainMesh.vertices = meshVertices;
         mainMesh.uv = meshUVs;
         mainMesh.triangles = meshTris;
 
@@ -405,19 +405,19 @@ public class LiveViewMeshController : MonoBehaviour
                 else
                 {
                     Vector3 headPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.Head);
-                    Vector3 nectPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.SpineShoulder);
+                    Vector3 neckPos = KinectManager.GetJointKinectPosition(primaryUserID, (int)KinectInterop.JointType.SpineShoulder);
 
                     // Sensor-space joints go through the depth image to colour pixels, the face rect's space.
-                    Vector2 headPol = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(headPos), (ushort)(headPos.z * 1000));
-                    Vector2 nectPol = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(nectPos), (ushort)(nectPos.z * 1000));
+                    Vector2 headColorPos = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(headPos), (ushort)(headPos.z * 1000));
+                    Vector2 neckColorPos = KinectManager.MapDepthPointToColorCoords(KinectManager.MapSpacePointToDepthCoords(neckPos), (ushort)(neckPos.z * 1000));
 
                     // Without a face rect, a square of 0.9 times the head-to-neck distance,
                     // centred on the head, stands in for the face.
-                    float size = Vector2.Distance(headPol, nectPol) * .9f;
+                    float size = Vector2.Distance(headColorPos, neckColorPos) * .9f;
 
                     face = new Rect();
-                    face.x = headPol.x - size / 2;
-                    face.y = headPol.y - size / 2;
+                    face.x = headColorPos.x - size / 2;
+                    face.y = headColorPos.y - size / 2;
                     face.width = face.height = size;
                     
                 } 
@@ -516,16 +516,16 @@ public class LiveViewMeshController : MonoBehaviour
 
         // The applied tilt is the sensor angle times RotateRatio, limited to plus or minus
         // MaxAngle degrees.
-        float mainPlaneD = Mathf.Clamp(kinectSensorAngle * RotateRatio, -Mathf.Abs(MaxAngle), Mathf.Abs(MaxAngle));
+        float tiltAngle = Mathf.Clamp(kinectSensorAngle * RotateRatio, -Mathf.Abs(MaxAngle), Mathf.Abs(MaxAngle));
 
         int vertex = 0;
 
 
-        float mainPlaneRatio = Mathf.Abs(Mathf.Sin(mainPlaneD / 180 * Mathf.PI));
-        float mainPlaneRatioCos = Mathf.Cos(mainPlaneD / 180 * Mathf.PI);
+        float mainPlaneRatio = Mathf.Abs(Mathf.Sin(tiltAngle / 180 * Mathf.PI));
+        float mainPlaneRatioCos = Mathf.Cos(tiltAngle / 180 * Mathf.PI);
         // Negative angles bend the rows from the opposite edge; yr measures each row's distance
         // from the edge that stays full width.
-        int flip = mainPlaneD >= 0 ? 0 : 1;
+        int flip = tiltAngle >= 0 ? 0 : 1;
         for (int i = 0; i <= GridSize; i++)
         {
             for (int j = 0; j <= GridSize; j++)
