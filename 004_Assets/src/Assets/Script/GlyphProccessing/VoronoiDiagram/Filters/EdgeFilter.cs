@@ -114,22 +114,22 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
             DoubleVector2 c = normalPrevLeft.normalized;
             DoubleVector2 d = normalPrevRight.normalized;
 
-            if (DoubleVector2.Dot(a, b) < -0.422)
+            if (DoubleVector2.Dot(a, b) < GlyphProccessingConfig.ParallelConstant)
             {
                 return true;
             }
 
-            if (DoubleVector2.Dot(a, d) < -0.422)
+            if (DoubleVector2.Dot(a, d) < GlyphProccessingConfig.ParallelConstant)
             {
                 return true;
             }
 
-            if (DoubleVector2.Dot(c, b) < -0.422)
+            if (DoubleVector2.Dot(c, b) < GlyphProccessingConfig.ParallelConstant)
             {
                 return true;
             }
 
-            if (DoubleVector2.Dot(c, d) < -0.422)
+            if (DoubleVector2.Dot(c, d) < GlyphProccessingConfig.ParallelConstant)
             {
                 return true;
             }
