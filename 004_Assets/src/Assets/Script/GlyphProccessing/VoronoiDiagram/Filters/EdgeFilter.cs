@@ -179,7 +179,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                 }
 
                 // Type 2 is the default; the branches below only ever promote an edge to type 1.
-                int type = 2;
+                int type = VoronoiEdge.EdgeTypeOuter;
                 bool parallelEdge;
                 bool aHole = allData[pair.Left.Contour].IsHole;
 
@@ -190,7 +190,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                     if (aHole && bHole)
                     {
                         // Two holes
-                        type = 1;
+                        type = VoronoiEdge.EdgeTypeInner;
                     }
                     else if (aHole || bHole)
                     {
@@ -201,7 +201,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                         // hole's parents.
                         if (allData[holeData].Parent.Contains(allData[solidData]))
                         {
-                            type = 1;
+                            type = VoronoiEdge.EdgeTypeInner;
                         }
                     }
                     else if (IsInner(allData[pair.Left.Contour],
@@ -211,7 +211,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                         pair.Right.Index,
                         allData[pair.Left.Contour][pair.Left.Index]))
                     {
-                        type = 1;
+                        type = VoronoiEdge.EdgeTypeInner;
                     }
                 }
                 else
@@ -223,7 +223,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                         pair.Right.Index,
                         allData[pair.Left.Contour][pair.Left.Index]))
                     {
-                        type = 1;
+                        type = VoronoiEdge.EdgeTypeInner;
                     }
                 }
 
@@ -235,7 +235,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                     pair.Right.Index);
 
                 // Type 2 edges are always tagged 1, whatever CheckParallel returned.
-                if (type == 2)
+                if (type == VoronoiEdge.EdgeTypeOuter)
                 {
                     parallelEdge = true;
                     PaintEdge(mOuterContour, pair.Left.Contour, pair.Right.Contour);
@@ -246,7 +246,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                 }
 
                 pair.Type = type;
-                pair.Tag = (parallelEdge)? 1 : 2;
+                pair.Tag = (parallelEdge)? VoronoiEdge.TagParallel : VoronoiEdge.TagMargin;
             }
 
             // A hole no type 2 edge touched, or a solid no type 1 edge touched, becomes free.
@@ -285,14 +285,14 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram.Filters
                     {
                         ContourList<IndexedDoubleVector2> contour = allData[pair.Left.Contour];
                         pair.IsTrimmed = true;
-                        pair.Tag = 2;
+                        pair.Tag = VoronoiEdge.TagMargin;
                         if (contour.IsHole)
                         {
-                            pair.Type = 2;
+                            pair.Type = VoronoiEdge.EdgeTypeOuter;
                         }
                         else
                         {
-                            pair.Type = 1;
+                            pair.Type = VoronoiEdge.EdgeTypeInner;
                         }
                     }
                 }
