@@ -26,7 +26,7 @@ namespace Assets.Script.GlyphProccessing
         };
         IVoronoiDiagarmCreator mVoronoiDiagramCreator = new VoronoiDiagramImplementation();
         VoronoiDiagramData mVoronoiData = new VoronoiDiagramData();
-        SkeletonProccessor mSkeletonProcessor = new SkeletonProccessor(5000);
+        SkeletonProccessor mSkeletonProcessor = new SkeletonProccessor(GlyphProccessingConfig.VoronoiClamp);
         PadIndexedContourFilter mSkeletonPadder = new PadIndexedContourFilter();
         Dictionary<string, object> mSettings = new Dictionary<string, object>();
 

@@ -43,7 +43,7 @@ namespace Assets.Script.GlyphProccessing.VoronoiDiagram
 
             // A fixed ±5000 box; SkeletonProccessor's clampTo must match it for end-point
             // detection to work.
-            var edges = FortunesAlgorithm.Run(sites, -5000d, -5000d, 5000d, 5000d);
+            var edges = FortunesAlgorithm.Run(sites, -GlyphProccessingConfig.VoronoiClamp, -GlyphProccessingConfig.VoronoiClamp, GlyphProccessingConfig.VoronoiClamp, GlyphProccessingConfig.VoronoiClamp);
             // Select is lazy, but Set enumerates both sequences right away, so they are consumed
             // before the list is returned to the pool.
             createInto.Set(edges.Select(x => EdgeFromImplementation(x)), sites.Select(x => SiteFromImplementation(x)));
