@@ -61,7 +61,7 @@ namespace Assets.Script.GlyphProccessing.IndexedContourFilters
                 {
                     pointCount++;
                     writeTo.Add(v);
-                    double count = System.Math.Ceiling(((v.Vector - v2.Vector).magnitude - 0.05) / dist);
+                    double count = System.Math.Ceiling(((v.Vector - v2.Vector).magnitude - GlyphProccessingConfig.PaddingEpsilon) / dist);
                     for (int t = 1; t < count; t++)
                     {
                         double l = t / count;

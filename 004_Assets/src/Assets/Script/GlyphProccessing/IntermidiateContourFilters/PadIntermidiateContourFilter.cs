@@ -69,7 +69,7 @@ namespace Assets.Script.GlyphProccessing.IntermidiateContourFilters
                     // multiple of dist; length 1.0 with dist 0.25 gives count 4 and 3 inserted
                     // points.
                     double count = System.Math.Ceiling((
-                        (v - v2).magnitude - 0.05) / dist);
+                        (v - v2).magnitude - GlyphProccessingConfig.PaddingEpsilon) / dist);
                     for (int t = 1; t < count; t++)
                     {
                         double l = t / count;
