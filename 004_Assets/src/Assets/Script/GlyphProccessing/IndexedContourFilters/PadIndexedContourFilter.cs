@@ -30,7 +30,7 @@ namespace Assets.Script.GlyphProccessing.IndexedContourFilters
         public bool Similar(DoubleVector2 v1, DoubleVector2 v2)
         {
             // Squared distance under 0.001, about 0.0316 in length.
-            return (v1 - v2).sqrMagnitude < 0.001;
+            return (v1 - v2).sqrMagnitude < GlyphProccessingConfig.SimilarMargin;
         }
 
         private void BuildModifiedContour(
