@@ -125,22 +125,22 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
                                       ContourList<IndexedDoubleVector2> appendContour, ref ContourSegment appendPosition)
         {
             int protection = 5000;
-            ContourSegment? array = null;
+            ContourSegment? merged = null;
             while (toFillPosition.Contains(appendPosition))
             {
-                if (array == null)
-                    array = appendPosition;
+                if (merged == null)
+                    merged = appendPosition;
                 else
-                    array = ContourSegment.Append(appendContour, array.Value, appendPosition);
+                    merged = ContourSegment.Append(appendContour, merged.Value, appendPosition);
                 // Stops once the append contour wraps, so the merge never goes past a full lap.
                 if (Advance(appendContour, ref appendPosition))
                     break;
                 if((protection--) < 0)
                     throw new Exception("unexpected infinite loop ");
             }
-            if (array == null)
+            if (merged == null)
                 throw new Exception("when callin this method , \"toFillPosition\" must contain \"appendPosition\"");
-            return array.Value;
+            return merged.Value;
         }
 
         private bool IsEndded(ContourList<IndexedDoubleVector2> contour, ContourSegment segment)
@@ -261,14 +261,14 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
                 }
                 else if (fromSegment.Contains(toSegment))
                 {
-                    var array = AdvanceToFillSegment(from, fromSegment, to, ref toSegment);
-                    ConnectSegments(from, fromSegment, to, array);
+                    var merged = AdvanceToFillSegment(from, fromSegment, to, ref toSegment);
+                    ConnectSegments(from, fromSegment, to, merged);
                     Advance(from, ref fromSegment);
                 }
                 else if (toSegment.Contains(fromSegment))
                 {
-                    var array = AdvanceToFillSegment(to, toSegment, from, ref fromSegment);
-                    ConnectSegments(from, array, to, toSegment);
+                    var merged = AdvanceToFillSegment(to, toSegment, from, ref fromSegment);
+                    ConnectSegments(from, merged, to, toSegment);
                     Advance(to, ref toSegment);
                 }
                 else if (!isLast)
