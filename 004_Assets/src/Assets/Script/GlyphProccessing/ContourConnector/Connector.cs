@@ -108,9 +108,9 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             while (!lowPosition.Contains(highPosition))
             {
                 Advance(lowContour, ref lowPosition);
-                // Resets Begining to each new start, so the wrap-around in Advance returns to this
+                // Resets Beginning to each new start, so the wrap-around in Advance returns to this
                 // shifted start rather than the original one.
-                lowPosition.Begining = lowPosition.StartIndex;
+                lowPosition.Beginning = lowPosition.StartIndex;
                 if((protection--) < 0)
                     throw new Exception("unexpected infinite loop");
             }
@@ -152,21 +152,21 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
 
         /// <summary>
         /// Steps to the next segment, alternating non-stitch runs (one original index) and stitches
-        /// (between two indices). After a full lap it builds a closing segment back to Begining and
+        /// (between two indices). After a full lap it builds a closing segment back to Beginning and
         /// returns true.
         /// </summary>
         private bool Advance(ContourList<IndexedDoubleVector2> contour, ref ContourSegment segment)
         {
             if (segment.TotalAdvance >= contour.Count)
             {
-                segment = new ContourSegment(contour, segment.EndIndex, segment.Begining,
-                                             segment.EndOriginalPointValue, OriginalIndexOf(contour[segment.Begining]), segment.TotalAdvance, segment.Begining);
+                segment = new ContourSegment(contour, segment.EndIndex, segment.Beginning,
+                                             segment.EndOriginalPointValue, OriginalIndexOf(contour[segment.Beginning]), segment.TotalAdvance, segment.Beginning);
                 return true;
             }
             if (segment.IsStitch)
-                segment = ContourSegment.MakeNonStitch(contour, segment.EndIndex, segment.TotalAdvance, segment.Begining);
+                segment = ContourSegment.MakeNonStitch(contour, segment.EndIndex, segment.TotalAdvance, segment.Beginning);
             else
-                segment = ContourSegment.MakeStitch(contour, segment.EndIndex, segment.TotalAdvance, segment.Begining);
+                segment = ContourSegment.MakeStitch(contour, segment.EndIndex, segment.TotalAdvance, segment.Beginning);
             return false;
         }
 
@@ -293,7 +293,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             /// totalAdvance grows by one per step taken.
             /// </summary>
             public static ContourSegment MakeStitch(ContourList<IndexedDoubleVector2> contour, int startIndex,
-                                                    int totalAdvance, int begining )
+                                                    int totalAdvance, int beginning )
             {
                 var startValue = OriginalIndexOf(contour[startIndex]);
                 int index = startIndex;
@@ -308,7 +308,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
                     if (value != startValue && value >= 0)
                         break;
                 }
-                return new ContourSegment(contour, startIndex, index, startValue, value, totalAdvance, begining);
+                return new ContourSegment(contour, startIndex, index, startValue, value, totalAdvance, beginning);
             }
 
             public static ContourSegment Append(ContourList<IndexedDoubleVector2> contour, ContourSegment current,
@@ -325,7 +325,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             /// Extends over the following points that share the start index; totalAdvance counts
             /// the extra points.
             /// </summary>
-            public static ContourSegment MakeNonStitch(ContourList<IndexedDoubleVector2> contour, int startIndex, int totalAdvance, int begining )
+            public static ContourSegment MakeNonStitch(ContourList<IndexedDoubleVector2> contour, int startIndex, int totalAdvance, int beginning )
             {
                 var startValue = OriginalIndexOf(contour[startIndex]);
                 int index = startIndex;
@@ -340,7 +340,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
                     index = nextIndex;
                     value = nextValue;
                 }
-                return new ContourSegment(contour, startIndex, index, startValue, value, totalAdvance, begining);
+                return new ContourSegment(contour, startIndex, index, startValue, value, totalAdvance, beginning);
             }
 
             /// <summary>
@@ -384,7 +384,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             }
 
             public int StartIndex { get; private set; }
-            public int Begining { get; set; }
+            public int Beginning { get; set; }
 
             public int StartOriginalPointValue { get; private set; }
             public int EndIndex { get; private set; }
@@ -435,7 +435,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             }
 
             public ContourSegment(ContourList<IndexedDoubleVector2> contour, int startIndex, int endIndex,
-                                  int startOriginalPointValue, int endOriginalPointValue, int totalAdvance, int begining)
+                                  int startOriginalPointValue, int endOriginalPointValue, int totalAdvance, int beginning)
                 : this()
             {
                 StartIndex = startIndex;
@@ -443,7 +443,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
                 EndOriginalPointValue = endOriginalPointValue;
                 EndIndex = endIndex;
                 TotalAdvance = totalAdvance;
-                Begining = begining;
+                Beginning = beginning;
                 if (startOriginalPointValue == -1 || endOriginalPointValue == -1)
                     throw new Exception("invalid contour segment");
                 // Count includes both ends; for a wrap, e.g. start 8, end 1, 10 points, Count is
