@@ -143,7 +143,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             return merged.Value;
         }
 
-        private bool IsEndded(ContourList<IndexedDoubleVector2> contour, ContourSegment segment)
+        private bool IsEnded(ContourList<IndexedDoubleVector2> contour, ContourSegment segment)
         {
             if (segment.TotalAdvance >= contour.Count)
                 return true;
@@ -243,7 +243,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
             PlaceOnStartPosition(to , out toSegment);
             FixStartPosition(from, ref fromSegment, to, ref toSegment);
             // Advance counts again from the aligned start segment (its own points included), so
-            // IsEndded measures one lap from the aligned start.
+            // IsEnded measures one lap from the aligned start.
             fromSegment.TotalAdvance = fromSegment.Count - 1;
             toSegment.TotalAdvance = toSegment.Count - 1;
             bool isLast = false;
@@ -276,7 +276,7 @@ namespace Assets.Script.GlyphProccessing.ContourConnector
                 // One extra pass runs after both contours finish a lap, so the closing wrap-around
                 // segments are stitched too.
                 if (!isLast)
-                    isLast = IsEndded(from, fromSegment) && IsEndded(to, toSegment);
+                    isLast = IsEnded(from, fromSegment) && IsEnded(to, toSegment);
                 else
                     doWork = false;
             }
