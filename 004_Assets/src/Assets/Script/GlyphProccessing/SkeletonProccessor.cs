@@ -296,7 +296,7 @@ namespace Assets.Script.GlyphProccessing
         /// Trims the single live edge of a leaf point and queues the neighbour if that leaves it a
         /// leaf. Parallel edges are never trimmed, so branches along them survive pruning.
         /// </summary>
-        void RemovEdge(GraphPoint point)
+        void RemoveEdge(GraphPoint point)
         {
             if (!point.IsFree)
                 return;
@@ -789,7 +789,7 @@ namespace Assets.Script.GlyphProccessing
                 for (int i = 0; i < mFrontier.Count; i++)
                 {
                     var point = mFrontier[i];
-                    RemovEdge(point);
+                    RemoveEdge(point);
                 }
                 SwapFrontier();
             }
