@@ -589,11 +589,11 @@ namespace Assets.Script.GlyphProccessing
 
 
 
-        void CheckMin(ref double minDist, ref VoronoiSite current, IndexedDoubleVector2 intPoint, VoronoiSite check)
+        void CheckMin(ref double minDist, ref VoronoiSite current, IndexedDoubleVector2 point, VoronoiSite check)
         {
             // Compares squared distances, which is enough to find the nearest site and avoids a
             // square root.
-            var dist = (new DoubleVector2(check.X, check.Y) - intPoint.Vector).sqrMagnitude;
+            var dist = (new DoubleVector2(check.X, check.Y) - point.Vector).sqrMagnitude;
             if (dist < minDist)
             {
                 minDist = dist;
