@@ -77,7 +77,7 @@ namespace Assets.Script.GlyphProccessing
             }
         }
 
-        private OffsetConnection GetOffsetConnetion(double offset)
+        private OffsetConnection GetOffsetConnection(double offset)
         {
             OffsetConnection connection;
             if (!mConnections.TryGetValue(offset, out connection))
@@ -179,9 +179,9 @@ namespace Assets.Script.GlyphProccessing
             if (fromOffset == 0 && toOffset == 0)
                 vertex = mTrivialTransition;
             else if (fromOffset == 0)
-                vertex = GetOffsetConnetion(toOffset).mFromTo;
+                vertex = GetOffsetConnection(toOffset).mFromTo;
             else
-                vertex = GetOffsetConnetion(fromOffset).mToFrom;
+                vertex = GetOffsetConnection(fromOffset).mToFrom;
             for (int i = 0; i < vertex.Count; i++)
             {
                 indices.Add(vertex[i] + baseIndex);
@@ -231,7 +231,7 @@ namespace Assets.Script.GlyphProccessing
                 WriteOriginal(positions, uvs, translate, rotate, scale, isTransition, textureV);
                 return;
             }
-            var conn = GetOffsetConnetion(offset);
+            var conn = GetOffsetConnection(offset);
             int start = positions.Count;
             for (int i = 0; i < conn.mPreTransform.Count; i++)
             {
