@@ -175,16 +175,16 @@ namespace Assets.Script.GlyphProccessing
                 }
                 return;
             }
-            List<int> vertex;
+            List<int> indicesToWrite;
             if (fromOffset == 0 && toOffset == 0)
-                vertex = mTrivialTransition;
+                indicesToWrite = mTrivialTransition;
             else if (fromOffset == 0)
-                vertex = GetOffsetConnection(toOffset).mFromTo;
+                indicesToWrite = GetOffsetConnection(toOffset).mFromTo;
             else
-                vertex = GetOffsetConnection(fromOffset).mToFrom;
-            for (int i = 0; i < vertex.Count; i++)
+                indicesToWrite = GetOffsetConnection(fromOffset).mToFrom;
+            for (int i = 0; i < indicesToWrite.Count; i++)
             {
-                indices.Add(vertex[i] + baseIndex);
+                indices.Add(indicesToWrite[i] + baseIndex);
             }
             return;
         }
