@@ -16,7 +16,7 @@ namespace Assets.Script.GlyphProccessing
         public int LengthSteps = 20;
         public double VerticesPerUnit = 10;
         private List<IntPoint> mCurrentContour = new List<IntPoint>();
-        private List<int> mTringles = new List<int>();
+        private List<int> mTriangles = new List<int>();
         private Tess mTess;
         public PolyTree GlyphData { get; private set; }
 
