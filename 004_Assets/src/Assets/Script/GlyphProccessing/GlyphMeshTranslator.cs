@@ -89,13 +89,13 @@ namespace Assets.Script.GlyphProccessing
             var p0 = activePoint;
             // The segment count follows the length; 0.25 units at 10 vertices per unit gives 2
             // segments. At least one is always used.
-            var length = (int)(QuadraticCurveLength(control, point) * VerticesPerUnit);
-            if (length <= 0)
-                length = 1;
+            var segmentCount = (int)(QuadraticCurveLength(control, point) * VerticesPerUnit);
+            if (segmentCount <= 0)
+                segmentCount = 1;
             // Starts at i = 1 because the start point is already in the contour.
-            for (int i = 1; i <= length; ++i)
+            for (int i = 1; i <= segmentCount; ++i)
             {
-                var t = ((double)i) / length;
+                var t = ((double)i) / segmentCount;
                 var M = DoubleVector2.Lerp(p0, control, t);
                 var N = DoubleVector2.Lerp(control, point, t);
                 var C = DoubleVector2.Lerp(M, N, t);
@@ -127,12 +127,12 @@ namespace Assets.Script.GlyphProccessing
         public void CubicCurveTo(DoubleVector2 control1, DoubleVector2 control2, DoubleVector2 point)
         {
             var p0 = activePoint;
-            var length = (int)(CubicCurveLength(control1, control2, point) * VerticesPerUnit);
-            if (length <= 0)
-                length = 1;
-            for (int i = 1; i <= length; ++i)
+            var segmentCount = (int)(CubicCurveLength(control1, control2, point) * VerticesPerUnit);
+            if (segmentCount <= 0)
+                segmentCount = 1;
+            for (int i = 1; i <= segmentCount; ++i)
             {
-                var t = ((double)i) / length;
+                var t = ((double)i) / segmentCount;
                 var M = DoubleVector2.Lerp(p0, control1, t);
                 var N = DoubleVector2.Lerp(control1, control2, t);
                 var K = DoubleVector2.Lerp(control2, point, t);
