@@ -38,10 +38,10 @@ namespace Assets.Script.GlyphProccessing
                 var cur = AddContour(points, parent, false, holes, solids);
                 for (int j = 0; j < child.ChildCount; j++)
                 {
-                    var child1 = child.Childs[j];
-                    var points1 = child1.m_polygon;
-                    var cur1 = AddContour(points1, cur, true, holes, solids);
-                    TraverseTreeContour(child1, cur1, holes, solids);
+                    var holeNode = child.Childs[j];
+                    var holePoints = holeNode.m_polygon;
+                    var holeContour = AddContour(holePoints, cur, true, holes, solids);
+                    TraverseTreeContour(holeNode, holeContour, holes, solids);
                 }
             }
         }
