@@ -75,9 +75,9 @@ namespace Assets.Script.GlyphProccessing
                     {
                         continue;
                     }
-                    foreach (var item1 in conversionMap.GetMapping(item))
+                    foreach (var mappedParent in conversionMap.GetMapping(item))
                     {
-                        list.Parent.Add(item1);
+                        list.Parent.Add(mappedParent);
                     }
                 }
             }
@@ -433,9 +433,9 @@ namespace Assets.Script.GlyphProccessing
                     {
                         continue;
                     }
-                    foreach (var item1 in conversionMap.GetMapping(item))
+                    foreach (var mappedParent in conversionMap.GetMapping(item))
                     {
-                        list.Parent.Add(item1);
+                        list.Parent.Add(mappedParent);
                     }
                 }
             }
