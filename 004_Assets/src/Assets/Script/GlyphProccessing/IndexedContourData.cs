@@ -250,16 +250,16 @@ namespace Assets.Script.GlyphProccessing
             EdgeNormals = CommonInstances.Vector2ContourPool.ContourPool.Get();
             for (int i = 0; i < AllItems.Count; i++)
             {
-                var currentEdge = AllItems[i];
+                var contour = AllItems[i];
                 ContourList<DoubleVector2> list = CommonInstances.Vector2ContourPool.ListPool.Get();
                 list.Parent.Clear();
-                list.IsHole = currentEdge.IsHole;
-                for (int j = 0; j < currentEdge.Count; j++)
+                list.IsHole = contour.IsHole;
+                for (int j = 0; j < contour.Count; j++)
                 {
-                    DoubleVector2 p1 = currentEdge[j].Vector;
+                    DoubleVector2 p1 = contour[j].Vector;
                     // Wraps to point 0 so the closing edge from the last point back to the first
                     // also gets a normal.
-                    DoubleVector2 p2 = currentEdge[(j + 1) % currentEdge.Count].Vector;
+                    DoubleVector2 p2 = contour[(j + 1) % contour.Count].Vector;
                     list.Add(CommonMethods.getEdgeNormal(p1, p2));
                 }
                 EdgeNormals.Add(list);
@@ -273,22 +273,22 @@ namespace Assets.Script.GlyphProccessing
             Normals = CommonInstances.Vector2ContourPool.ContourPool.Get();
             for (int i = 0; i < AllItems.Count; i++)
             {
-                var Currentglyf = AllItems[i];
+                var contour = AllItems[i];
                 var currentEdge = EdgeNormals[i];
                 ContourList<DoubleVector2> list = CommonInstances.Vector2ContourPool.ListPool.Get();
                 list.Parent.Clear();
-                list.IsHole = Currentglyf.IsHole;
+                list.IsHole = contour.IsHole;
                 // Starts from the last edge so vertex 0 averages the closing edge and edge 0; two
                 // opposite edge normals sum to zero and give a degenerate normal.
                 DoubleVector2 p2 = currentEdge[currentEdge.Count - 1];
-                for (int j = 0; j < Currentglyf.Count; j++)
+                for (int j = 0; j < contour.Count; j++)
                 {
                     DoubleVector2 p1 = currentEdge[j];
                     list.Add(((p1 + p2) * 0.5).normalized);
                     p2 = p1;
                 }
                 Normals.Add(list);
-                Currentglyf.Normals = list;
+                contour.Normals = list;
             }
         }
 
