@@ -195,15 +195,15 @@ namespace Assets.Script.GlyphProccessing
             {
                 ContourVertex contourVertex = tess.Vertices[j + start];
                 FilterInfo data = (FilterInfo)contourVertex.Data;
-                int packedZIndex = -1;
+                int pointIndex = -1;
                 ZType ztype = default(ZType);
                 if (data != null)
                 {
                     // The hole flag is taken from the last vertex with data, so mixed flags in one
                     // element resolve to the later one.
                     isHole = data.IsHole;
-                    packedZIndex = data.ZType.Index;
-                    ztype = new ZType(data.ZType.ContourIndex, packedZIndex);
+                    pointIndex = data.ZType.Index;
+                    ztype = new ZType(data.ZType.ContourIndex, pointIndex);
                 }
                 result.Add(new IndexedDoubleVector2(new DoubleVector2(contourVertex.Position.X, contourVertex.Position.Y), ztype));
             }
