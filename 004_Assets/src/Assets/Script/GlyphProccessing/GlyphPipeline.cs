@@ -44,8 +44,7 @@ namespace Assets.Script.GlyphProccessing
             mTranslator.Read(glyphPoints, contourEndPoints, scale);
             var intermidiatePolyTree = mTranslator.GlyphData;
             mSettings["VerticesPerUnit"] = VerticesPerUnit;
-            IntermidiateContourData intermidiateContourData = null;
-            intermidiateContourData = new IntermidiateContourData(intermidiatePolyTree);
+            IntermidiateContourData intermidiateContourData = new IntermidiateContourData(intermidiatePolyTree);
             // Filter order matters: tiny contours are removed, then empty ones, and padding runs
             // last.
             foreach (var filter in mIntermidateFilters)
