@@ -95,8 +95,7 @@ namespace Assets.Script.GlyphProccessing.IntermidiateContourFilters
             DoubleVector2 direction =
                 (((prev - point) + (next - point)) * 0.5).normalized;
 
-            DoubleVector2 result = point + direction * GlyphProccessingConfig.RetractEpsilon;
-            contour[pointIndex] = result;
+            contour[pointIndex] = point + direction * GlyphProccessingConfig.RetractEpsilon;
         }
 
         /// <summary>
