@@ -75,9 +75,9 @@ namespace Assets.Script.GlyphProccessing
                     {
                         continue;
                     }
-                    foreach (var item1 in conversionMap.GetMapping(item))
+                    foreach (var mappedParent in conversionMap.GetMapping(item))
                     {
-                        list.Parent.Add(item1);
+                        list.Parent.Add(mappedParent);
                     }
                 }
             }
@@ -195,15 +195,15 @@ namespace Assets.Script.GlyphProccessing
             {
                 ContourVertex contourVertex = tess.Vertices[j + start];
                 FilterInfo data = (FilterInfo)contourVertex.Data;
-                int packedZIndex = -1;
+                int pointIndex = -1;
                 ZType ztype = default(ZType);
                 if (data != null)
                 {
                     // The hole flag is taken from the last vertex with data, so mixed flags in one
                     // element resolve to the later one.
                     isHole = data.IsHole;
-                    packedZIndex = data.ZType.Index;
-                    ztype = new ZType(data.ZType.ContourIndex, packedZIndex);
+                    pointIndex = data.ZType.Index;
+                    ztype = new ZType(data.ZType.ContourIndex, pointIndex);
                 }
                 result.Add(new IndexedDoubleVector2(new DoubleVector2(contourVertex.Position.X, contourVertex.Position.Y), ztype));
             }
@@ -250,16 +250,16 @@ namespace Assets.Script.GlyphProccessing
             EdgeNormals = CommonInstances.Vector2ContourPool.ContourPool.Get();
             for (int i = 0; i < AllItems.Count; i++)
             {
-                var currentEdge = AllItems[i];
+                var contour = AllItems[i];
                 ContourList<DoubleVector2> list = CommonInstances.Vector2ContourPool.ListPool.Get();
                 list.Parent.Clear();
-                list.IsHole = currentEdge.IsHole;
-                for (int j = 0; j < currentEdge.Count; j++)
+                list.IsHole = contour.IsHole;
+                for (int j = 0; j < contour.Count; j++)
                 {
-                    DoubleVector2 p1 = currentEdge[j].Vector;
+                    DoubleVector2 p1 = contour[j].Vector;
                     // Wraps to point 0 so the closing edge from the last point back to the first
                     // also gets a normal.
-                    DoubleVector2 p2 = currentEdge[(j + 1) % currentEdge.Count].Vector;
+                    DoubleVector2 p2 = contour[(j + 1) % contour.Count].Vector;
                     list.Add(CommonMethods.getEdgeNormal(p1, p2));
                 }
                 EdgeNormals.Add(list);
@@ -273,22 +273,22 @@ namespace Assets.Script.GlyphProccessing
             Normals = CommonInstances.Vector2ContourPool.ContourPool.Get();
             for (int i = 0; i < AllItems.Count; i++)
             {
-                var Currentglyf = AllItems[i];
+                var contour = AllItems[i];
                 var currentEdge = EdgeNormals[i];
                 ContourList<DoubleVector2> list = CommonInstances.Vector2ContourPool.ListPool.Get();
                 list.Parent.Clear();
-                list.IsHole = Currentglyf.IsHole;
+                list.IsHole = contour.IsHole;
                 // Starts from the last edge so vertex 0 averages the closing edge and edge 0; two
                 // opposite edge normals sum to zero and give a degenerate normal.
                 DoubleVector2 p2 = currentEdge[currentEdge.Count - 1];
-                for (int j = 0; j < Currentglyf.Count; j++)
+                for (int j = 0; j < contour.Count; j++)
                 {
                     DoubleVector2 p1 = currentEdge[j];
                     list.Add(((p1 + p2) * 0.5).normalized);
                     p2 = p1;
                 }
                 Normals.Add(list);
-                Currentglyf.Normals = list;
+                contour.Normals = list;
             }
         }
 
@@ -433,9 +433,9 @@ namespace Assets.Script.GlyphProccessing
                     {
                         continue;
                     }
-                    foreach (var item1 in conversionMap.GetMapping(item))
+                    foreach (var mappedParent in conversionMap.GetMapping(item))
                     {
-                        list.Parent.Add(item1);
+                        list.Parent.Add(mappedParent);
                     }
                 }
             }

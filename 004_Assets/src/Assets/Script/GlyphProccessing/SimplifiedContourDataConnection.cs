@@ -77,7 +77,7 @@ namespace Assets.Script.GlyphProccessing
             }
         }
 
-        private OffsetConnection GetOffsetConnetion(double offset)
+        private OffsetConnection GetOffsetConnection(double offset)
         {
             OffsetConnection connection;
             if (!mConnections.TryGetValue(offset, out connection))
@@ -175,16 +175,16 @@ namespace Assets.Script.GlyphProccessing
                 }
                 return;
             }
-            List<int> vertex;
+            List<int> indicesToWrite;
             if (fromOffset == 0 && toOffset == 0)
-                vertex = mTrivialTransition;
+                indicesToWrite = mTrivialTransition;
             else if (fromOffset == 0)
-                vertex = GetOffsetConnetion(toOffset).mFromTo;
+                indicesToWrite = GetOffsetConnection(toOffset).mFromTo;
             else
-                vertex = GetOffsetConnetion(fromOffset).mToFrom;
-            for (int i = 0; i < vertex.Count; i++)
+                indicesToWrite = GetOffsetConnection(fromOffset).mToFrom;
+            for (int i = 0; i < indicesToWrite.Count; i++)
             {
-                indices.Add(vertex[i] + baseIndex);
+                indices.Add(indicesToWrite[i] + baseIndex);
             }
             return;
         }
@@ -231,7 +231,7 @@ namespace Assets.Script.GlyphProccessing
                 WriteOriginal(positions, uvs, translate, rotate, scale, isTransition, textureV);
                 return;
             }
-            var conn = GetOffsetConnetion(offset);
+            var conn = GetOffsetConnection(offset);
             int start = positions.Count;
             for (int i = 0; i < conn.mPreTransform.Count; i++)
             {

@@ -296,7 +296,7 @@ namespace Assets.Script.GlyphProccessing
         /// Trims the single live edge of a leaf point and queues the neighbour if that leaves it a
         /// leaf. Parallel edges are never trimmed, so branches along them survive pruning.
         /// </summary>
-        void RemovEdge(GraphPoint point)
+        void RemoveEdge(GraphPoint point)
         {
             if (!point.IsFree)
                 return;
@@ -589,11 +589,11 @@ namespace Assets.Script.GlyphProccessing
 
 
 
-        void CheckMin(ref double minDist, ref VoronoiSite current, IndexedDoubleVector2 intPoint, VoronoiSite check)
+        void CheckMin(ref double minDist, ref VoronoiSite current, IndexedDoubleVector2 point, VoronoiSite check)
         {
             // Compares squared distances, which is enough to find the nearest site and avoids a
             // square root.
-            var dist = (new DoubleVector2(check.X, check.Y) - intPoint.Vector).sqrMagnitude;
+            var dist = (new DoubleVector2(check.X, check.Y) - point.Vector).sqrMagnitude;
             if (dist < minDist)
             {
                 minDist = dist;
@@ -789,7 +789,7 @@ namespace Assets.Script.GlyphProccessing
                 for (int i = 0; i < mFrontier.Count; i++)
                 {
                     var point = mFrontier[i];
-                    RemovEdge(point);
+                    RemoveEdge(point);
                 }
                 SwapFrontier();
             }

@@ -30,7 +30,7 @@ namespace Assets.Script.GlyphProccessing.IndexedContourFilters
         public bool Similar(DoubleVector2 v1, DoubleVector2 v2)
         {
             // Squared distance under 0.001, about 0.0316 in length.
-            return (v1 - v2).sqrMagnitude < 0.001;
+            return (v1 - v2).sqrMagnitude < GlyphProccessingConfig.SimilarMargin;
         }
 
         private void BuildModifiedContour(
@@ -61,7 +61,7 @@ namespace Assets.Script.GlyphProccessing.IndexedContourFilters
                 {
                     pointCount++;
                     writeTo.Add(v);
-                    double count = System.Math.Ceiling(((v.Vector - v2.Vector).magnitude - 0.05) / dist);
+                    double count = System.Math.Ceiling(((v.Vector - v2.Vector).magnitude - GlyphProccessingConfig.PaddingEpsilon) / dist);
                     for (int t = 1; t < count; t++)
                     {
                         double l = t / count;
