@@ -343,11 +343,11 @@ public class ModManager : MonoBehaviour
     public void GetCustomMod() {}
 
     public void ClearCustomMod() {
-        foreach(string aboveCaption in customHosts.Keys) {
+        foreach(string path in customHosts.Keys) {
             try {
                 // UnloadMod runs inside a try so that one failing mod does not stop the rest from
                 // unloading.
-                customHosts[aboveCaption].UnloadMod(false);
+                customHosts[path].UnloadMod(false);
             } catch(Exception e) {
                 LoggerManager.Error(e);
             } 
