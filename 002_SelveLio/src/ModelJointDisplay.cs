@@ -112,7 +112,7 @@ public class ModelJointDisplay : MonoBehaviour
 
         if (!JointObjectCreated)
         {
-            GreateJointObjects(animator);
+            CreateJointObjects(animator);
             // Stays false if the hips have no transforms, so creation is retried each frame.
             JointObjectCreated = (JointObjects != null && JointObjects.Count > 0);
         }
@@ -143,7 +143,7 @@ public class ModelJointDisplay : MonoBehaviour
         JointConnectors.Clear();
     }
 
-    private void GreateJointObjects(Animator animator)
+    private void CreateJointObjects(Animator animator)
     {
         Transform hip = animator.GetBoneTransform(HumanBodyBones.Hips);
 

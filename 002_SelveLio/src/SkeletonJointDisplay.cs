@@ -115,7 +115,7 @@ public class SkeletonJointDisplay : MonoBehaviour
         if (!JointObjectCreated)
         {
             JointObjectCreated = true;
-            GreateJointObjects(kinectManager);
+            CreateJointObjects(kinectManager);
             UpdateJointObjectsVisibility();
         }
         if (kinectManager.IsUserDetected())
@@ -130,7 +130,7 @@ public class SkeletonJointDisplay : MonoBehaviour
     }
 
 
-    void GreateJointObjects(KinectManager kinectManager)
+    void CreateJointObjects(KinectManager kinectManager)
     {
         TotalJoints = kinectManager.GetJointCount();
         JointObject = new GameObject[TotalJoints];
