@@ -152,22 +152,22 @@ public class ModelJointDisplay : MonoBehaviour
         List<Transform> children = hip.gameObject.GetComponentsInChildren<Transform>().ToList();
         foreach (var child in children)
         {
-            GameObject anim;
+            GameObject jointObject;
             if (JointMesh != null)
             {
-                anim = Instantiate(JointMesh);
+                jointObject = Instantiate(JointMesh);
             }
             else
             {
-                anim = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                jointObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
             }
 
-            anim.transform.parent = parent.transform;
-            anim.layer = gameObject.layer;
-            anim.transform.localScale = new Vector3(JointSize, JointSize, JointSize);
+            jointObject.transform.parent = parent.transform;
+            jointObject.layer = gameObject.layer;
+            jointObject.transform.localScale = new Vector3(JointSize, JointSize, JointSize);
             // Marker names come from the transform's ToString, which includes its type name.
-            anim.name = child.ToString();
-            JointObjects.Add(child, anim);
+            jointObject.name = child.ToString();
+            JointObjects.Add(child, jointObject);
         }
 
         foreach(var child in children)
