@@ -139,13 +139,13 @@ public class SkeletonJointDisplay : MonoBehaviour
         {
             if (JointMesh != null)
             {
-                JointObject[i] = Instantiate(JointMesh) as GameObject;
+                JointObject[i] = Instantiate(JointMesh);
             }
             else
             {
                 JointObject[i] = GameObject.CreatePrimitive(PrimitiveType.Cube);
             }
-            JointObject[i].name = ((int)i).ToString() + " - " + (JointType)i;
+            JointObject[i].name = i.ToString() + " - " + (JointType)i;
             JointObject[i].transform.parent = parent.transform;
             JointObject[i].layer = gameObject.layer;
             JointObject[i].transform.localScale = new Vector3(JointSize, JointSize, JointSize);
