@@ -265,13 +265,13 @@ public class SidePanelController : MonoBehaviour
 
         var toggle = button.GetComponentInChildren<Toggle>(true);
 
-        var targetImage = (MediaPlayerGUI)(object)toggle.targetGraphic;
+        var targetImage = (MediaPlayerGUI)toggle.targetGraphic;
         if (targetImage)
         {
             targetImage.Display(iconPath, true);
         }
 
-        var targetImage1 = (MediaPlayerGUI)(object)toggle.graphic;
+        var targetImage1 = (MediaPlayerGUI)toggle.graphic;
         if (targetImage1)
         {
             targetImage1.Display(selectPath, true);
