@@ -271,10 +271,10 @@ public class SidePanelController : MonoBehaviour
             targetImage.Display(iconPath, true);
         }
 
-        var targetImage1 = (MediaPlayerGUI)toggle.graphic;
-        if (targetImage1)
+        var selectedImage = (MediaPlayerGUI)toggle.graphic;
+        if (selectedImage)
         {
-            targetImage1.Display(selectPath, true);
+            selectedImage.Display(selectPath, true);
         }
 
         if (toggle)
