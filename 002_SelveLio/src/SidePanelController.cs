@@ -259,7 +259,7 @@ public class SidePanelController : MonoBehaviour
     /// Clones the template under MainGroup. The toggle's target graphic shows the normal icon and
     /// its check graphic shows the selected icon; both must be MediaPlayerGUI components.
     /// </summary>
-    Toggle CreateButton(string iconPath, string selectPath, UnityAction<bool> onValuChanged)
+    Toggle CreateButton(string iconPath, string selectPath, UnityAction<bool> onValueChanged)
     {
         var button = Instantiate(TemplateButton, MainGroup);
 
@@ -279,7 +279,7 @@ public class SidePanelController : MonoBehaviour
 
         if (toggle)
         {
-            toggle.onValueChanged.AddListener(flag => onValuChanged(flag));
+            toggle.onValueChanged.AddListener(flag => onValueChanged(flag));
         }
 
         button.SetActive(true);
