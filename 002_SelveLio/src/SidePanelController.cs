@@ -202,7 +202,7 @@ public class SidePanelController : MonoBehaviour
         if (DorvaRoInterop.Instance.LayoutManager.HasLayoutInfoData)
         {
             var layoutdatas = DorvaRoInterop.Instance.LayoutManager.GetLayoutInfoWithIcon();
-            ValidataLayoutButton(layoutdatas);
+            ValidateLayoutButton(layoutdatas);
         }
         else
         {
@@ -210,7 +210,7 @@ public class SidePanelController : MonoBehaviour
         }
     }
 
-    void ValidataLayoutButton(List<MMLayoutInfo> layoutdatas)
+    void ValidateLayoutButton(List<MMLayoutInfo> layoutdatas)
     {
         RemoveLayoutButtons();
 
