@@ -138,9 +138,9 @@ public class SidePanelController : MonoBehaviour
 
         var medias = playlist.MediaLists.Where(m => m.ShowInMenu).ToList();
 
-        foreach (var list in medias)
+        foreach (var playlistMedia in medias)
         {
-            var data = MagicMirrorManager.Instance.GetMedia(list.Id);
+            var data = MagicMirrorManager.Instance.GetMedia(playlistMedia.Id);
             AddMediaButton(data);
         }
     }
