@@ -167,9 +167,9 @@ public class SidePanelController : MonoBehaviour
 
         if (!icon.IsNullOrEmpty())
         {
-            var button = CreateButton(icon, selecticon, flag =>
+            var button = CreateButton(icon, selecticon, isOn =>
             {
-                if (flag)
+                if (isOn)
                 {
                     // A WebApp scene left loaded is torn down first: the active scene's roots and
                     // the Kinect object are re-enabled before the scene and its mod are unloaded.
@@ -237,9 +237,9 @@ public class SidePanelController : MonoBehaviour
 
         if (ResourcesTool.HasTexture(icon))
         {
-            var button = CreateButton(icon, selecticon, flag =>
+            var button = CreateButton(icon, selecticon, isOn =>
             {
-                if (flag)
+                if (isOn)
                 {
                     DorvaRoInterop.Instance.LayoutManager.ShowLayout(layout.Id);
                 }
@@ -279,7 +279,7 @@ public class SidePanelController : MonoBehaviour
 
         if (toggle)
         {
-            toggle.onValueChanged.AddListener(flag => onValueChanged(flag));
+            toggle.onValueChanged.AddListener(isOn => onValueChanged(isOn));
         }
 
         button.SetActive(true);
