@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using ZXing;
 using System.Collections;
 using System.Collections.Generic;
-using System;
 using UnityEngine.SceneManagement;
 using LorbeRel;
 using LorbeRel.UI;
