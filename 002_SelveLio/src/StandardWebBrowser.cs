@@ -258,7 +258,7 @@ public class StandardWebBrowser : UIAssetModelController
 
         if (CloseButton)
         {
-            CloseButton.onClick.AddListener(CLoseButtonClicked);
+            CloseButton.onClick.AddListener(CloseButtonClicked);
         }
         // These lambdas read MainBrowser at click time. The loop above has made it non-null by
         // then.
@@ -267,7 +267,7 @@ public class StandardWebBrowser : UIAssetModelController
         Back.GetComponent<Button>().onClick.AddListener(() => { MainBrowser.GoBack(); });
     }
 
-    void CLoseButtonClicked()
+    void CloseButtonClicked()
     {
         // Destroys the whole panel, including the child browser.
         GameObject.Destroy(gameObject);
