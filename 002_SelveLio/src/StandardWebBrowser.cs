@@ -117,7 +117,7 @@ public class StandardWebBrowser : UIAssetModelController
     /// <param name='tex'>
     /// Tex.
     /// </param>
-    private void ONQREncodeFinished(Texture2D tex)
+    private void OnQREncodeFinished(Texture2D tex)
     {
         // This is the encoder callback. A null texture means encoding failed, so the code is
         // hidden and the spinner fades back in.
@@ -225,7 +225,7 @@ public class StandardWebBrowser : UIAssetModelController
         
         if (QREncoder)
         {
-            QREncoder.onQREncodeFinished += ONQREncodeFinished;
+            QREncoder.onQREncodeFinished += OnQREncodeFinished;
             
             QREncoder.e_EmbedLogoRatio = 0.15f;
             QREncoder.RemoveBorderRatio = 0.5f;
