@@ -106,8 +106,8 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
             }
         }
         // Unparsable commands become NONE and hit the default branch.
-        var t = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
-        switch (t)
+        var navigateCommand = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
+        switch (navigateCommand)
         {
             case LorbeRel.NavigateCommand.Layout:
                 GotoLayout(_navigationParameters[command]);
@@ -162,8 +162,8 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
                 _navigationParameters.Add(command, "");
             }
         }
-        var t = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
-        switch (t)
+        var navigateCommand = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
+        switch (navigateCommand)
         {
             case LorbeRel.NavigateCommand.Layout:
                 GotoLayoutNew(id, _navigationParameters[command]);
