@@ -244,17 +244,17 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
         {
             PopupInfoManager.Instance.AddPopup(obj);
         }
-        var obj2 = GameObject.Find("ModWebbrowser");
-        if (obj2)
+        var browserObject = GameObject.Find("ModWebbrowser");
+        if (browserObject)
         {
-            var webBrowserGUI = obj2.GetComponentInChildren<LorbeRel.UI.WebBrowserGUI>();
+            var webBrowserGUI = browserObject.GetComponentInChildren<LorbeRel.UI.WebBrowserGUI>();
             if (webBrowserGUI != null)
             {
                 webBrowserGUI.Url = data;
             }
             else
             {
-                var webBrowser = obj2.GetComponentInChildren<LorbeRel.UI.WebBrowser>();
+                var webBrowser = browserObject.GetComponentInChildren<LorbeRel.UI.WebBrowser>();
                 if (webBrowser != null) webBrowser.Url = data;
             }
         }
