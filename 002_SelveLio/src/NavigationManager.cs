@@ -20,7 +20,7 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
         {
             if (instance == null)
             {
-                instance = LorbeRel.GameObjectTool.CreateWithComponent<NavigationManager>() as LorbeRel.INavigationManager;
+                instance = LorbeRel.GameObjectTool.CreateWithComponent<NavigationManager>();
                 DontDestroyOnLoad((instance as NavigationManager).gameObject);
             }
             return instance;
