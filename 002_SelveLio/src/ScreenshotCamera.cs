@@ -218,16 +218,16 @@ public class ScreenshotCamera : MonoBehaviour
         liveView.localScale = liveViewOriScale;
 
         // Save Image to disk
-        string durationString2 = DateTime.Now.ToString("yyyyMMddHHmmssffff");
-        string MMTempMediaDir2 = LorbeRel.DorvaRoInterop.Instance.Application.MMTempMediaDir;
-        if (!string.IsNullOrEmpty(MMTempMediaDir2) && !Directory.Exists(MMTempMediaDir2))
+        string durationString = DateTime.Now.ToString("yyyyMMddHHmmssffff");
+        string MMTempMediaDir = LorbeRel.DorvaRoInterop.Instance.Application.MMTempMediaDir;
+        if (!string.IsNullOrEmpty(MMTempMediaDir) && !Directory.Exists(MMTempMediaDir))
         {
-            Directory.CreateDirectory(MMTempMediaDir2);
+            Directory.CreateDirectory(MMTempMediaDir);
         }
 
         // The timestamp goes down to ten-thousandths of a second, for example
         // IMG_202401311530451234.jpg, so names only collide within the same tick.
-        string filename = MMTempMediaDir2 + "/IMG_" + durationString2 + (outputFormat == ImageOutputFormat.PNG ? ".png" : ".jpg");
+        string filename = MMTempMediaDir + "/IMG_" + durationString + (outputFormat == ImageOutputFormat.PNG ? ".png" : ".jpg");
 
         yield return SaveImage(resWidth, resHeight, RenderedBitmap, filename);
 
