@@ -20,7 +20,7 @@ public class ParticleModAssetManager : MonoBehaviour, IParticleModAssetManager, 
         {
             if (!_instance)
             {
-                var obj = new GameObject("ParticleModAssetManager", typeof(ParticleModAssetManager));
+                new GameObject("ParticleModAssetManager", typeof(ParticleModAssetManager));
             }
             return _instance;
         }
