@@ -53,7 +53,7 @@ public class PerformanceLogger : MonoBehaviour
         tx = new StringBuilder();
         tx.Capacity = 200;
 		// -1 is the NeverSleep value, keeping the device screen awake for the app's lifetime.
-		Screen.sleepTimeout = -1;  // Set Screen.sleepTimeout to NeverSleep
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;  // Set Screen.sleepTimeout to NeverSleep
 
         // Overlays start hidden to match IsFPSLog being false.
         if (KinectFpsWatcher) KinectFpsWatcher.SetActive(false);
