@@ -194,11 +194,11 @@ public class MagicMirrorManager: MonoBehaviour
     /// 撥放列表事件觸發
     /// </summary>
     /// <param name="media"></param>
-    void OnMediaChanged(MMMedia Media)
+    void OnMediaChanged(MMMedia media)
     {
         ValidateMedia();
 
-        MediaChanged.Invoke(Media);
+        MediaChanged.Invoke(media);
     }
 
 
