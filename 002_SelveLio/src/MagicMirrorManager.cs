@@ -984,14 +984,14 @@ public class MagicMirrorManager: MonoBehaviour
         }
 
         PlaylistMediaSelector.RemoveCurrentData();
-        string BackupMediaFIleName = Application.dataPath + "/Temp/CurrentMedia.json";
+        string BackupMediaFileName = Application.dataPath + "/Temp/CurrentMedia.json";
 
         try
         {
-            LastFileLog JspnData = JsonConvert.DeserializeObject<LastFileLog>(File.ReadAllText(BackupMediaFIleName));
+            LastFileLog JsonData = JsonConvert.DeserializeObject<LastFileLog>(File.ReadAllText(BackupMediaFileName));
             // Setting Index fires OnPlaylistMediaChanged, which sets MediaSelector.Key and so
             // starts the media through OnMediaChanged and ValidateMedia.
-            PlaylistMediaSelector.Index = JspnData.MediaID; //注意有使用indexer的操作會觸發到PlaylistMediaSelector的OnDataChanged的觸發
+            PlaylistMediaSelector.Index = JsonData.MediaID; //注意有使用indexer的操作會觸發到PlaylistMediaSelector的OnDataChanged的觸發
         }
         catch
         {
