@@ -277,7 +277,7 @@ public class MagicMirrorManager: MonoBehaviour
     {
         // Lookup runs over all device media, not just the current playlist. An unknown id logs an
         // error and leaves playback unchanged.
-        var data = DeviceData.Medias.FirstOrDefault(medias => medias.Id == id);
+        var data = DeviceData.Medias.FirstOrDefault(media => media.Id == id);
         if (data)
         {
             ServerLogManager.Instance.CreateClickLog(MMLog.ActionNames.GoTo, data.Name + ": " + data.Id);
