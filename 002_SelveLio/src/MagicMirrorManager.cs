@@ -799,7 +799,7 @@ public class MagicMirrorManager: MonoBehaviour
         if (DataLoading.AutoToggle)
         {
             // AutoLoad is stored as 1 or 0, and Start treats only 1 as on.
-            DataLoading.AutoToggle.onValueChanged.AddListener((flag) => PlayerPreference.AutoLoad = flag ? 1 : 0);
+            DataLoading.AutoToggle.onValueChanged.AddListener((isOn) => PlayerPreference.AutoLoad = isOn ? 1 : 0);
             DataLoading.AutoToggle.isOn = PlayerPreference.AutoLoad == 1;
         }
 
