@@ -1349,12 +1349,10 @@ public class MagicMirrorManager: MonoBehaviour
             MMScheduleDataManager.Instance.PlaylistScheduleData = playlistSchedule; //記錄當前PlaylistSchedule資料
             CurrentPlaylist = DeviceData.Playlists.Where(c => c.Id == playlistSchedule.PlaylistId.ToString()).FirstOrDefault();
 
-            var tempEndTime = playlistSchedule.EndTime.TimeOfDay;
-
             // An end time earlier in the day than now means it falls tomorrow. For example, with
             // an end of 02:00 and now 23:00, the next update is tomorrow at 02:00. With an end of
             // 18:00 and now 09:00, it is today at 18:00.
-            if (tempEndTime < DateTime.Now.TimeOfDay)
+            if (playlistSchedule.EndTime.TimeOfDay < DateTime.Now.TimeOfDay)
             {
                 nextPlaylistUpdateDateTime = DateTime.Now.AddDays(1).Date.Add(playlistSchedule.EndTime.TimeOfDay);
             }
