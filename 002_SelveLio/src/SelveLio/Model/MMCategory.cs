@@ -45,14 +45,14 @@ namespace SelveLio.Model
         public void OnAfterDeserialize(StreamingContext context)
         {
             CategoiesGroup = new Dictionary<Int64, List<MMCategoryItem>>();
-            foreach(MMCategoryItem ii in List)
+            foreach(MMCategoryItem item in List)
             {
-                if(!CategoiesGroup.ContainsKey(ii.MainId))
+                if(!CategoiesGroup.ContainsKey(item.MainId))
                 {
-                    CategoiesGroup.Add(ii.MainId, new List<MMCategoryItem>());
+                    CategoiesGroup.Add(item.MainId, new List<MMCategoryItem>());
                 }
 
-                CategoiesGroup[ii.MainId].Add(ii);
+                CategoiesGroup[item.MainId].Add(item);
             }
         }
     }
