@@ -43,13 +43,13 @@ class UIAssetModManager : ManagerBehaviour<UIAssetModManager>
                 var findobj = GameObject.Find(asset.AssetObject.name);
                 if (findobj)
                 {
-                    var a = asset.Instantiate<GameObject>(Vector3.zero, Quaternion.identity);
-                    a.name = a.name.Replace("(Clone)", "");
+                    var replacement = asset.Instantiate<GameObject>(Vector3.zero, Quaternion.identity);
+                    replacement.name = replacement.name.Replace("(Clone)", "");
                     if (findobj.transform.parent)
                     {
                         // The replaced object's own parent, not the first object of that name.
                         var parentObj = findobj.transform.parent.gameObject;
-                        a.transform.parent = parentObj.transform;
+                        replacement.transform.parent = parentObj.transform;
                     }
                     Destroy(findobj);
                 }
