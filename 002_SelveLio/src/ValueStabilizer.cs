@@ -54,7 +54,7 @@ public class ValueStabilizer {
 			return value;
 		}
 		saveList.Insert(0, value);
-		bool flag=true;
+		bool isStable=true;
 		float lastvalue = lastValue == null ? 0 : (float)lastValue;
 		if (saveList.Count > _stableCheck)
 		{
@@ -62,9 +62,9 @@ public class ValueStabilizer {
 			{
 				float oldvalue = ((float)saveList[i])-lastvalue;
 				float nextValue = ((float)saveList[i+1])-lastvalue;
-				flag &= oldvalue / nextValue >= 1;
+				isStable &= oldvalue / nextValue >= 1;
 			}
-			lastvalue = flag ? (float)saveList[_stableCheck] : lastvalue;
+			lastvalue = isStable ? (float)saveList[_stableCheck] : lastvalue;
 			saveList.RemoveRange(_stableCheck,saveList.Count-_stableCheck);
 		}
 		else
@@ -85,7 +85,7 @@ public class ValueStabilizer {
 			return value;
 		}
 		saveList.Insert(0, value);
-		bool flag=true;
+		bool isStable=true;
 		Vector3 lastvalue = lastValue == null ? Vector3.zero : (Vector3)lastValue;
 		if (saveList.Count > _stableCheck)
 		{
@@ -93,9 +93,9 @@ public class ValueStabilizer {
 			{
 				float oldvalue = (((Vector3)saveList[i])-lastvalue).magnitude;
 				float nextValue = (((Vector3)saveList[i+1])-lastvalue).magnitude;
-				flag &= oldvalue / nextValue >= 1;
+				isStable &= oldvalue / nextValue >= 1;
 			}
-			lastvalue = flag ? (Vector3)saveList[_stableCheck] : lastvalue;
+			lastvalue = isStable ? (Vector3)saveList[_stableCheck] : lastvalue;
 			saveList.RemoveRange(_stableCheck,saveList.Count-_stableCheck);
 		}
 		else
