@@ -92,7 +92,7 @@ public class ValueControlUIGroup
 
         if (EnableToggle)
         {
-            EnableToggle.onValueChanged.AddListener((flag) => Enabled = flag);
+            EnableToggle.onValueChanged.AddListener((isOn) => Enabled = isOn);
         }
 
         // Re-assigning the stored value applies the clamp, refreshes the label, and raises
