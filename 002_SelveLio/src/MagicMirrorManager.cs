@@ -194,11 +194,11 @@ public class MagicMirrorManager: MonoBehaviour
     /// 撥放列表事件觸發
     /// </summary>
     /// <param name="media"></param>
-    void OnMediaChanged(MMMedia Media)
+    void OnMediaChanged(MMMedia media)
     {
         ValidateMedia();
 
-        MediaChanged.Invoke(Media);
+        MediaChanged.Invoke(media);
     }
 
 
@@ -277,7 +277,7 @@ public class MagicMirrorManager: MonoBehaviour
     {
         // Lookup runs over all device media, not just the current playlist. An unknown id logs an
         // error and leaves playback unchanged.
-        var data = DeviceData.Medias.FirstOrDefault(medias => medias.Id == id);
+        var data = DeviceData.Medias.FirstOrDefault(media => media.Id == id);
         if (data)
         {
             ServerLogManager.Instance.CreateClickLog(MMLog.ActionNames.GoTo, data.Name + ": " + data.Id);
@@ -799,7 +799,7 @@ public class MagicMirrorManager: MonoBehaviour
         if (DataLoading.AutoToggle)
         {
             // AutoLoad is stored as 1 or 0, and Start treats only 1 as on.
-            DataLoading.AutoToggle.onValueChanged.AddListener((flag) => PlayerPreference.AutoLoad = flag ? 1 : 0);
+            DataLoading.AutoToggle.onValueChanged.AddListener((isOn) => PlayerPreference.AutoLoad = isOn ? 1 : 0);
             DataLoading.AutoToggle.isOn = PlayerPreference.AutoLoad == 1;
         }
 
@@ -984,14 +984,14 @@ public class MagicMirrorManager: MonoBehaviour
         }
 
         PlaylistMediaSelector.RemoveCurrentData();
-        string BackupMediaFIleName = Application.dataPath + "/Temp/CurrentMedia.json";
+        string BackupMediaFileName = Application.dataPath + "/Temp/CurrentMedia.json";
 
         try
         {
-            LastFileLog JspnData = JsonConvert.DeserializeObject<LastFileLog>(File.ReadAllText(BackupMediaFIleName));
+            LastFileLog JsonData = JsonConvert.DeserializeObject<LastFileLog>(File.ReadAllText(BackupMediaFileName));
             // Setting Index fires OnPlaylistMediaChanged, which sets MediaSelector.Key and so
             // starts the media through OnMediaChanged and ValidateMedia.
-            PlaylistMediaSelector.Index = JspnData.MediaID; //注意有使用indexer的操作會觸發到PlaylistMediaSelector的OnDataChanged的觸發
+            PlaylistMediaSelector.Index = JsonData.MediaID; //注意有使用indexer的操作會觸發到PlaylistMediaSelector的OnDataChanged的觸發
         }
         catch
         {
@@ -1349,12 +1349,10 @@ public class MagicMirrorManager: MonoBehaviour
             MMScheduleDataManager.Instance.PlaylistScheduleData = playlistSchedule; //記錄當前PlaylistSchedule資料
             CurrentPlaylist = DeviceData.Playlists.Where(c => c.Id == playlistSchedule.PlaylistId.ToString()).FirstOrDefault();
 
-            var tempEndTime = playlistSchedule.EndTime.TimeOfDay;
-
             // An end time earlier in the day than now means it falls tomorrow. For example, with
             // an end of 02:00 and now 23:00, the next update is tomorrow at 02:00. With an end of
             // 18:00 and now 09:00, it is today at 18:00.
-            if (tempEndTime < DateTime.Now.TimeOfDay)
+            if (playlistSchedule.EndTime.TimeOfDay < DateTime.Now.TimeOfDay)
             {
                 nextPlaylistUpdateDateTime = DateTime.Now.AddDays(1).Date.Add(playlistSchedule.EndTime.TimeOfDay);
             }

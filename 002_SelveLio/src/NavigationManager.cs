@@ -20,7 +20,7 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
         {
             if (instance == null)
             {
-                instance = LorbeRel.GameObjectTool.CreateWithComponent<NavigationManager>() as LorbeRel.INavigationManager;
+                instance = LorbeRel.GameObjectTool.CreateWithComponent<NavigationManager>();
                 DontDestroyOnLoad((instance as NavigationManager).gameObject);
             }
             return instance;
@@ -106,8 +106,8 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
             }
         }
         // Unparsable commands become NONE and hit the default branch.
-        var t = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
-        switch (t)
+        var navigateCommand = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
+        switch (navigateCommand)
         {
             case LorbeRel.NavigateCommand.Layout:
                 GotoLayout(_navigationParameters[command]);
@@ -162,8 +162,8 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
                 _navigationParameters.Add(command, "");
             }
         }
-        var t = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
-        switch (t)
+        var navigateCommand = LorbeRel.QuickMethods.TryParse<LorbeRel.NavigateCommand>(command, LorbeRel.NavigateCommand.NONE);
+        switch (navigateCommand)
         {
             case LorbeRel.NavigateCommand.Layout:
                 GotoLayoutNew(id, _navigationParameters[command]);
@@ -244,17 +244,17 @@ public class NavigationManager : MonoBehaviour, LorbeRel.INavigationManager
         {
             PopupInfoManager.Instance.AddPopup(obj);
         }
-        var obj2 = GameObject.Find("ModWebbrowser");
-        if (obj2)
+        var browserObject = GameObject.Find("ModWebbrowser");
+        if (browserObject)
         {
-            var webBrowserGUI = obj2.GetComponentInChildren<LorbeRel.UI.WebBrowserGUI>();
+            var webBrowserGUI = browserObject.GetComponentInChildren<LorbeRel.UI.WebBrowserGUI>();
             if (webBrowserGUI != null)
             {
                 webBrowserGUI.Url = data;
             }
             else
             {
-                var webBrowser = obj2.GetComponentInChildren<LorbeRel.UI.WebBrowser>();
+                var webBrowser = browserObject.GetComponentInChildren<LorbeRel.UI.WebBrowser>();
                 if (webBrowser != null) webBrowser.Url = data;
             }
         }

@@ -138,9 +138,9 @@ public class SidePanelController : MonoBehaviour
 
         var medias = playlist.MediaLists.Where(m => m.ShowInMenu).ToList();
 
-        foreach (var list in medias)
+        foreach (var playlistMedia in medias)
         {
-            var data = MagicMirrorManager.Instance.GetMedia(list.Id);
+            var data = MagicMirrorManager.Instance.GetMedia(playlistMedia.Id);
             AddMediaButton(data);
         }
     }
@@ -167,9 +167,9 @@ public class SidePanelController : MonoBehaviour
 
         if (!icon.IsNullOrEmpty())
         {
-            var button = CreateButton(icon, selecticon, flag =>
+            var button = CreateButton(icon, selecticon, isOn =>
             {
-                if (flag)
+                if (isOn)
                 {
                     // A WebApp scene left loaded is torn down first: the active scene's roots and
                     // the Kinect object are re-enabled before the scene and its mod are unloaded.
@@ -202,7 +202,7 @@ public class SidePanelController : MonoBehaviour
         if (DorvaRoInterop.Instance.LayoutManager.HasLayoutInfoData)
         {
             var layoutdatas = DorvaRoInterop.Instance.LayoutManager.GetLayoutInfoWithIcon();
-            ValidataLayoutButton(layoutdatas);
+            ValidateLayoutButton(layoutdatas);
         }
         else
         {
@@ -210,7 +210,7 @@ public class SidePanelController : MonoBehaviour
         }
     }
 
-    void ValidataLayoutButton(List<MMLayoutInfo> layoutdatas)
+    void ValidateLayoutButton(List<MMLayoutInfo> layoutdatas)
     {
         RemoveLayoutButtons();
 
@@ -237,9 +237,9 @@ public class SidePanelController : MonoBehaviour
 
         if (ResourcesTool.HasTexture(icon))
         {
-            var button = CreateButton(icon, selecticon, flag =>
+            var button = CreateButton(icon, selecticon, isOn =>
             {
-                if (flag)
+                if (isOn)
                 {
                     DorvaRoInterop.Instance.LayoutManager.ShowLayout(layout.Id);
                 }
@@ -259,27 +259,27 @@ public class SidePanelController : MonoBehaviour
     /// Clones the template under MainGroup. The toggle's target graphic shows the normal icon and
     /// its check graphic shows the selected icon; both must be MediaPlayerGUI components.
     /// </summary>
-    Toggle CreateButton(string iconPath, string selectPath, UnityAction<bool> onValuChanged)
+    Toggle CreateButton(string iconPath, string selectPath, UnityAction<bool> onValueChanged)
     {
         var button = Instantiate(TemplateButton, MainGroup);
 
         var toggle = button.GetComponentInChildren<Toggle>(true);
 
-        var targetImage = (MediaPlayerGUI)(object)toggle.targetGraphic;
+        var targetImage = (MediaPlayerGUI)toggle.targetGraphic;
         if (targetImage)
         {
             targetImage.Display(iconPath, true);
         }
 
-        var targetImage1 = (MediaPlayerGUI)(object)toggle.graphic;
-        if (targetImage1)
+        var selectedImage = (MediaPlayerGUI)toggle.graphic;
+        if (selectedImage)
         {
-            targetImage1.Display(selectPath, true);
+            selectedImage.Display(selectPath, true);
         }
 
         if (toggle)
         {
-            toggle.onValueChanged.AddListener(flag => onValuChanged(flag));
+            toggle.onValueChanged.AddListener(isOn => onValueChanged(isOn));
         }
 
         button.SetActive(true);

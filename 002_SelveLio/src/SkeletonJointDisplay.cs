@@ -115,7 +115,7 @@ public class SkeletonJointDisplay : MonoBehaviour
         if (!JointObjectCreated)
         {
             JointObjectCreated = true;
-            GreateJointObjects(kinectManager);
+            CreateJointObjects(kinectManager);
             UpdateJointObjectsVisibility();
         }
         if (kinectManager.IsUserDetected())
@@ -130,7 +130,7 @@ public class SkeletonJointDisplay : MonoBehaviour
     }
 
 
-    void GreateJointObjects(KinectManager kinectManager)
+    void CreateJointObjects(KinectManager kinectManager)
     {
         TotalJoints = kinectManager.GetJointCount();
         JointObject = new GameObject[TotalJoints];
@@ -139,13 +139,13 @@ public class SkeletonJointDisplay : MonoBehaviour
         {
             if (JointMesh != null)
             {
-                JointObject[i] = Instantiate(JointMesh) as GameObject;
+                JointObject[i] = Instantiate(JointMesh);
             }
             else
             {
                 JointObject[i] = GameObject.CreatePrimitive(PrimitiveType.Cube);
             }
-            JointObject[i].name = ((int)i).ToString() + " - " + (JointType)i;
+            JointObject[i].name = i.ToString() + " - " + (JointType)i;
             JointObject[i].transform.parent = parent.transform;
             JointObject[i].layer = gameObject.layer;
             JointObject[i].transform.localScale = new Vector3(JointSize, JointSize, JointSize);

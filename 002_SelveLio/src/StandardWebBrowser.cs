@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using ZXing;
 using System.Collections;
 using System.Collections.Generic;
-using System;
 using UnityEngine.SceneManagement;
 using LorbeRel;
 using LorbeRel.UI;
@@ -118,7 +117,7 @@ public class StandardWebBrowser : UIAssetModelController
     /// <param name='tex'>
     /// Tex.
     /// </param>
-    private void ONQREncodeFinished(Texture2D tex)
+    private void OnQREncodeFinished(Texture2D tex)
     {
         // This is the encoder callback. A null texture means encoding failed, so the code is
         // hidden and the spinner fades back in.
@@ -226,7 +225,7 @@ public class StandardWebBrowser : UIAssetModelController
         
         if (QREncoder)
         {
-            QREncoder.onQREncodeFinished += ONQREncodeFinished;
+            QREncoder.onQREncodeFinished += OnQREncodeFinished;
             
             QREncoder.e_EmbedLogoRatio = 0.15f;
             QREncoder.RemoveBorderRatio = 0.5f;
@@ -259,7 +258,7 @@ public class StandardWebBrowser : UIAssetModelController
 
         if (CloseButton)
         {
-            CloseButton.onClick.AddListener(CLoseButtonClicked);
+            CloseButton.onClick.AddListener(CloseButtonClicked);
         }
         // These lambdas read MainBrowser at click time. The loop above has made it non-null by
         // then.
@@ -268,7 +267,7 @@ public class StandardWebBrowser : UIAssetModelController
         Back.GetComponent<Button>().onClick.AddListener(() => { MainBrowser.GoBack(); });
     }
 
-    void CLoseButtonClicked()
+    void CloseButtonClicked()
     {
         // Destroys the whole panel, including the child browser.
         GameObject.Destroy(gameObject);
