@@ -60,8 +60,11 @@ namespace MagicMirror.Tests
                     db.Execute("INSERT INTO LayoutInfo VALUES (?, ?, ?)", "p2", "Info", "");
                 }
                 kiosk.Start();
-                // Loading the app's scene blocks touches for 3 s (ModManager's interactable blocker).
-                kiosk.Run(3.5f);
+                // Loading the app's scene blocks touches for 3 s of real time from the load (ModManager's
+                // interactable blocker), however long the first frame took; then a frame for the panel.
+                Assert.False(MMScheduleDataManager.Instance.IsInteractable);
+                Assert.True(KioskStore.Until(() => MMScheduleDataManager.Instance.IsInteractable, 0.1f));
+                kiosk.Run(0.1f);
                 var panel = UnityEngine.Object.FindObjectOfType<SidePanelController>();
                 Assert.Equal(new[] { "m1", "m2" }, panel.MediaButtons.Keys);
                 Assert.Equal(new[] { "p1" }, panel.LayoutButtons.Keys);
